@@ -1,0 +1,61 @@
+using Newtonsoft.Json;
+using RestSharp;
+using Daltetec.Contract.Models;
+using Belrevel.Lobby.Model;
+
+namespace Belrevel.Lobby.Core.Store
+{
+    public class GameAccessClient : WebApiBaseClient, IGameAccessService
+    {
+        public GameAccessClient(string baseUrl) : base(baseUrl)
+        {
+        }
+
+        /// <summary>
+        /// The ocode is sent as a parameter and fills no path token; validateKey is only sent when
+        /// it is not empty.
+        /// </summary>
+        public GameAccess GetGameAccess(string ocode, bool desktop = false, bool lobby = false, string validateKey = null)
+        {
+            var restRequest = new RestRequest("game-access/{ocode}", Method.GET);
+            restRequest.RegisterHeader();
+            restRequest.AddParameter(nameof(ocode), ocode);
+            restRequest.AddParameter(nameof(desktop), desktop);
+            restRequest.AddParameter(nameof(lobby), lobby);
+            if (!string.IsNullOrEmpty(validateKey))
+            {
+                restRequest.AddParameter(nameof(validateKey), validateKey);
+            }
+            var response = this.RestClient.Execute(restRequest);
+            response.ThrowOnError();
+            return JsonConvert.DeserializeObject<GameAccess>(response.Content);
+        }
+
+        public void ChangeDisplayName(string ocode, DisplayNameRequest displayNameRequest, string signature)
+        {
+            // The signature is filled as a URL segment inside the query part of the template.
+            var restRequest = new RestRequest("game-access/{ocode}/display-name?signature={signature}", Method.POST);
+            restRequest.RegisterHeader();
+            restRequest.AddUrlSegment("ocode", ocode);
+            restRequest.AddUrlSegment("signature", signature);
+            var request = JsonConvert.SerializeObject(displayNameRequest);
+            // The request body is the serialized DTO sent as raw JSON, not form fields.
+            restRequest.AddParameter("application/json", request, ParameterType.RequestBody);
+            var response = this.RestClient.Execute(restRequest);
+            response.ThrowOnError();
+        }
+
+        public SavePasswordStatus SavePassword(string ocode, SavePasswordRequest passwordRequest, string signature)
+        {
+            // The ocode goes into the path as given, and the signature is added as a query value.
+            var restRequest = new RestRequest($"game-access/{ocode}/change-password", Method.POST);
+            var request = JsonConvert.SerializeObject(passwordRequest);
+            restRequest.RegisterHeader();
+            restRequest.AddParameter("signature", signature, ParameterType.QueryString);
+            restRequest.AddParameter("application/json", request, ParameterType.RequestBody);
+            var response = this.RestClient.Execute(restRequest);
+            response.ThrowOnError();
+            return JsonConvert.DeserializeObject<SavePasswordStatus>(response.Content);
+        }
+    }
+}

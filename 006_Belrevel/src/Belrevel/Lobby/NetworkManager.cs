@@ -1,0 +1,135 @@
+using Belrevel.Common;
+using Belrevel.Common.Native.Windows;
+using Belrevel.Lobby.Manager;
+using System;
+using System.Linq;
+using System.Threading.Tasks;
+
+namespace Belrevel.Lobby
+{
+    public class NetworkManager
+    {
+        const string PIPE_SERVER_NAME = "Downloader";
+
+        PipeServer pipeServer;
+
+
+        public event Action<PipeClient, long> OnReceivedClientPoint;
+        public static Model.GameListModel GameListModel { get; set; }
+        public void Setup()
+        {
+            pipeServer = new PipeServer(PIPE_SERVER_NAME);
+            pipeServer.OnFailure += HandlePipeServerFailure;
+            pipeServer.OnStarted += HandlePipeServerStarted;
+            pipeServer.OnConnected += HandleClientConnect;
+            pipeServer.OnClientStopped += HandleOnClientFailure;
+
+            pipeServer.OnClientPointsReceived += HandleRecieveClientPoints;
+            pipeServer.OnClientRequestSessionInfoReceived += HandleClientRequestSessionInfoReceived;
+            pipeServer.OnCreditAckReceive += HandleOnCreditAckReceive;
+            pipeServer.OnSpecialEventMessageReceived += HandleSpecialEventMessageReceived;
+            pipeServer.OnWindowStateReceived += PipeServer_OnWindowStateReceived;
+            pipeServer.Start();
+        }
+
+        private void PipeServer_OnWindowStateReceived(PipeClient client, Common.Models.WindowStateMessage state)
+        {
+            Logger.Info($"Receive window state change {state.WindowPointer} {state.State}");
+            WindowStateManager.HandleWindowStateChange(state.WindowPointer, state.State);
+        }
+
+        Core.Store.IGameDataService gameDataService
+        {
+            get
+            {
+                return Microsoft.Practices.ServiceLocation.ServiceLocator.Current.GetInstance<Core.Store.IGameDataService>();
+            }
+        }
+        private void HandleSpecialEventMessageReceived(PipeClient arg1, string arg2)
+        {
+            Logger.Info("Event message received");
+        }
+
+        private void HandleOnCreditAckReceive(PipeClient arg1, long arg2)
+        {
+            Logger.Info("Credit ack received");
+        }
+
+        private void HandleClientRequestSessionInfoReceived(PipeClient client, string gameCode)
+        {
+            if (string.IsNullOrEmpty(Model.SessionData.AccountModel.SessionOCode))
+            {
+                client.SendQuit();
+                return;
+            }
+
+
+            Model.GameInfo gameInfo = Model.SessionData.ListOfGames.Game.FirstOrDefault(x => x.Code.Equals(gameCode));
+
+            Common.Models.SessionInfo info = new Common.Models.SessionInfo
+            {
+                SessionHash = Model.SessionData.AccountModel.SessionHash,
+                Token = Model.SessionData.AccountModel.SessionOCode,
+                Domain = gameInfo.IsSmartFox ? gameInfo.GameDomain :
+                    string.IsNullOrEmpty(Setting.CustomDomain) ? gameInfo.GameDomain : Setting.CustomDomain,
+                GameAssetKey = gameInfo.GameAssetKey,
+                Port = gameInfo.IsSmartFox ? int.Parse(gameInfo.GamePort) : string.IsNullOrEmpty(Setting.CustomPort) ? int.Parse(gameInfo.GamePort) : int.Parse(Setting.CustomPort),
+                Currency = Model.SessionData.AccountModel.Currency,
+                PointRate = Model.SessionData.AccountModel.PointRate,
+                RollbarGameToken = Model.SessionData.AccountModel.RollbarGameToken,
+                RollbarGameEnvironment = Model.SessionData.AccountModel.RollbarEnvironment,
+                IsNew = Model.SessionData.AccountModel.IsNew,
+                IsShowCurrencyByDefault = Model.SessionData.AccountModel.IsShowCurrencyByDefault,
+                Version = gameInfo.BundleVersion
+            };
+            try
+            {
+                Task.Factory.StartNew(() =>
+                {
+                    try
+                    {
+                        string saved = gameDataService.GetGameSetting(Model.SessionData.AccountModel.SessionOCode, gameInfo.Code.ToLower());
+                        string key = $"{Model.SessionData.AccountModel.Username.ToLower()}:{Model.SessionData.AccountModel.SessionOCode}";
+                        string decrypted = System.Text.Encoding.UTF8.GetString(Daltetec.Common.Common.Utilities.Encryptions.Decrypt(key, Model.SessionData.AccountModel.SessionHash, saved));
+                        pipeServer.SendGameSetting(client, decrypted);
+                        pipeServer.SendSessionInfo(client, info, gameInfo.GameHash);
+                    }
+                    catch (Exception ex)
+                    {
+                        Logger.Error(ex);
+                    }
+                });
+
+            }
+            catch (Exception ex)
+            {
+                Logger.Error(ex);
+            }
+        }
+
+        private void HandleRecieveClientPoints(PipeClient client, long point)
+        {
+
+            OnReceivedClientPoint?.Invoke(client, point);
+        }
+        private void HandleOnClientFailure(PipeClient obj)
+        {
+            Logger.Info(obj.ID);
+        }
+
+        private void HandleClientConnect(PipeClient obj)
+        {
+            Logger.Info("On Client Connected " + obj.ID.ToString());
+        }
+
+        private void HandlePipeServerStarted()
+        {
+            Logger.Info("Pipe server started");
+        }
+
+        private void HandlePipeServerFailure(string errorMessage)
+        {
+            Logger.Info("Error pipe: " + errorMessage);
+        }
+    }
+}

@@ -1,0 +1,133 @@
+using System;
+using System.IO;
+using System.Text;
+using System.Reflection;
+using System.Xml;
+using System.Windows.Forms;
+using System.Net.Sockets;
+
+namespace Lobby
+{
+	/// <summary>
+	/// Handle, password and its flag, kept in lobby.xml beside the assembly.
+	/// </summary>
+	public class LobbyConfig
+	{
+		private string handle;
+
+		private string password;
+
+		private bool usePassword;
+
+		public string Handle
+		{
+			get
+			{
+				return handle;
+			}
+			set
+			{
+				handle = value;
+			}
+		}
+
+		public string Password
+		{
+			get
+			{
+				return password;
+			}
+			set
+			{
+				password = value;
+			}
+		}
+
+		public bool UsePassword
+		{
+			get
+			{
+				return usePassword;
+			}
+			set
+			{
+				usePassword = value;
+			}
+		}
+
+		string fileName = "lobby.xml";
+
+		public LobbyConfig()
+		{
+		}
+		
+		private string GetFileName()
+		{
+			string binPath = Assembly.GetExecutingAssembly().GetName().CodeBase;
+			string dirName = Path.GetDirectoryName(binPath);
+			return Path.Combine(dirName, this.fileName);
+		}
+
+		public void Load()
+		{
+			try
+			{
+				XmlTextReader xr = new XmlTextReader(GetFileName());
+				// With no resolver, external DTDs and entities are not fetched.
+				xr.XmlResolver = null;
+
+				// Elements are matched by local name anywhere in the file, and a later duplicate
+				// wins. A missing or malformed file keeps the current values. A bad UsePassword
+				// value throws FormatException to the caller.
+				while (xr.Read())
+				{
+					if (xr.NodeType == XmlNodeType.Element)
+					{
+						if (xr.LocalName.Equals("Handle"))
+						{
+							handle = xr.ReadString();
+						}
+						else if (xr.LocalName.Equals("Password"))
+						{
+							password = xr.ReadString();
+						}
+						else if (xr.LocalName.Equals("UsePassword"))
+						{
+							usePassword = Boolean.Parse(xr.ReadString());
+						}
+					}
+				}
+				xr.Close();
+			}
+			catch (FileNotFoundException)
+			{
+			}
+			catch (XmlException)
+			{
+			}
+		}
+
+		public void Save()
+		{
+			try
+			{
+				// Every failure is swallowed, so a failed save leaves no trace.
+				XmlTextWriter xw = new XmlTextWriter(GetFileName(), Encoding.UTF8);
+				xw.Formatting = Formatting.Indented;
+				xw.WriteStartDocument(true);
+
+				xw.WriteStartElement("LobbyConfig");
+				xw.WriteElementString("Handle", handle);
+				xw.WriteElementString("UsePassword", usePassword.ToString());
+				xw.WriteElementString("Password", password);
+
+				xw.WriteEndElement();
+
+				xw.Close();
+			}
+			catch (System.Exception)
+			{
+			}
+		}
+	}
+}
