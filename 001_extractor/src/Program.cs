@@ -1,0 +1,1 @@
+namespace Extractor { static class Program { static void Main(string[] args) { } } }
