@@ -50,7 +50,7 @@ namespace extractor
             }
         }          
 
-        private static void GetByteKeys(string key, out byte[] useKey)
+        internal static void GetByteKeys(string key, out byte[] useKey)
         {
             var bytes = Encoding.UTF8.GetBytes(key);
 

@@ -15,6 +15,13 @@ namespace HistoryWPF
 		/// </summary>
 		public static readonly string AppPath = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + "\\" + AppName;
 		public static readonly string AppSettingPath = AppPath + "\\settings.dll";
+
+        [STAThread]
+        public static void Main()
+        {
+            new App().Run();
+        }
+
         protected override void OnStartup(StartupEventArgs e)
         {
             base.OnStartup(e);

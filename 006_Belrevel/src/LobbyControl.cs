@@ -186,7 +186,7 @@ public partial class LobbyControl : MonoBehaviour
                 this.lobbyUI.UpdatePlayerInList(player2.Id, player2.Data["Team"].Value, value, value2);
             }
         }
-        if (changes.IsLocked.Value)
+        if (changes.IsLocked.Value && NetworkingControl.LobbyInstance.playerType == GameType.Client)
         {
             this.SetRelayConnection();
         }

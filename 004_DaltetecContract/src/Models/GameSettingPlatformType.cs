@@ -18,6 +18,7 @@ namespace Daltetec.Contract.Models
         Android = 8,
         Web = 16,
         WebGL = 32,
+        Flash = 64,
         /// <summary>
         /// -1 has every bit set, so All includes every flag, including future ones.
         /// </summary>

@@ -17,6 +17,8 @@ namespace Daltetec.Contract.Models
     {
         OldPasswordInvalid,
         Failed,
-        Successful
+        Successful,
+        Success = Successful,
+        WrongOldPassword = OldPasswordInvalid
     }
 }

@@ -63,7 +63,7 @@ namespace Lobby
 		
 		private string GetFileName()
 		{
-			string binPath = Assembly.GetExecutingAssembly().GetName().CodeBase;
+			string binPath = new Uri(Assembly.GetExecutingAssembly().GetName().CodeBase).LocalPath;
 			string dirName = Path.GetDirectoryName(binPath);
 			return Path.Combine(dirName, this.fileName);
 		}

@@ -18,7 +18,7 @@ namespace Lobby
 		private int VERSION = 103;
 
 		#region SEARCH_CGI
-		private string SEARCH_CGI = "http://lobby.example/cgi-bin/lobby_location.pl";
+		private string SEARCH_CGI = System.Configuration.ConfigurationManager.AppSettings["SEARCH_CGI"] ?? "http://lobby.example/cgi-bin/lobby_location.pl";
 		#endregion
 
 		// ゲーム名
@@ -468,7 +468,7 @@ namespace Lobby
 					// 1秒待つ
 					Thread.Sleep(1000);
 					timer++;
-					// The keep-alive "p" is first sent once 60 one-second ticks have passed.
+					// The keep-alive "p" is sent once every 60 one-second ticks.
 					if (timer >= 60)
 					{
 						ArrayList commands = new ArrayList();
@@ -479,6 +479,7 @@ namespace Lobby
 						{
 							SendCommands(commands);
 						}
+						timer = 0;
 					}
 				}
 			}

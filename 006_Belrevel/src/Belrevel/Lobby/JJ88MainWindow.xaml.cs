@@ -1,14 +1,15 @@
 using GalaSoft.MvvmLight.Threading;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Newtonsoft.Json;
-using RestSharp.Extensions.MonoHttp;
-using Daltetec.Common.Common.Utilities;
+using System.Web;
+using Encryptions = extractor.EncryptionUtilities;
 using Daltetec.Contract.Models;
 using Belrevel.Common.Native.Windows;
-using Belrevel.Common.Utilities;
+using EncryptionUtilities = extractor.EncryptionUtilities;
 using Belrevel.Lobby.Core;
 using Belrevel.Lobby.Core.Store;
 using Belrevel.Lobby.Downloader;
+using Belrevel.Lobby.Helpers;
 using Belrevel.Lobby.Model;
 using Belrevel.Lobby.View.LANTATRA;
 using Belrevel.Lobby.ViewModel;
@@ -221,47 +222,9 @@ namespace Belrevel.Lobby
             }
         }
 
-        public void SaveDataToRegistry(string key, string value)
-        {
-            try
-            {
-                Microsoft.Win32.RegistryKey subkey = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(StaticData.SubKeyName);
-                subkey.SetValue(key, value);
-                subkey.Close();
-            }
-            catch (Exception ex)
-            {
-                Logger.Error(ex);
-            }
-        }
+        public void SaveDataToRegistry(string key, string value) => RegistryHelper.SaveDataToRegistry(key, value);
 
-        /// <summary>
-        /// Returns an empty string when the key, the value or the subkey is missing; a missing
-        /// subkey ends up in the catch.
-        /// </summary>
-        public string GetDataFromRegistry(string key)
-        {
-            try
-            {
-                Microsoft.Win32.RegistryKey subkey = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(StaticData.SubKeyName);
-                if (key != null)
-                {
-                    object value = subkey.GetValue(key);
-                    if (value != null)
-                    {
-                        subkey.Close();
-                        return value.ToString();
-                    }
-                }
-
-            }
-            catch (Exception ex)
-            {
-                Logger.Debug(string.Format("Get data of key {0} from registry failed", key));
-                Logger.Error(ex);
-            }
-            return string.Empty;
-        }
+        public string GetDataFromRegistry(string key) => RegistryHelper.GetDataFromRegistry(key);
 
         void SystemEvents_UserPreferenceChanged(object sender, Microsoft.Win32.UserPreferenceChangedEventArgs e)
         {
@@ -314,25 +277,25 @@ namespace Belrevel.Lobby
 
         private void btnFullScreen_Click(object sender, RoutedEventArgs e)
         {
-            SessionData.ScreenMode = ScrenMode.FullScreen;
+            SessionData.ScreenMode = ScreenMode.FullScreen;
             SetUpScreen();
         }
 
         private void btnMaximine_Click(object sender, RoutedEventArgs e)
         {
-            SessionData.ScreenMode = ScrenMode.Maximize;
+            SessionData.ScreenMode = ScreenMode.Maximize;
             SetUpScreen();
         }
 
         private void btnMedium_Click(object sender, RoutedEventArgs e)
         {
-            SessionData.ScreenMode = ScrenMode.Medium;
+            SessionData.ScreenMode = ScreenMode.Medium;
             SetUpScreen();
         }
 
         private void btnSmall_Click(object sender, RoutedEventArgs e)
         {
-            SessionData.ScreenMode = ScrenMode.Small;
+            SessionData.ScreenMode = ScreenMode.Small;
             SetUpScreen();
         }
 
@@ -584,7 +547,7 @@ namespace Belrevel.Lobby
             {
                 var result = gameDataService.GetGameSetting(SessionData.AccountModel.SessionOCode, Setting.Publisher + StaticData.Desktop);
                 string key = string.Format("{0}:{1}", SessionData.AccountModel.Username.ToLower(), SessionData.AccountModel.SessionOCode);
-                string gameSetting = Encoding.UTF8.GetString(Daltetec.Common.Common.Utilities.Encryptions.Decrypt(key, SessionData.AccountModel.SessionHash, result));
+                string gameSetting = Encoding.UTF8.GetString(extractor.EncryptionUtilities.Decrypt(key, SessionData.AccountModel.SessionHash, result));
 
                 // The same decrypted JSON is read twice, once as the currency settings and once as
                 // the lobby settings.
@@ -945,7 +908,7 @@ namespace Belrevel.Lobby
             {
                 // Maximize fills the work area returned by GetWindowClientArea, but stays in
                 // Normal state and cannot be dragged.
-                case ScrenMode.Maximize:
+                case ScreenMode.Maximize:
                     btnMaximine.Visibility = System.Windows.Visibility.Collapsed;
                     btnMaximineRight.Visibility = System.Windows.Visibility.Collapsed;
                     lstButton.Where(d => d != btnMaximine && d != btnMaximineRight).ToList().ForEach(d => d.Visibility = System.Windows.Visibility.Visible);
@@ -957,7 +920,7 @@ namespace Belrevel.Lobby
                     this.Top = size.Top;
                     this.Left = size.Left;
                     break;
-                case ScrenMode.FullScreen:
+                case ScreenMode.FullScreen:
                     btnFullScreen.Visibility = System.Windows.Visibility.Collapsed;
                     btnMaximineRight.Visibility = System.Windows.Visibility.Collapsed;
                     lstButton.Where(d => d != btnFullScreen && d != btnMaximineRight).ToList().ForEach(d => d.Visibility = System.Windows.Visibility.Visible);
@@ -969,7 +932,7 @@ namespace Belrevel.Lobby
                     this.Top = 0;
                     this.Left = 0;
                     break;
-                case ScrenMode.Medium:
+                case ScreenMode.Medium:
                     btnMedium.Visibility = System.Windows.Visibility.Collapsed;
                     btnMaximineRight.Visibility = System.Windows.Visibility.Collapsed;
                     lstButton.Where(d => d != btnMedium && d != btnMaximineRight).ToList().ForEach(d => d.Visibility = System.Windows.Visibility.Visible);
@@ -987,7 +950,7 @@ namespace Belrevel.Lobby
                         ChangeSizeWindow(750, 550);
                     }
                     break;
-                case ScrenMode.Small:
+                case ScreenMode.Small:
                     btnMaximine.Visibility = System.Windows.Visibility.Collapsed;
                     btnSmall.Visibility = System.Windows.Visibility.Collapsed;
                     lstButton.Where(d => d != btnSmall && d != btnMaximine).ToList().ForEach(d => d.Visibility = System.Windows.Visibility.Visible);

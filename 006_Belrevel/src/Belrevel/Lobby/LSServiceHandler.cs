@@ -519,7 +519,7 @@ namespace Belrevel.Lobby
             // by the signature as inputs, and is Base64-encoded for the LS_password field.
             string textStr = string.Format("{0}:{1}",token, LSStatic.AdapterSet);
             string encryStr = sessionHash+ signature;
-            return Convert.ToBase64String(Daltetec.Common.Common.Utilities.Encryptions.Encrypt(textStr, sessionHash,encryStr));
+            return Convert.ToBase64String(extractor.EncryptionUtilities.Encrypt(textStr, sessionHash,encryStr));
         }
 
         private Subscription GetAdapterSubscription(string token, string adapter, string mode, string requestSnapshot, SubscriptionListener subscriptionListener)

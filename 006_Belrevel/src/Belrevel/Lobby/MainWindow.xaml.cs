@@ -4,6 +4,27 @@ using System;
 
 namespace Belrevel.Lobby
 {
+    public partial class MainWindow : System.Windows.Window
+    {
+        private readonly System.Windows.Media.MediaPlayer player = new System.Windows.Media.MediaPlayer();
+
+        public MainWindow()
+        {
+            InitializeComponent();
+        }
+
+        /// <summary>
+        /// Plays a file of the Sounds folder at the sound-effect volume; an empty name plays the
+        /// button click.
+        /// </summary>
+        public void PlaySound(string sound)
+        {
+            player.Open(new Uri(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Sounds", string.IsNullOrEmpty(sound) ? "button.wav" : sound)));
+            player.Volume = Belrevel.Lobby.Core.SettingConfigurations.SoundVolume;
+            player.Play();
+        }
+    }
+
     /// <summary>
     /// Each member is a single bit, so options combine with |; DIALOG | NO3DBORDER gives 5.
     /// </summary>

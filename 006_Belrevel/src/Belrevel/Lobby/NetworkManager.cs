@@ -42,7 +42,7 @@ namespace Belrevel.Lobby
         {
             get
             {
-                return Microsoft.Practices.ServiceLocation.ServiceLocator.Current.GetInstance<Core.Store.IGameDataService>();
+                return CommonServiceLocator.ServiceLocator.Current.GetInstance<Core.Store.IGameDataService>();
             }
         }
         private void HandleSpecialEventMessageReceived(PipeClient arg1, string arg2)
@@ -90,7 +90,7 @@ namespace Belrevel.Lobby
                     {
                         string saved = gameDataService.GetGameSetting(Model.SessionData.AccountModel.SessionOCode, gameInfo.Code.ToLower());
                         string key = $"{Model.SessionData.AccountModel.Username.ToLower()}:{Model.SessionData.AccountModel.SessionOCode}";
-                        string decrypted = System.Text.Encoding.UTF8.GetString(Daltetec.Common.Common.Utilities.Encryptions.Decrypt(key, Model.SessionData.AccountModel.SessionHash, saved));
+                        string decrypted = System.Text.Encoding.UTF8.GetString(extractor.EncryptionUtilities.Decrypt(key, Model.SessionData.AccountModel.SessionHash, saved));
                         pipeServer.SendGameSetting(client, decrypted);
                         pipeServer.SendSessionInfo(client, info, gameInfo.GameHash);
                     }

@@ -1,13 +1,11 @@
 using NLog;
 using Belrevel.Lobby.Model;
-using Belrevel.Lobby.Model.Response;
 using System;
 using System.IO;
 using System.Reflection;
 using System.Security.Cryptography;
 using System.Text;
 using System.Windows;
-using static BelrevelExtension.Utility.JsonUtility;
 
 namespace Belrevel.Lobby
 {

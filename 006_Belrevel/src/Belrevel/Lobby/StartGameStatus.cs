@@ -8,5 +8,6 @@ namespace Belrevel.Lobby
         StartGameFailed = 0,
         MaximumProcess = 1,
         Success = 2,
+        WrongPath = 3,
     }
 }

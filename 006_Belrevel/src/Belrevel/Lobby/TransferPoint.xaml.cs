@@ -13,17 +13,13 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Windows.Resources;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using GalaSoft.MvvmLight.Messaging;
 using Newtonsoft.Json;
 using System.Collections;
 using System.Management;
-using Daltetec.Utility;
 using Belrevel.Lobby.Model;
 using Belrevel.Lobby.Core.Store;
-using Daltetec.Contracts.Transfer.GameAccess;
-using Pelbevia.Belrevel.Common.Common;
-using Daltetec.Core;
 using Daltetec.Contract.Models;
 
 namespace Belrevel.Lobby
@@ -119,22 +115,7 @@ namespace Belrevel.Lobby
             e.Handled = !regex.IsMatch((sender as TextBox).Text.Insert((sender as TextBox).SelectionStart, e.Text));
         }
 
-        string Sign(IDictionary<string, string> data, string secretKey)
-        {
-            byte[] secretBytes = Encoding.UTF8.GetBytes(secretKey);
-
-            // Pairs are sorted by key and joined as "key=value" with "&", so the receiver must
-            // build the same string to check the hash. With Username "ab1", Password "x" and Value
-            // "5.00" it signs "Password=x&Username=ab1&Value=5.00".
-            var rawData = string.Join("&", data.OrderBy(pair => pair.Key).Select(pair => string.Format("{0}={1}", pair.Key, pair.Value)).ToArray());
-            byte[] byteData = Encoding.UTF8.GetBytes(rawData);
-
-            using (var hashMaker = new HMACSHA1(secretBytes))
-            {
-                byte[] hashMessage = hashMaker.ComputeHash(byteData);
-                return Convert.ToBase64String(hashMessage);
-            }
-        }
+        string Sign(IDictionary<string, string> data, string secretKey) => Belrevel.Lobby.Helpers.SignatureHelper.Sign(data, secretKey);
 
         void FormatErrorMessage()
         {

@@ -1,6 +1,6 @@
 using GalaSoft.MvvmLight.Ioc;
-using Microsoft.Practices.ServiceLocation;
-using Daltetec.Common.Common.Utilities;
+using CommonServiceLocator;
+using Encryptions = extractor.EncryptionUtilities;
 using Daltetec.Common.Logging;
 using Daltetec.Contract.Interface;
 using Daltetec.Contract.Models;

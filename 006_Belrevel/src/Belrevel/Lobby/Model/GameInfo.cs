@@ -294,6 +294,16 @@ namespace Belrevel.Lobby.Model
 
         public long JackpotPoint { get; set; }
 
+        /// <summary>
+        /// The points pushed for this game, shown through JackpotPoint.
+        /// </summary>
+        [Newtonsoft.Json.JsonIgnore]
+        public long Point { get => JackpotPoint; set => JackpotPoint = value; }
+
+        public bool ShowPoint { get; set; }
+
+        public System.Collections.Generic.Dictionary<string, ImageInfo> textureLink = new System.Collections.Generic.Dictionary<string, ImageInfo>();
+
 
         private string percentLiveGameDownload;
         public string PercentLiveGameDownload

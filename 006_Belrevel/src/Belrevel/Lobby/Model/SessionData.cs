@@ -13,6 +13,29 @@ namespace Belrevel.Lobby.Model
     {
         public static AccountModel AccountModel { get; set; }
         public static List<GameInfo> ListGames { get; set; }
+
+        private static GameListModel listOfGames = new GameListModel();
+        /// <summary>
+        /// The game list as the LANTATRA windows read it: its Game is ListGames.
+        /// </summary>
+        public static GameListModel ListOfGames
+        {
+            get
+            {
+                if (listOfGames.Game != ListGames)
+                {
+                    listOfGames.Game = ListGames;
+                }
+                return listOfGames;
+            }
+            set
+            {
+                listOfGames = value;
+                ListGames = value.Game;
+            }
+        }
+
+        public static decimal Balance { get; set; }
         public static string BalanceFormat { get; set; }
         public static string PointFormat { get; set; }
         public static bool DoNotShowPopupCountDown { get; set; }

@@ -1,18 +1,14 @@
 #define AlroTo
 using GalaSoft.MvvmLight.Ioc;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Newtonsoft.Json;
 using Belrevel.Common;
 using Belrevel.Common.Native.Windows;
-using Belrevel.Contract.Responses;
 using Belrevel.Lobby.Core;
-using Belrevel.Lobby.Core.Hooks;
 using Belrevel.Lobby.Core.Store;
-using Belrevel.Lobby.Events;
 using Belrevel.Lobby.Helpers;
 using Belrevel.Lobby.Manager;
 using Belrevel.Lobby.Model;
-using Belrevel.Lobby.Model.Request;
 using Belrevel.Lobby.Properties;
 using Belrevel.Lobby.Services;
 using Belrevel.Lobby.View;
@@ -34,7 +30,6 @@ using System.Windows.Input;
 using System.Windows.Media.Animation;
 using System.Windows.Threading;
 using System.Windows.Media.Effects;
-using Lobby.Configuration;
 using Belrevel.Common.Native.Windows.License;
 using System.CodeDom.Compiler;
 using Microsoft.Win32;
@@ -343,25 +338,25 @@ namespace Belrevel.Lobby.View
 
         private void btnFullScreen_Click(object sender, RoutedEventArgs e)
         {
-            SessionData.ScreenMode = ScrenMode.FullScreen;
+            SessionData.ScreenMode = ScreenMode.FullScreen;
             SetUpScreen();
         }
 
         private void btnMaximine_Click(object sender, RoutedEventArgs e)
         {
-            SessionData.ScreenMode = ScrenMode.Maximize;
+            SessionData.ScreenMode = ScreenMode.Maximize;
             SetUpScreen();
         }
 
         private void btnMedium_Click(object sender, RoutedEventArgs e)
         {
-            SessionData.ScreenMode = ScrenMode.Medium;
+            SessionData.ScreenMode = ScreenMode.Medium;
             SetUpScreen();
         }
 
         private void btnSmall_Click(object sender, RoutedEventArgs e)
         {
-            SessionData.ScreenMode = ScrenMode.Small;
+            SessionData.ScreenMode = ScreenMode.Small;
             SetUpScreen();
         }
 
@@ -557,7 +552,7 @@ namespace Belrevel.Lobby.View
                 // The button for the active mode is hidden and the other buttons are shown.
                 // Maximize fills the work area while staying in Normal state, which is why
                 // dragging is turned off.
-                case ScrenMode.Maximize:
+                case ScreenMode.Maximize:
                     btnMaximine.Visibility = Visibility.Collapsed;
                     btnMaximineRight.Visibility = Visibility.Collapsed;
                     lstButton.Where(d =>d != btnMaximine && d != btnMaximineRight).ToList().ForEach(d =>
@@ -574,7 +569,7 @@ namespace Belrevel.Lobby.View
                     Left = rect.Left;
 
                     break;
-                case ScrenMode.FullScreen:
+                case ScreenMode.FullScreen:
                     btnFullScreen.Visibility = Visibility.Collapsed;
                     btnMaximineRight.Visibility = Visibility.Collapsed;
                     lstButton.Where(d => d != btnFullScreen && d != btnMaximineRight).ToList().ForEach(d =>
@@ -590,7 +585,7 @@ namespace Belrevel.Lobby.View
                     Left = 0;
                     WindowStateManager.EnableFullScreenMode();
                     break;
-                case ScrenMode.Medium:
+                case ScreenMode.Medium:
                     btnMedium.Visibility = Visibility.Collapsed;
                     btnMaximineRight.Visibility = Visibility.Collapsed;
                     lstButton.Where(d => d != btnMedium && d != btnMaximineRight).ToList().ForEach(d =>
@@ -608,7 +603,7 @@ namespace Belrevel.Lobby.View
                         ChangeSizeWindow(1024, 768);
                     }
                     break;
-                case ScrenMode.Small:
+                case ScreenMode.Small:
                     btnMaximine.Visibility = Visibility.Collapsed;
                     btnSmall.Visibility = Visibility.Collapsed;
 

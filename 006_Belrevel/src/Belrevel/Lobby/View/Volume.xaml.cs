@@ -6,12 +6,9 @@ using System.Windows.Media;
 using Belrevel.Lobby.Core;
 using Belrevel.Lobby.Model;
 using System.Windows.Media.Animation;
-using Belrevel.Lobby.API.JDB;
 using System.Windows.Threading;
 using System.ComponentModel;
-using Belrevel.Core.Common;
 using Belrevel.Lobby.ViewModel;
-using Belrevel.Lobby.API.AlteTec;
 
 namespace Belrevel.Lobby.View
 {

@@ -1,10 +1,9 @@
 using CommonServiceLocator;
 using GalaSoft.MvvmLight;
 using Newtonsoft.Json;
-using Daltetec.Common.Common.Utilities;
-using Daltetec.Contract.Enums;
+using Encryptions = extractor.EncryptionUtilities;
 using Daltetec.Contract.Models;
-using Belrevel.Common.Utilities;
+using EncryptionUtilities = extractor.EncryptionUtilities;
 using Belrevel.Lobby;
 using Belrevel.Lobby.Core;
 using Belrevel.Lobby.Core.Store;
@@ -273,7 +272,7 @@ namespace Belrevel.Lobby.ViewModel
                 if (data != null)
                 {
                     var ocode = string.Format("{0}:{1}", data.Username.ToLower(), data.SessionOCode.ToLower());
-                    var decryptData = Encoding.UTF8.GetString(Daltetec.Common.Common.Utilities.Encryptions.Decrypt(ocode, data.SessionHash, data.Data));
+                    var decryptData = Encoding.UTF8.GetString(extractor.EncryptionUtilities.Decrypt(ocode, data.SessionHash, data.Data));
                     SessionData.LobbySetting = JsonConvert.DeserializeObject<LobbySettingResponse>(decryptData);
                 }
 
@@ -649,7 +648,7 @@ namespace Belrevel.Lobby.ViewModel
                 Parallel.ForEach(addtionalGames, x =>
                 {
                     var downloadManager = new DownloadManager(new System.Threading.CancellationTokenSource());
-                    var downloadTask = downloadManager.ProcessGame(x);
+                    var downloadTask = downloadManager.ProcessGame(x, true);
                     var endTask = downloadTask.ContinueWith(t =>
                     {
                         if (t.Exception != null || t.Status == System.Threading.Tasks.TaskStatus.Canceled)
@@ -1111,6 +1110,47 @@ namespace Belrevel.Lobby.ViewModel
                 return SessionData.LOBSetting.CompetitionConfig.Headers;
             }
         }
+
+        #region Competition panel of the older layout (competitioncontrol)
+        public IList<CompetitionParticipant> ActiveCompetitions { get; set; } = new List<CompetitionParticipant>();
+
+        public IList<CompetitionWinnerResponse> CompletedCompetitions { get; set; } = new List<CompetitionWinnerResponse>();
+
+        public CompetitionParticipant ActiveCompetitionSelected { get; set; }
+
+        public CompetitionWinnerResponse CompletedCompetitionSelected { get; set; }
+
+        public PersonParticipant GetCompetitionParticipantByOrder(int order)
+        {
+            return ActiveCompetitionSelected?.Participants?.FirstOrDefault(p => p.Order == order);
+        }
+
+        public CompetitionWinner GetCompetitionWinnerByOrder(int order)
+        {
+            return CompletedCompetitionSelected?.Winners?.FirstOrDefault(w => w.Order == order);
+        }
+
+        public void PrevActiveCompetition() { ActiveCompetitionSelected = Cycle(ActiveCompetitions, ActiveCompetitionSelected, -1); }
+
+        public void NextActiveCompetition() { ActiveCompetitionSelected = Cycle(ActiveCompetitions, ActiveCompetitionSelected, 1); }
+
+        public void PrevCompletedCompetition() { CompletedCompetitionSelected = Cycle(CompletedCompetitions, CompletedCompetitionSelected, -1); }
+
+        public void NextCompletedCompetition() { CompletedCompetitionSelected = Cycle(CompletedCompetitions, CompletedCompetitionSelected, 1); }
+
+        /// <summary>
+        /// The item step places after current, wrapping round; the first item when current is not listed.
+        /// </summary>
+        private static T Cycle<T>(IList<T> items, T current, int step) where T : class
+        {
+            if (items == null || items.Count == 0)
+            {
+                return current;
+            }
+            var index = items.IndexOf(current);
+            return index < 0 ? items[0] : items[(index + step + items.Count) % items.Count];
+        }
+        #endregion
 
         public DateTime GetActiveCompetitionSelectedEndDate()
         {

@@ -28,6 +28,7 @@ namespace Belrevel.Lobby.ViewModel
             if (!GalaSoft.MvvmLight.ViewModelBase.IsInDesignModeStatic)
             {
                 SimpleIoc.Default.Register<LobbyViewModel>();
+                SimpleIoc.Default.Register<GameViewModel>();
                 // Each client is created lazily by its factory on first resolve, using the base
                 // URL at that moment.
                 SimpleIoc.Default.Register<IAuthenticationService>(() => new AuthenticationClient(Setting.BaseUrl));

@@ -57,5 +57,25 @@ namespace Belrevel.Lobby.Core.Store
             response.ThrowOnError();
             return JsonConvert.DeserializeObject<SavePasswordStatus>(response.Content);
         }
+
+        public long GetCurrentBalance(string sessionOCode)
+        {
+            var restRequest = new RestRequest($"game-access/{sessionOCode}/balance", Method.GET);
+            restRequest.RegisterHeader();
+            var response = this.RestClient.Execute(restRequest);
+            response.ThrowOnError();
+            return JsonConvert.DeserializeObject<long>(response.Content);
+        }
+
+        public decimal TranferCredit(string sessionOCode, MemberTransferRequest transferRequest, string signature)
+        {
+            var restRequest = new RestRequest($"game-access/{sessionOCode}/transfer", Method.POST);
+            restRequest.RegisterHeader();
+            restRequest.AddParameter("signature", signature, ParameterType.QueryString);
+            restRequest.AddParameter("application/json", JsonConvert.SerializeObject(transferRequest), ParameterType.RequestBody);
+            var response = this.RestClient.Execute(restRequest);
+            response.ThrowOnError();
+            return JsonConvert.DeserializeObject<decimal>(response.Content);
+        }
     }
 }

@@ -1,7 +1,6 @@
-using Common.Data.Models;
 using Newtonsoft.Json;
 using RestSharp;
-using Daltetec.Common.Common.Utilities;
+using Encryptions = extractor.EncryptionUtilities;
 using Belrevel.Lobby.Helpers;
 using Belrevel.Lobby.Model;
 using System;
@@ -59,6 +58,14 @@ namespace Belrevel.Lobby.Core.Store
                 // Rethrowing this way resets the stack trace to this line.
                 throw ex;
             }
+        }
+
+        /// <summary>
+        /// The same games, as the GameListModel the JJ88 window reads.
+        /// </summary>
+        public GameListModel GetListOfGames(AccountModel account)
+        {
+            return new GameListModel { Game = GetListOfGames() };
         }
 
         public string GetGameSetting(string sessionOCode, string gameCode)

@@ -14,5 +14,7 @@ namespace Belrevel.Lobby.Core.Store
         /// </summary>
         void ChangeDisplayName(string ocode, DisplayNameRequest displayNameRequest, string signature);
         SavePasswordStatus SavePassword(string ocode, SavePasswordRequest passwordRequest, string signature);
+        long GetCurrentBalance(string sessionOCode);
+        decimal TranferCredit(string sessionOCode, MemberTransferRequest transferRequest, string signature);
     }
 }

@@ -8,6 +8,7 @@ namespace Belrevel.Lobby.Core.Store
         List<GameInfo> UpdateGameData();
         string GetGameSetting(string sessionOCode, string gameCode);
         List<GameInfo> GetListOfGames();
+        GameListModel GetListOfGames(AccountModel account);
 
         /// <summary>
         /// Point updates are keyed by username, not by a session ocode.

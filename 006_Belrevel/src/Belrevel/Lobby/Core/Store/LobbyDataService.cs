@@ -1,5 +1,5 @@
 using RestSharp;
-using Belrevel.Common.Utilities;
+using EncryptionUtilities = extractor.EncryptionUtilities;
 using Belrevel.Lobby.Helpers;
 using Belrevel.Lobby.Model;
 using System;

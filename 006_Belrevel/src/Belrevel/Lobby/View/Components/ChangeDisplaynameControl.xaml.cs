@@ -77,7 +77,7 @@ namespace Belrevel.Lobby.View.Components
                             this.tbChangeDisplayNameError.Text = string.Empty;
 
                             // Show messagebox
-                            LobbyMessageBox messageBox = new LobbyMessageBox(showCancelButton: false, content: "SUCCESSFULLY!");
+                            LobbyMessageBox messageBox = new LobbyMessageBox(isConfirm: false, message: "SUCCESSFULLY!");
                             var mainWindow = Window.GetWindow(this) as LobbyMainWindow;
                             messageBox.OKClick += (msg_o, msg_agrs) =>
                             {

@@ -1,5 +1,5 @@
 using GalaSoft.MvvmLight;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Daltetec.Contract.Models;
 using Belrevel.Lobby.ViewModel;
 using System;

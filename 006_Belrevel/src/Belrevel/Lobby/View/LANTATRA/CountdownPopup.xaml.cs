@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Threading;
 using Belrevel.Lobby.Model;
-using Belrevel.Core.Common;
 
 namespace Belrevel.Lobby.View.LANTATRA
 {

@@ -2,7 +2,6 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using Belrevel.Lobby.Utils;
 using Belrevel.Lobby.ViewModel;
 using Belrevel.Lobby.Core;
 

@@ -4,7 +4,7 @@ using System.Windows.Controls;
 using System.Windows.Media.Animation;
 using System.Runtime.InteropServices;
 using System.Windows.Interop;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Microsoft.Win32;
 using Belrevel.Lobby.Model;
 using Belrevel.Lobby.ViewModel;
@@ -67,10 +67,10 @@ namespace Belrevel.Lobby.View.LANTATRA
         private void SetUpScreen()
         {
             WinAPI.RECT screenSize = WinAPI.GetWindowClientArea();
-            ScrenMode scrMode = SessionData.ScreenMode;
+            ScreenMode scrMode = SessionData.ScreenMode;
             switch (scrMode)
             {
-                case ScrenMode.Maximize:
+                case ScreenMode.Maximize:
                     // Maximize mode fills the work area with a normal window instead of using the
                     // Maximized state.
                     this.WindowState = System.Windows.WindowState.Normal;
@@ -79,12 +79,12 @@ namespace Belrevel.Lobby.View.LANTATRA
                     Top = screenSize.Top;
                     Left = screenSize.Left;
                     break;
-                case ScrenMode.FullScreen:
+                case ScreenMode.FullScreen:
                     this.WindowState = System.Windows.WindowState.Maximized;
                     Top = 0;
                     Left = 0;
                     break;
-                case ScrenMode.Medium:
+                case ScreenMode.Medium:
                     int screenHeight = screenSize.Bottom - screenSize.Top;
                     int screenWidth = screenSize.Right - screenSize.Left;
                     // Both dimensions must exceed 1024x768, so an area of exactly 1024x768 gets
@@ -98,7 +98,7 @@ namespace Belrevel.Lobby.View.LANTATRA
                         this.ChangeSizeWindow(750, 550);
                     }
                     break;
-                case ScrenMode.Small:
+                case ScreenMode.Small:
                     this.ChangeSizeWindow(640, 480);
                     break;
             }

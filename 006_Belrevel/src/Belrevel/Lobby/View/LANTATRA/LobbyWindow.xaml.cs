@@ -18,8 +18,8 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Windows.Threading;
-using RestSharp.Extensions.MonoHttp;
-using Daltetec.Common.Common.Utilities;
+using System.Web;
+using Encryptions = extractor.EncryptionUtilities;
 using Daltetec.Contract.Models;
 using Belrevel.Common;
 using Belrevel.Common.Models;
@@ -31,7 +31,7 @@ using Belrevel.Lobby.Downloader;
 using Belrevel.Lobby.Manager;
 using Belrevel.Lobby.Model;
 using Belrevel.Lobby.ViewModel;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Microsoft.Win32;
 using Newtonsoft.Json;
 using System.Windows.Markup;
@@ -1112,25 +1112,25 @@ namespace Belrevel.Lobby.View.LANTATRA
 
         private void btnFullScreen_Click(object sender, RoutedEventArgs e)
         {
-            SessionData.ScreenMode = ScrenMode.FullScreen;
+            SessionData.ScreenMode = ScreenMode.FullScreen;
             SetUpScreen();
         }
 
         private void btnMaximine_Click(object sender, RoutedEventArgs e)
         {
-            SessionData.ScreenMode = ScrenMode.Maximize;
+            SessionData.ScreenMode = ScreenMode.Maximize;
             SetUpScreen();
         }
 
         private void btnMedium_Click(object sender, RoutedEventArgs e)
         {
-            SessionData.ScreenMode = ScrenMode.Medium;
+            SessionData.ScreenMode = ScreenMode.Medium;
             SetUpScreen();
         }
 
         private void btnSmall_Click(object sender, RoutedEventArgs e)
         {
-            SessionData.ScreenMode = ScrenMode.Small;
+            SessionData.ScreenMode = ScreenMode.Small;
             SetUpScreen();
         }
 
@@ -1544,7 +1544,7 @@ namespace Belrevel.Lobby.View.LANTATRA
             var rec = WinAPI.GetWindowClientArea();
             switch (SessionData.ScreenMode)
             {
-                case ScrenMode.Maximize:
+                case ScreenMode.Maximize:
                     this.btnMaximine.Visibility = System.Windows.Visibility.Collapsed;
                     btnMaximineRight.Visibility = System.Windows.Visibility.Collapsed;
                     lstButton.Where(d => d != btnMaximine && d != btnMaximineRight).ToList().ForEach(d => { d.Visibility = System.Windows.Visibility.Visible; });
@@ -1563,7 +1563,7 @@ namespace Belrevel.Lobby.View.LANTATRA
                     }
 
                     break;
-                case ScrenMode.FullScreen:
+                case ScreenMode.FullScreen:
                     this.btnFullScreen.Visibility = System.Windows.Visibility.Collapsed;
                     btnMaximineRight.Visibility = System.Windows.Visibility.Collapsed;
                     lstButton.Where(d => d != btnFullScreen && d != btnMaximineRight).ToList().ForEach(d => { d.Visibility = System.Windows.Visibility.Visible; });
@@ -1574,7 +1574,7 @@ namespace Belrevel.Lobby.View.LANTATRA
                     this.Top = 0;
                     this.Left = 0;
                     break;
-                case ScrenMode.Medium:
+                case ScreenMode.Medium:
                     this.btnMedium.Visibility = System.Windows.Visibility.Collapsed;
                     btnMaximineRight.Visibility = System.Windows.Visibility.Collapsed;
                     lstButton.Where(d => d != btnMedium && d != btnMaximineRight).ToList().ForEach(d => { d.Visibility = System.Windows.Visibility.Visible; });
@@ -1591,7 +1591,7 @@ namespace Belrevel.Lobby.View.LANTATRA
                         ChangeSizeWindow(750, 550);
                     }
                     break;
-                case ScrenMode.Small:
+                case ScreenMode.Small:
                     this.btnMaximine.Visibility = System.Windows.Visibility.Collapsed;
                     this.btnSmall.Visibility = System.Windows.Visibility.Collapsed;
                     lstButton.Where(d => d != btnSmall && d != btnMaximine).ToList().ForEach(d => { d.Visibility = System.Windows.Visibility.Visible; });

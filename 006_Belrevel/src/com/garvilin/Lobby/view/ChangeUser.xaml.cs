@@ -12,6 +12,7 @@ using com.garvilin.Common.UI;
 using com.garvilin.WeatherTyping.model;
 using com.garvilin.WeatherTyping.model.input;
 using com.garvilin.Lobby.game;
+using InputMethod = com.garvilin.WeatherTyping.model.input.InputMethod;
 
 
 namespace com.garvilin.Lobby.view

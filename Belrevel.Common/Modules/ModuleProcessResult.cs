@@ -1,0 +1,6 @@
+namespace Belrevel.Common.Modules {
+	public enum ModuleProcessResult {
+		NotProcessed,
+		Processed
+	}
+}
