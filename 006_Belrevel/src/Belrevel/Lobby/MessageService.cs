@@ -7,6 +7,7 @@ using Belrevel.Common.Modules;
 using Belrevel.Common.Networks;
 using Belrevel.LobbyService;
 using Belrevel.LobbyService.Controllers;
+using Belrevel.LobbyService.Models;
 using Belrevel.LobbyService.Modules;
 using System;
 using System.Linq;

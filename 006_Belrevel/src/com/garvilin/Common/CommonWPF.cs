@@ -1,5 +1,5 @@
-using System.Threading;
 using System.Windows;
+using System.Windows.Threading;
 using com.garvilin.Common.UI;
 
 namespace com.garvilin.Common
@@ -12,7 +12,7 @@ namespace com.garvilin.Common
 		/// </summary>
 		public static void Init()
 		{
-			UIDispatcher.Context = SynchronizationContext.Current;
+			UIDispatcher.Context = new DispatcherSynchronizationContext(Application.Current.Dispatcher);
 			Application.Current.Resources[new DataTemplateKey(typeof(MenuItemComboBox))] = new DataTemplate(typeof(MenuItemComboBox)) { VisualTree = new FrameworkElementFactory(typeof(MenuItemComboBoxUI)) };
 			Application.Current.Resources[new DataTemplateKey(typeof(MenuItemMultiEdit))] = new DataTemplate(typeof(MenuItemMultiEdit)) { VisualTree = new FrameworkElementFactory(typeof(MenuItemMultiEditUI)) };
 		}

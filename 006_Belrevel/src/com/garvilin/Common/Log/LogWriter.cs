@@ -46,7 +46,8 @@ namespace com.garvilin.Common.Log
 	}
 
 	/// <summary>
-	/// Appends each line to one UTF-8 file. A line that cannot be written is dropped.
+	/// Appends each line to one UTF-8 file, creating its folder. A line that cannot be written is
+	/// dropped.
 	/// </summary>
 	public class LogWriterFile : LogWriter
 	{
@@ -54,6 +55,11 @@ namespace com.garvilin.Common.Log
 		public LogWriterFile(string path)
 		{
 			_path = path;
+			try {
+				Directory.CreateDirectory(Path.GetDirectoryName(path));
+			} catch (IOException) {
+			} catch (UnauthorizedAccessException) {
+			}
 		}
 		protected override void Write(string line)
 		{

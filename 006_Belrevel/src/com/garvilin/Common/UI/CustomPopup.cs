@@ -15,7 +15,6 @@ namespace com.garvilin.Common.UI
 		public CustomPopup()
 		{
 			StaysOpen = false;
-			AllowsTransparency = true;
 		}
 
 		/// <summary>

@@ -418,6 +418,7 @@ namespace com.garvilin.Lobby.view
             LobbyConfig.Instance.LevelName = Level.Name;
             LobbyConfig.Instance.LevelAuthor = Level.Author;
             LobbyConfig.Instance.PlayerName = PlayerName;
+            Client.PlayerName = PlayerName;
             LobbyConfig.Instance.PlayerPassword = PlayerPassword;
             LobbyConfig.Instance.PlayerPasswordConfirm = PlayerPasswordConfirm;
             LobbyConfig.Instance.PlayerColor = PlayerColor;

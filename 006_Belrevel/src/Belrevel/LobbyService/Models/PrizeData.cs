@@ -1,0 +1,14 @@
+namespace Belrevel.LobbyService.Models {
+	using Belrevel.Common.Networks;
+	using Belrevel.Common.Networks.Serializers;
+
+	public class PrizeData : NetworkDataStruct {
+		public string Type;
+		public decimal Value;
+
+		protected override void Process(SerializerProcess process) {
+			process.Serialize(nameof(Type), ShortStringRange, ref Type);
+			process.Serialize(nameof(Value), ref Value);
+		}
+	}
+}

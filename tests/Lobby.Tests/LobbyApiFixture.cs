@@ -1,0 +1,88 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Reflection;
+using System.Reflection.Emit;
+using Belrevel.Lobby.Core.Store;
+using Belrevel.Lobby.Model;
+using CommonServiceLocator;
+using GalaSoft.MvvmLight.Ioc;
+
+namespace Lobby.Tests
+{
+    /// <summary>
+    /// Starts stubs/lobby-api on a free port and wires the lobby's services to it as
+    /// ViewModelLocator does. Under Mono, which has no WPF, the two WPF types that the lobby's
+    /// model classes name in their fields (Visibility, Storyboard) are supplied empty.
+    /// </summary>
+    public sealed class LobbyApiFixture : IDisposable
+    {
+        private readonly Process server;
+        public string BaseUrl { get; }
+
+        public LobbyApiFixture()
+        {
+            AppDomain.CurrentDomain.AssemblyResolve += ResolveWpf;
+            var home = Path.Combine(Path.GetTempPath(), "lobby-tests-" + Guid.NewGuid().ToString("N"));
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", home);
+            Environment.SetEnvironmentVariable("LOCALAPPDATA", home);
+
+            var dir = AppDomain.CurrentDomain.BaseDirectory;
+            while (!File.Exists(Path.Combine(dir, "stubs", "lobby-api", "lobby_api.py")))
+            {
+                dir = Path.GetDirectoryName(dir.TrimEnd(Path.DirectorySeparatorChar));
+            }
+            server = Process.Start(new ProcessStartInfo("python3", "\"" + Path.Combine(dir, "stubs", "lobby-api", "lobby_api.py") + "\" --port 0")
+            {
+                UseShellExecute = false,
+                RedirectStandardOutput = true
+            });
+            BaseUrl = "http://127.0.0.1:" + server.StandardOutput.ReadLine().Split(' ')[1] + "/";
+
+            ServiceLocator.SetLocatorProvider(() => SimpleIoc.Default);
+            SimpleIoc.Default.Reset();
+            SimpleIoc.Default.Register<ILobbyDataService>(() => new LobbyDataService(BaseUrl));
+        }
+
+        /// <summary>
+        /// Signs in as the lobby's view-model does and keeps the account in SessionData.
+        /// </summary>
+        public AccountModel SignIn(string user)
+        {
+            var account = new AuthenticationClient(BaseUrl).LobbySignIn(user, "secret", "Joker", "Flash");
+            var ocode = string.Format("{0}:{1}", account.Username.ToLower(), account.SessionOCode);
+            account.GameDataURL = System.Text.Encoding.UTF8.GetString(extractor.EncryptionUtilities.Decrypt(ocode, account.SessionHash, account.GameDataUrl));
+            account.GameDataURL += (account.GameDataURL.Contains("?") ? "&" : "?") + "sessionOCode=" + account.SessionOCode;
+            return SessionData.AccountModel = account;
+        }
+
+        private static Assembly ResolveWpf(object sender, ResolveEventArgs args)
+        {
+            var name = new AssemblyName(args.Name).Name;
+            if (name != "PresentationCore" && name != "PresentationFramework")
+            {
+                return null;
+            }
+            var assembly = AppDomain.CurrentDomain.DefineDynamicAssembly(new AssemblyName(name), AssemblyBuilderAccess.Run);
+            var module = assembly.DefineDynamicModule(name);
+            if (name == "PresentationCore")
+            {
+                var visibility = module.DefineEnum("System.Windows.Visibility", TypeAttributes.Public, typeof(int));
+                visibility.DefineLiteral("Visible", 0);
+                visibility.DefineLiteral("Hidden", 1);
+                visibility.DefineLiteral("Collapsed", 2);
+                visibility.CreateType();
+            }
+            else
+            {
+                module.DefineType("System.Windows.Media.Animation.Storyboard", TypeAttributes.Public).CreateType();
+            }
+            return assembly;
+        }
+
+        public void Dispose()
+        {
+            server.Kill();
+        }
+    }
+}
