@@ -1,4 +1,4 @@
-// Build bridge, not program code: placeholders for the members that core files (DownloadManager, ProcessManager) read from files still out of the build. Delete each one when its real file joins: App (App.xaml.cs, views issue), UpdateManager (UDP, networking issue), WindowStateManager (networking issue), LiveGameWindow (views issue).
+// Build bridge, not program code: placeholders for the members that core files (DownloadManager, ProcessManager) read from files still out of the build. Delete each one when its real file joins: App (App.xaml.cs, views issue), UpdateManager (UDP, networking issue), LiveGameWindow (views issue).
 using System;
 using System.Threading.Tasks;
 
@@ -31,13 +31,5 @@ namespace Belrevel.Lobby.Manager
         public void Dispose()
         {
         }
-    }
-
-    public static class WindowStateManager
-    {
-        public static void SetWindowBorderLess(IntPtr hwnd) { }
-        public static void SetWindowFullScreen(IntPtr hwnd) { }
-        public static void FocusWindow(IntPtr hwnd) { }
-        public static IntPtr GetCurrentActiveWindow() { return IntPtr.Zero; }
     }
 }

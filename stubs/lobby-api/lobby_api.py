@@ -112,7 +112,7 @@ def package(code, version):
 
 class Handler(BaseHTTPRequestHandler):
     def log_message(self, *args):
-        pass
+        open("/tmp/api.log","a").write(self.path+"\n")
 
     def reply(self, status, body=b"", ctype="application/json", headers=()):
         if not isinstance(body, bytes):

@@ -56,6 +56,8 @@ namespace Lobby.Tests
             return SessionData.AccountModel = account;
         }
 
+        private static readonly System.Collections.Generic.Dictionary<string, Assembly> wpf = new System.Collections.Generic.Dictionary<string, Assembly>();
+
         private static Assembly ResolveWpf(object sender, ResolveEventArgs args)
         {
             var name = new AssemblyName(args.Name).Name;
@@ -63,6 +65,15 @@ namespace Lobby.Tests
             {
                 return null;
             }
+            lock (wpf)
+            {
+                Assembly made;
+                return wpf.TryGetValue(name, out made) ? made : wpf[name] = MakeWpf(name);
+            }
+        }
+
+        private static Assembly MakeWpf(string name)
+        {
             var assembly = AppDomain.CurrentDomain.DefineDynamicAssembly(new AssemblyName(name), AssemblyBuilderAccess.Run);
             var module = assembly.DefineDynamicModule(name);
             if (name == "PresentationCore")

@@ -53,6 +53,7 @@ namespace com.garvilin.Lobby {
                 new ConnectMethod(){ Name="Lan", Label=ResourceManager.Instance.GetString("ConnectMethodLan")},
                 new ConnectMethod(){ Name="Lobby", Label=ResourceManager.Instance.GetString("ConnectMethodLobby")}
             };
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("ConnectMethods"));
             var ms = ConnectMethods.Where(x => {
                 return x.Name == LobbyConfig.Instance.ConnectMethod;
             });
