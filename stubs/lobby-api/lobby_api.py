@@ -112,7 +112,7 @@ def package(code, version):
 
 class Handler(BaseHTTPRequestHandler):
     def log_message(self, *args):
-        open("/tmp/api.log","a").write(self.path+"\n")
+        pass
 
     def reply(self, status, body=b"", ctype="application/json", headers=()):
         if not isinstance(body, bytes):
@@ -173,8 +173,7 @@ class Handler(BaseHTTPRequestHandler):
             return self.reply(200, {"Username": username, "SessionOCode": ocode, "SessionHash": hash_, "Point": user["Point"],
                                     "GameDataUrl": encrypt_b64(key, hash_, base + "/game-data/lobby"), "Currency": "USD",
                                     "MappingCurrency": "USD", "PointRate": 1, "CurrencyDenom": 1, "PointDenom": 1,
-                                    "VersionNumber": DATA_VERSION, "Announcements": announcements, "MessageURL": self.server.message_url,
-                                    "DataURL": base + "/game-data/lobby"})
+                                    "VersionNumber": DATA_VERSION, "Announcements": announcements, "MessageURL": self.server.message_url})
         s = self.session(parts[2] if parts[1] == "sign-out" else parts[1])
         if s is None:
             return

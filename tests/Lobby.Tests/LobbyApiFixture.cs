@@ -18,16 +18,17 @@ namespace Lobby.Tests
     public sealed class LobbyApiFixture : IDisposable
     {
         private readonly Process server;
+        private readonly string home;
         public string BaseUrl { get; }
 
         public LobbyApiFixture()
         {
             AppDomain.CurrentDomain.AssemblyResolve += ResolveWpf;
-            var home = Path.Combine(Path.GetTempPath(), "lobby-tests-" + Guid.NewGuid().ToString("N"));
-            Environment.SetEnvironmentVariable("XDG_DATA_HOME", home);
-            Environment.SetEnvironmentVariable("LOCALAPPDATA", home);
+            // The lobby's data folder (LocalApplicationData) goes to a folder removed afterwards.
+            home = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "lobby-tests-" + Guid.NewGuid().ToString("N"))).FullName;
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(home, "data"));
 
-            var dir = AppDomain.CurrentDomain.BaseDirectory;
+            var dir = Path.GetDirectoryName(typeof(LobbyApiFixture).Assembly.Location);
             while (!File.Exists(Path.Combine(dir, "stubs", "lobby-api", "lobby_api.py")))
             {
                 dir = Path.GetDirectoryName(dir.TrimEnd(Path.DirectorySeparatorChar));
@@ -94,6 +95,7 @@ namespace Lobby.Tests
         public void Dispose()
         {
             server.Kill();
+            Directory.Delete(home, true);
         }
     }
 }

@@ -87,6 +87,20 @@ namespace Lobby.Tests
         }
 
         [Fact]
+        public void PointsAreTransferredWithASignature()
+        {
+            var account = api.SignIn("alice");
+            var gameAccess = new GameAccessClient(api.BaseUrl);
+            var before = gameAccess.GetCurrentBalance(account.SessionOCode);
+
+            // Signed as TransferPoint signs it.
+            var signature = SignatureHelper.Sign(new Dictionary<string, string> { { "Username", "bob" }, { "Password", "secret" }, { "Value", 10m.ToString("0.00", System.Globalization.CultureInfo.InvariantCulture) } }, account.SessionHash);
+            var after = gameAccess.TranferCredit(account.SessionOCode, new MemberTransferRequest { Username = "bob", Password = "secret", Value = 10m }, signature);
+            Assert.Equal(before - 10, after);
+            Assert.Equal(after, gameAccess.GetCurrentBalance(account.SessionOCode));
+        }
+
+        [Fact]
         public void APrizeIsClaimedOnce()
         {
             var account = api.SignIn("alice");

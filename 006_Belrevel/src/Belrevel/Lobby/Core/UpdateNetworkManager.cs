@@ -40,7 +40,7 @@ namespace Belrevel.Lobby.Core
             }
         }
 
-        /// <summary>Datagram: "LOBBY|machine name|lobby version".</summary>
+        /// <summary>Datagram: "LOBBY|machine name".</summary>
         public void SendBroadcast()
         {
             var client = udpClient;
@@ -50,7 +50,7 @@ namespace Belrevel.Lobby.Core
             }
             try
             {
-                var data = Encoding.UTF8.GetBytes(string.Format("LOBBY|{0}|{1}", Environment.MachineName, Setting.Version));
+                var data = Encoding.UTF8.GetBytes("LOBBY|" + Environment.MachineName);
                 client.Send(data, data.Length, new IPEndPoint(IPAddress.Parse(BroadcastAddress), BroadcastPort));
             }
             catch (ObjectDisposedException)

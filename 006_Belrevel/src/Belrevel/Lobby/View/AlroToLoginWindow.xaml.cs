@@ -30,7 +30,6 @@ using System.Windows.Input;
 using System.Windows.Media.Animation;
 using System.Windows.Threading;
 using System.Windows.Media.Effects;
-using Belrevel.Common.Native.Windows.License;
 using System.CodeDom.Compiler;
 using Microsoft.Win32;
 

@@ -4,7 +4,6 @@ using Daltetec.Contract.Models;
 using Belrevel.Common.Native.Windows;
 using Belrevel.Lobby.Core.Store;
 using Belrevel.Lobby.Model;
-using Belrevel.Lobby.View.UserControls;
 using Belrevel.Lobby.ViewModel;
 using System;
 using System.Collections.Generic;

@@ -17,10 +17,10 @@ namespace Belrevel.Lobby.Core.Store
         /// </summary>
         public bool NeedToUpdate(string app, string version)
         {
-            var restRequest = new RestRequest("app-version/{app}?version={version}", Method.GET);
+            var restRequest = new RestRequest("app-version/{app}", Method.GET);
             restRequest.RegisterHeader();
             restRequest.AddUrlSegment("app", app);
-            restRequest.AddUrlSegment("version", version);
+            restRequest.AddParameter("version", version, ParameterType.QueryString);
             var response = this.RestClient.Execute(restRequest);
             response.ThrowOnError();
             var appDetail = JsonConvert.DeserializeObject<Dictionary<string, string>>(response.Content);

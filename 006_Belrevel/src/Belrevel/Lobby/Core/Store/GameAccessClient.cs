@@ -33,11 +33,11 @@ namespace Belrevel.Lobby.Core.Store
 
         public void ChangeDisplayName(string ocode, DisplayNameRequest displayNameRequest, string signature)
         {
-            // The signature is filled as a URL segment inside the query part of the template.
-            var restRequest = new RestRequest("game-access/{ocode}/display-name?signature={signature}", Method.POST);
+            // The signature is a query value: RestSharp 106 fills URL segments in the path only.
+            var restRequest = new RestRequest("game-access/{ocode}/display-name", Method.POST);
             restRequest.RegisterHeader();
             restRequest.AddUrlSegment("ocode", ocode);
-            restRequest.AddUrlSegment("signature", signature);
+            restRequest.AddParameter("signature", signature, ParameterType.QueryString);
             var request = JsonConvert.SerializeObject(displayNameRequest);
             // The request body is the serialized DTO sent as raw JSON, not form fields.
             restRequest.AddParameter("application/json", request, ParameterType.RequestBody);

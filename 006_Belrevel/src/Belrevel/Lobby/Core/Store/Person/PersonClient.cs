@@ -13,11 +13,11 @@ namespace Belrevel.Lobby.Core.Store.Person
 
         public SavePasswordStatus SavePassword(string ocode, string token, SavePasswordRequest passwordRequest)
         {
-            var restRequest = new RestRequest("person/{ocode}/change-password?t={token}"
+            var restRequest = new RestRequest("person/{ocode}/change-password"
                                                  , Method.POST);
             restRequest.RegisterHeader();
             restRequest.AddUrlSegment("ocode", ocode);
-            restRequest.AddUrlSegment("token", token);
+            restRequest.AddParameter("t", token, ParameterType.QueryString);
             var request = JsonConvert.SerializeObject(passwordRequest);
             restRequest.AddParameter("application/json", request, ParameterType.RequestBody);
             var response = this.RestClient.Execute(restRequest);
