@@ -60,6 +60,7 @@ namespace LobbyNet.Tests
 
         static MessageService Start(LobbyServer server)
         {
+            WpfStandIn.Install();
             MessageService.IsConnected = false;
             MessageService.RetryCounter = 0;
             SessionData.AccountModel = new AccountModel { SessionOCode = "token-1", SessionHash = "hash" };
