@@ -121,7 +121,7 @@ namespace extractor
                 if (delta > 0)
                 {
                     var adjust = chunkSize - blockPosition;
-                    if (adjust == 0) adjust = chunkSize;
+                    if (adjust == 0) { adjust = chunkSize; blockPosition = 0; blockIndex++; }
                     int forward = (int)Math.Min(remaining, adjust);
                     blockPosition += forward;
                     remaining -= forward;

@@ -10,6 +10,11 @@ namespace LobbyNet.Tests
     /// <summary>UpdateNetworkManager on loopback only.</summary>
     public class UpdateNetworkTests
     {
+        public UpdateNetworkTests()
+        {
+            WpfStandIn.Install();
+        }
+
         [Fact]
         public void ABroadcastIsSentAndReceivedOnLoopback()
         {

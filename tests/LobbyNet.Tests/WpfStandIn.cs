@@ -13,10 +13,14 @@ namespace LobbyNet.Tests
     {
         static readonly Dictionary<string, Assembly> made = new Dictionary<string, Assembly>();
 
+        static WpfStandIn()
+        {
+            AppDomain.CurrentDomain.AssemblyResolve += Resolve;
+        }
+
+        /// <summary>Before the first use of a lobby type; the handler is added once.</summary>
         public static void Install()
         {
-            AppDomain.CurrentDomain.AssemblyResolve -= Resolve;
-            AppDomain.CurrentDomain.AssemblyResolve += Resolve;
         }
 
         static Assembly Resolve(object sender, ResolveEventArgs args)

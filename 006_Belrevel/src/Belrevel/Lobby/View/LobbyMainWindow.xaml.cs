@@ -435,11 +435,12 @@ namespace Belrevel.Lobby.View
             {
                 if (messageBoxTrack != null)
                 {
-                    messageBoxTrack.Close();
+                    // Cleared first, so closing the box does not acknowledge it a second time.
+                    var messageBox = messageBoxTrack;
                     messageBoxTrack = null;
+                    messageBox.Close();
                     pipeServer?.SendCreditAckMessage(id);
                 }
-                IsHitTestVisible = true;
             });
         }
 

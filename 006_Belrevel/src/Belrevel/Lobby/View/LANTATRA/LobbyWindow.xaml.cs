@@ -1297,6 +1297,8 @@ namespace Belrevel.Lobby.View.LANTATRA
 
         public void ChangeBackgroundVolume(bool isBackground, double value)
         {
+            // The sliders run 0–10; a MediaElement's volume runs 0–1.
+            value /= 10;
             if (isBackground)
             {
                 meBackgroundMusic.Volume = value;
