@@ -14,6 +14,12 @@ namespace LobbyNet.Tests
     {
         const int Timeout = 10000;
 
+        /// <summary>Before any method that names a lobby type is compiled.</summary>
+        public MessageServiceTests()
+        {
+            WpfStandIn.Install();
+        }
+
         [Fact]
         public void RegistersAndAPointPushReachesItsEvent()
         {
@@ -60,7 +66,6 @@ namespace LobbyNet.Tests
 
         static MessageService Start(LobbyServer server)
         {
-            WpfStandIn.Install();
             MessageService.IsConnected = false;
             MessageService.RetryCounter = 0;
             SessionData.AccountModel = new AccountModel { SessionOCode = "token-1", SessionHash = "hash" };
