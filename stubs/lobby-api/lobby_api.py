@@ -4,66 +4,14 @@
 Prints "port PORT" once it listens (PORT 0 picks a free one). Users: alice/secret, bob/secret.
 --write-settings writes the lobby's settings.dll (this server's URL, encrypted) to PATH, then serves.
 """
-import argparse, base64, hashlib, hmac, io, json, os, sys, threading, uuid, zipfile
+import argparse, base64, hashlib, hmac, io, json, os, subprocess, sys, threading, uuid, zipfile
 from http.server import BaseHTTPRequestHandler, ThreadingHTTPServer
 from urllib.parse import parse_qs, unquote, urlsplit
 
-# --- AES-256-CBC with PKCS7 padding (encryption only), as the lobby decrypts with RijndaelManaged.
-def _xt(a):
-    return ((a << 1) ^ 0x1B) & 0xFF if a & 0x80 else a << 1
-
-def _make_sbox():
-    box, p, q = [0] * 256, 1, 1
-    while True:
-        p = p ^ ((p << 1) & 0xFF) ^ (0x1B if p & 0x80 else 0)
-        for s in (1, 2, 4):
-            q ^= (q << s) & 0xFF
-        if q & 0x80:
-            q ^= 0x09
-        r = lambda x, n: ((x << n) | (x >> (8 - n))) & 0xFF
-        box[p] = q ^ r(q, 1) ^ r(q, 2) ^ r(q, 3) ^ r(q, 4) ^ 0x63
-        if p == 1:
-            break
-    box[0] = 0x63
-    return box
-
-SBOX = _make_sbox()
-
-def _round_keys(key):
-    w, rcon = [list(key[i:i + 4]) for i in range(0, 32, 4)], 1
-    for i in range(8, 60):
-        t = list(w[i - 1])
-        if i % 8 == 0:
-            t = [SBOX[b] for b in t[1:] + t[:1]]
-            t[0] ^= rcon
-            rcon = _xt(rcon)
-        elif i % 8 == 4:
-            t = [SBOX[b] for b in t]
-        w.append([a ^ b for a, b in zip(w[i - 8], t)])
-    return [sum(w[r * 4:r * 4 + 4], []) for r in range(15)]
-
-def _encrypt_block(rk, block):
-    s = [b ^ k for b, k in zip(block, rk[0])]
-    for r in range(1, 15):
-        s = [SBOX[b] for b in s]
-        s = [s[(i + 4 * (i % 4)) % 16] for i in range(16)]
-        if r < 14:
-            t = []
-            for c in range(0, 16, 4):
-                a = s[c:c + 4]
-                x = a[0] ^ a[1] ^ a[2] ^ a[3]
-                t += [a[i] ^ x ^ _xt(a[i] ^ a[(i + 1) % 4]) for i in range(4)]
-            s = t
-        s = [b ^ k for b, k in zip(s, rk[r])]
-    return s
-
+# --- AES-256-CBC with PKCS7 padding, as the lobby decrypts with RijndaelManaged (openssl does it).
 def aes_cbc(key, iv, data):
-    rk, pad = _round_keys(key), 16 - len(data) % 16
-    data, prev, out = data + bytes([pad]) * pad, list(iv), bytearray()
-    for i in range(0, len(data), 16):
-        prev = _encrypt_block(rk, [a ^ b for a, b in zip(data[i:i + 16], prev)])
-        out += bytes(prev)
-    return bytes(out)
+    return subprocess.run(["openssl", "enc", "-aes-256-cbc", "-K", key.hex(), "-iv", iv.hex()],
+                          input=data, capture_output=True, check=True).stdout
 
 def key_bytes(key):
     """The lobby's key: UTF-8 of the text over the bytes 1..32."""
@@ -93,7 +41,7 @@ lock, sessions, claimed, balances = threading.Lock(), {}, set(), {}
 def lobby_data(base):
     games = [{"GameOCode": o, "Code": c, "Name": n, "ImageKeyName": c, "DesktopSdUrl": base + "/packages", "GameHeader": c,
               "DesktopGroup": g, "Version": v, "GameKey": k, "MutexName": c, "Technology": "unity", "Order": i,
-              "Enable": True} for i, (o, c, n, g, v, k) in enumerate(GAMES)]
+              "Enable": True, "GameDomain": "127.0.0.1", "GamePort": "9933"} for i, (o, c, n, g, v, k) in enumerate(GAMES)]
     setting = {"CurrencyData": [{"Currency": "USD", "EnableCurency": True, "BalanceFormat": "#,##0.00", "PointFormat": "0",
                                  "BetLimits": {"dragon": [1, 100]}}],
                "EnableCompetitionCategory": [0, 1, 2], "CompetitionConfig": {"Headers": {}, "PageSize": 10},

@@ -11,7 +11,7 @@ namespace Belrevel.Lobby
     {
         const string PIPE_SERVER_NAME = "Downloader";
 
-        PipeServer pipeServer;
+        public PipeServer pipeServer;
 
 
         public event Action<PipeClient, long> OnReceivedClientPoint;

@@ -4,7 +4,6 @@ using System.Diagnostics;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
@@ -24,7 +23,6 @@ using Belrevel.Lobby.Helpers;
 using Belrevel.Lobby.Manager;
 using Belrevel.Lobby.Model;
 using Belrevel.Lobby.ViewModel;
-using Encryptions = extractor.EncryptionUtilities;
 
 namespace Belrevel.Lobby.View
 {
@@ -35,7 +33,6 @@ namespace Belrevel.Lobby.View
     /// </summary>
     public partial class LobbyMainWindow : Window, IMainView
     {
-        private const string PipeServerName = "Downloader";
         private const int TimerStep = 50; // ms
         private const int BudgetUpdateThreshold = 500; // 0.5 second
         private const int CheckingBalanceThreshold = 600000; // 10 minutes
@@ -72,11 +69,12 @@ namespace Belrevel.Lobby.View
             btnCompetition.Visibility = ViewModel.ShowCompetition ? Visibility.Visible : Visibility.Collapsed;
             SetBalance(SessionData.AccountModel.Point);
 
-            pipeServer = new PipeServer(PipeServerName);
-            pipeServer.OnClientRequestSessionInfoReceived += HandleClientRequestSessionInfoReceived;
-            pipeServer.OnClientPointsReceived += HandleClientPointsReceived;
+            // NetworkManager answers the games' session requests on the pipe.
+            var networkManager = new NetworkManager();
+            networkManager.OnReceivedClientPoint += HandleClientPointsReceived;
+            networkManager.Setup();
+            pipeServer = networkManager.pipeServer;
             pipeServer.OnCreditAckReceive += HandleOnCreditAckReceive;
-            pipeServer.Start();
 
             // A custom domain and port from the command line replace the account's message address.
             messageService = new MessageService();
@@ -356,74 +354,8 @@ namespace Belrevel.Lobby.View
 
         #region Game pipe
 
-        private void HandleClientRequestSessionInfoReceived(PipeClient client, string gameCode)
-        {
-            Task.Factory.StartNew(() =>
-            {
-                if (string.IsNullOrEmpty(SessionData.AccountModel.SessionOCode))
-                {
-                    client.SendQuit();
-                    return;
-                }
-                // Games name themselves by mutex name.
-                var gameInfo = SessionData.ListGames.FirstOrDefault(x => x.MutexName.Equals(gameCode, StringComparison.InvariantCultureIgnoreCase));
-                if (gameInfo == null)
-                {
-                    Logger.Error(string.Format("{0} does not have gameInfo", gameCode));
-                    ShowGameMessage("Error has occurred. Game can not be started!");
-                    return;
-                }
-                try
-                {
-                    var sessionInfo = new SessionInfo
-                    {
-                        SessionHash = SessionData.AccountModel.SessionHash,
-                        Token = SessionData.AccountModel.SessionOCode,
-                        Domain = gameInfo.IsSmartFox || string.IsNullOrEmpty(Setting.CustomDomain) ? gameInfo.GameDomain : Setting.CustomDomain,
-                        GameAssetKey = gameInfo.GameAssetKey,
-                        Port = int.Parse(gameInfo.IsSmartFox || string.IsNullOrEmpty(Setting.CustomPort) ? gameInfo.GamePort : Setting.CustomPort),
-                        Currency = SessionData.AccountModel.Currency,
-                        PointRate = SessionData.AccountModel.PointRate,
-                        RollbarGameToken = SessionData.AccountModel.RollbarGameToken,
-                        RollbarGameEnvironment = SessionData.AccountModel.RollbarEnvironment,
-                        IsNew = SessionData.AccountModel.IsNew,
-                        IsShowCurrencyByDefault = SessionData.AccountModel.IsShowCurrencyByDefault,
-                        Version = gameInfo.BundleVersion
-                    };
-                    // Session info, sync time, then the decrypted game setting, in this order.
-                    pipeServer.SendSessionInfo(client, sessionInfo, gameInfo.GameHash);
-                    pipeServer.SendSyncTime(client, SessionData.SyncTime);
-                    var strSetting = gameDataService.GetGameSetting(SessionData.AccountModel.SessionOCode, gameInfo.Code.ToLower());
-                    if (!string.IsNullOrEmpty(strSetting))
-                    {
-                        var hash = string.Format("{0}:{1}", SessionData.AccountModel.Username.ToLower(), SessionData.AccountModel.SessionOCode);
-                        pipeServer.SendGameSetting(client, Encoding.UTF8.GetString(Encryptions.Decrypt(hash, SessionData.AccountModel.SessionHash, strSetting)));
-                    }
-                    var trackClient = new ClientTracking(client, gameInfo);
-                    trackClient.OnCLientInitFailure += gi =>
-                    {
-                        cancelTokenSources.Remove(trackClient.CancelTokenSource);
-                        ProcessManager.TrackingClient.Remove(gi);
-                    };
-                    ProcessManager.TrackingClient[gameInfo] = trackClient;
-                    cancelTokenSources.Add(trackClient.CancelTokenSource);
-                }
-                catch (Exception ex)
-                {
-                    Logger.Error(ex);
-                }
-            });
-        }
-
         private void HandleClientPointsReceived(PipeClient client, long point)
         {
-            // The first points report of a game counts as a successful start.
-            foreach (var gameInfo in ProcessManager.TrackingClient.Where(kvp => kvp.Value.client == client).Select(kvp => kvp.Key).ToList())
-            {
-                gameInfo.RestartCounter = 0;
-                ProcessManager.TrackingClient[gameInfo].Dispose();
-                ProcessManager.TrackingClient.Remove(gameInfo);
-            }
             UpdateBalance(point);
             SessionData.BalanceModify = true;
         }
@@ -775,11 +707,6 @@ namespace Belrevel.Lobby.View
             {
                 mainTimer.Stop();
                 inGameJackpotManager.StopAll();
-                foreach (var kvp in ProcessManager.TrackingClient)
-                {
-                    kvp.Value.Dispose();
-                }
-                ProcessManager.TrackingClient.Clear();
                 pipeServer.SendQuit();
                 pipeServer.Dispose();
                 pipeServer = null;
