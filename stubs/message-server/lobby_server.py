@@ -12,48 +12,24 @@ Pushes are typed on stdin, one per line, and go to every registered connection:
   | winner PRIZENAME | drop (closes all connections)
 Usage: python3 lobby_server.py [--port N]   (0 or none: a free port; prints "listening HOST PORT")
 """
-import io
 import secrets
 import socket
 import struct
-import sys
-import threading
 import time
 
-from message_server import frame, get_string, payload, read_exactly
+from message_server import Connection, connections, connections_lock, frame, get_string, main, payload, read_exactly
 
 MODULE = 2
 REGISTER, SEND_ACK, REFRESH = 1, 2, 3
 PUSHES = {'announce': 1, 'message': 2, 'command': 3, 'jackpot': 4, 'luckydraw': 5, 'gamejackpot': 6,
           'point': 7, 'quit': 8, 'refresh': 9, 'session': 10, 'prize': 11, 'competition': 12, 'winner': 13}
 OK, FAILED, UNKNOWN = 0, 1, 2
-connections, connections_lock = set(), threading.Lock()
 
 
-class Connection:
+class LobbyConnection(Connection):
     def __init__(self, sock):
-        self.sock, self.token, self.points, self.lock = sock, None, 0, threading.Lock()
-
-    def send(self, data):
-        with self.lock:
-            self.sock.sendall(data)
-
-    def serve(self):
-        inp = self.sock.makefile('rb')
-        try:
-            while True:
-                (length,) = struct.unpack('<i', read_exactly(inp, 4))
-                body = io.BytesIO(read_exactly(inp, length))
-                msg_id, module, action, version, _ = struct.unpack('<qBBBB', body.read(12))
-                game_code = get_string(body)
-                status, answer = self.handle(module, action, body)
-                self.send(frame(msg_id, action, answer, status, version, game_code, module))
-        except (EOFError, OSError):
-            pass
-        finally:
-            with connections_lock:
-                connections.discard(self)
-            self.sock.close()
+        super().__init__(sock)
+        self.points = 0
 
     def handle(self, module, action, body):
         if module != MODULE:
@@ -122,26 +98,5 @@ def push(command):
     print('pushed', words[0], 'to', len(targets), flush=True)
 
 
-def main():
-    port = int(sys.argv[sys.argv.index('--port') + 1]) if '--port' in sys.argv else 0
-    server = socket.socket(socket.AF_INET, socket.SOCK_STREAM)
-    server.setsockopt(socket.SOL_SOCKET, socket.SO_REUSEADDR, 1)
-    server.bind(('127.0.0.1', port))
-    server.listen()
-    print('listening', *server.getsockname(), flush=True)
-
-    def accept():
-        while True:
-            sock, _ = server.accept()
-            conn = Connection(sock)
-            with connections_lock:
-                connections.add(conn)
-            threading.Thread(target=conn.serve, daemon=True).start()
-
-    threading.Thread(target=accept, daemon=True).start()
-    for line in sys.stdin:
-        push(line.strip())
-
-
 if __name__ == '__main__':
-    main()
+    main(LobbyConnection, push)

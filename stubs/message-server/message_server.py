@@ -85,8 +85,8 @@ class Connection:
                 body = io.BytesIO(read_exactly(inp, length))
                 msg_id, module, action, version, _ = struct.unpack('<qBBBB', body.read(12))
                 game_code = get_string(body)
-                status = self.handle(module, action, body)
-                self.send(frame(msg_id, action, status=status, version=version, game_code=game_code, module=module))
+                status, answer = self.handle(module, action, body)
+                self.send(frame(msg_id, action, answer, status, version, game_code, module))
         except (EOFError, OSError):
             pass
         finally:
@@ -95,24 +95,25 @@ class Connection:
             self.sock.close()
 
     def handle(self, module, action, body):
+        """The status and the answer's payload for one request."""
         if module != MODULE:
-            return UNKNOWN
+            return UNKNOWN, b''
         if action == REGISTER:
             try:
                 token, platform = get_string(body), get_string(body)
             except (EOFError, UnicodeDecodeError):
-                return FAILED
+                return FAILED, b''
             if not token:
-                return FAILED
+                return FAILED, b''
             self.token = token
             print('registered', token, platform or '-', flush=True)
-            return OK
+            return OK, b''
         if action == REMOVE_TOKEN:
             self.token = None
-            return OK
+            return OK, b''
         if action == SEND_ACK:
-            return OK
-        return UNKNOWN
+            return OK, b''
+        return UNKNOWN, b''
 
 
 def push(command):
@@ -149,7 +150,8 @@ def push(command):
 connections, connections_lock = set(), threading.Lock()
 
 
-def main():
+def main(connection=Connection, push=push):
+    """Serves connections of the given class and hands each line of stdin to push."""
     port = int(sys.argv[sys.argv.index('--port') + 1]) if '--port' in sys.argv else 0
     server = socket.socket(socket.AF_INET, socket.SOCK_STREAM)
     server.setsockopt(socket.SOL_SOCKET, socket.SO_REUSEADDR, 1)
@@ -160,7 +162,7 @@ def main():
     def accept():
         while True:
             sock, _ = server.accept()
-            conn = Connection(sock)
+            conn = connection(sock)
             with connections_lock:
                 connections.add(conn)
             threading.Thread(target=conn.serve, daemon=True).start()
