@@ -10,6 +10,7 @@ using Xunit;
 namespace LobbyNet.Tests
 {
     /// <summary>The lobby's MessageService against stubs/message-server/lobby_server.py.</summary>
+    [Collection("SessionData")]
     public class MessageServiceTests
     {
         const int Timeout = 10000;

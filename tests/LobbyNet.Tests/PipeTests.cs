@@ -2,61 +2,70 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Threading;
-using Belrevel.Common;
-using Belrevel.Common.Models;
+using Belrevel.Lobby;
+using Belrevel.Lobby.Core.Store;
+using Belrevel.Lobby.Model;
+using GalaSoft.MvvmLight.Ioc;
+using Lobby.Tests;
 using Xunit;
 
 namespace LobbyNet.Tests
 {
-    /// <summary>The lobby's pipe server with stubs/game-client as the game.</summary>
+    /// <summary>
+    /// The lobby's NetworkManager on the pipe "Downloader", as LobbyMainWindow starts it, with
+    /// stubs/game-client as the game and stubs/lobby-api serving the game setting.
+    /// </summary>
+    [Collection("SessionData")]
     public class PipeTests
     {
         const int Timeout = 10000;
 
-        [Fact]
-        public void AGameReceivesSessionInfoSyncTimeAndGameSettingInOrderAndReportsPoints()
+        public PipeTests()
         {
-            var pipeName = "LobbyNetTests" + Guid.NewGuid().ToString("N");
-            using (var pipeServer = new PipeServer(pipeName))
+            WpfStandIn.Install();
+        }
+
+        [Fact]
+        public void AGameReceivesItsGameSettingThenSessionInfoAndReportsPoints()
+        {
+            using (var api = new LobbyApiFixture())
             {
-                string requested = null;
+                var account = api.SignIn("alice");
+                SimpleIoc.Default.Register<IGameDataService>(() => new GameDataClient(api.BaseUrl));
+                SessionData.ListGames = new GameDataClient(api.BaseUrl).GetListOfGames();
+                var network = new NetworkManager();
                 long points = 0;
                 var pointsReceived = new ManualResetEventSlim();
-                // As the lobby window answers a game's session request.
-                pipeServer.OnClientRequestSessionInfoReceived += (client, mutexName) =>
+                network.OnReceivedClientPoint += (client, value) => { points = value; pointsReceived.Set(); };
+                network.Setup();
+                try
                 {
-                    requested = mutexName;
-                    pipeServer.SendSessionInfo(client, new SessionInfo { Token = "token-1", Domain = "127.0.0.1", Port = 7000 }, "game-hash");
-                    pipeServer.SendSyncTime(client, new SyncTimeMessage { SeverTime = 20, MarkedTime = 10 });
-                    pipeServer.SendGameSetting(client, "{\"sound\":1}");
-                };
-                pipeServer.OnClientPointsReceived += (client, value) => { points = value; pointsReceived.Set(); };
-                pipeServer.Start();
+                    using (var game = StartGame("dragon"))
+                    {
+                        Assert.Equal("GameSetting {\"GameCode\": \"dragon\", \"Sound\": true}", ReadLine(game));
+                        Assert.Equal("SessionInfo  " + account.SessionOCode + " 127.0.0.1:9933", ReadLine(game));
 
-                using (var game = StartGame("Slot1", pipeName))
+                        game.StandardInput.WriteLine("points 1234");
+                        Assert.True(pointsReceived.Wait(Timeout));
+                        Assert.Equal(1234, points);
+
+                        network.pipeServer.SendQuit();
+                        Assert.Equal("Quit", ReadLine(game));
+                        Assert.True(game.WaitForExit(Timeout));
+                    }
+                }
+                finally
                 {
-                    Assert.Equal("SessionInfo game-hash token-1 127.0.0.1:7000", ReadLine(game));
-                    Assert.Equal("SyncTime 20 10", ReadLine(game));
-                    Assert.Equal("GameSetting {\"sound\":1}", ReadLine(game));
-                    Assert.Equal("Slot1", requested);
-
-                    game.StandardInput.WriteLine("points 1234");
-                    Assert.True(pointsReceived.Wait(Timeout));
-                    Assert.Equal(1234, points);
-
-                    pipeServer.SendQuit();
-                    Assert.Equal("Quit", ReadLine(game));
-                    Assert.True(game.WaitForExit(Timeout));
+                    network.pipeServer.Dispose();
                 }
             }
         }
 
-        static Process StartGame(string mutexName, string pipeName)
+        static Process StartGame(string mutexName)
         {
             var exe = Path.Combine(Path.GetDirectoryName(typeof(PipeTests).Assembly.Location), "game-client.exe");
             var mono = Type.GetType("Mono.Runtime") != null;
-            var args = string.Format("{0} {1}", mutexName, pipeName);
-            return Process.Start(new ProcessStartInfo(mono ? "mono" : exe, mono ? "\"" + exe + "\" " + args : args)
+            return Process.Start(new ProcessStartInfo(mono ? "mono" : exe, mono ? "\"" + exe + "\" " + mutexName : mutexName)
             {
                 UseShellExecute = false,
                 RedirectStandardInput = true,

@@ -1,25 +1,8 @@
 namespace Belrevel.LobbyService.Models {
-	using Belrevel.Common.Networks;
-	using Belrevel.Common.Networks.Serializers;
-
 	/// <summary>
-	/// A lucky draw won in the session; the lobby hands it to the lucky-draw game.
+	/// A lucky draw won in the session, pushed by the message server; the same fields as the
+	/// LuckyDrawInfo the lobby hands to the lucky-draw game.
 	/// </summary>
-	public class LuckyDrawData : NetworkDataStruct {
-		public string OCode;
-		public string SessionOCode;
-		public string PostLink;
-		public string Display;
-		public string ImageLink;
-		public decimal Value;
-
-		protected override void Process(SerializerProcess process) {
-			process.Serialize(nameof(OCode), ShortStringRange, ref OCode);
-			process.Serialize(nameof(SessionOCode), ShortStringRange, ref SessionOCode);
-			process.Serialize(nameof(PostLink), AnyStringRange, ref PostLink);
-			process.Serialize(nameof(Display), AnyStringRange, ref Display);
-			process.Serialize(nameof(ImageLink), AnyStringRange, ref ImageLink);
-			process.Serialize(nameof(Value), ref Value);
-		}
+	public class LuckyDrawData : Belrevel.Common.Models.LuckyDrawInfo {
 	}
 }
