@@ -12,20 +12,17 @@ namespace Belrevel.Common.Modules {
 		readonly NetworkSession session;
 		readonly NetworkRequest request;
 
-		ModuleProcessContext(NetworkModule module, object handle, byte action, NetworkSession session, NetworkRequest request) {
-			Module = module;
+		ModuleProcessContext(object handle, byte action, NetworkSession session, NetworkRequest request) {
 			this.handle = handle;
 			this.action = action;
 			this.session = session;
 			this.request = request;
 		}
 
-		public NetworkModule Module { get; }
-
 		public ModuleProcessResult Result { get; private set; } = ModuleProcessResult.NotProcessed;
 
 		public static ModuleProcessContext Create(NetworkModule module, object handle, byte action, NetworkSession session, NetworkRequest request) {
-			return new ModuleProcessContext(module, handle, action, session, request);
+			return new ModuleProcessContext(handle, action, session, request);
 		}
 
 		/// <summary>For an action without payload.</summary>

@@ -8,12 +8,9 @@ namespace Belrevel.Common.Modules {
 	public abstract class NetworkModule {
 		protected NetworkModule(byte module, ServiceRegister serviceRegister) {
 			Module = module;
-			ServiceRegister = serviceRegister;
 		}
 
 		public byte Module { get; }
-
-		protected ServiceRegister ServiceRegister { get; }
 
 		internal ModuleProcessResult Process(object handle, byte action, NetworkSession session, NetworkRequest networkRequest) {
 			return ProcessCore(handle, action, session, networkRequest).Result;

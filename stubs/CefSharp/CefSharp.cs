@@ -58,7 +58,6 @@ namespace CefSharp
 
     public class FrameLoadStartEventArgs : EventArgs
     {
-        public FrameLoadStartEventArgs(string url, TransitionType transitionType) { Url = url; TransitionType = transitionType; }
         public string Url { get; }
         public TransitionType TransitionType { get; }
     }
@@ -67,7 +66,6 @@ namespace CefSharp
 
     public class ConsoleMessageEventArgs : EventArgs
     {
-        public ConsoleMessageEventArgs(string message) { Message = message; }
         public string Message { get; }
     }
 }

@@ -14,7 +14,6 @@ namespace UnityEngine
 
     public class Object
     {
-        public string name;
         // Every live component of every game object, in creation order.
         public static T FindFirstObjectByType<T>() where T : Object
         {
@@ -30,7 +29,7 @@ namespace UnityEngine
     {
         internal static readonly List<GameObject> all = new List<GameObject>();
         internal readonly List<Component> components = new List<Component>();
-        public GameObject(string name) { this.name = name; all.Add(this); }
+        public GameObject(string name) { all.Add(this); }
 
         // Like the engine's deserializer, fills the event fields the inspector would have created.
         public T AddComponent<T>() where T : Component, new()
@@ -83,7 +82,7 @@ namespace UnityEngine
         public static T Load<T>(string path) where T : Object
         {
             string file = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Resources", path + ".uxml");
-            return File.Exists(file) ? new VisualTreeAsset(File.ReadAllText(file)) { name = path } as T : null;
+            return File.Exists(file) ? new VisualTreeAsset(File.ReadAllText(file)) as T : null;
         }
     }
 }

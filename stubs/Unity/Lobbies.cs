@@ -11,16 +11,14 @@ namespace Unity.Services.Lobbies.Models
     public class DataObject
     {
         public enum VisibilityOptions { Public, Member, Private }
-        public DataObject(VisibilityOptions visibility, string value = null) { Visibility = visibility; Value = value; }
-        public VisibilityOptions Visibility { get; }
+        public DataObject(VisibilityOptions visibility, string value = null) { Value = value; }
         public string Value { get; }
     }
 
     public class PlayerDataObject
     {
         public enum VisibilityOptions { Public, Member, Private }
-        public PlayerDataObject(VisibilityOptions visibility, string value = null) { Visibility = visibility; Value = value; }
-        public VisibilityOptions Visibility { get; }
+        public PlayerDataObject(VisibilityOptions visibility, string value = null) { Value = value; }
         public string Value { get; }
     }
 

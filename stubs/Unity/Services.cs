@@ -76,12 +76,11 @@ namespace Unity.Netcode
     {
         public static NetworkManager Singleton { get; private set; }
         public bool IsServer { get; private set; }
-        public bool IsClient { get; private set; }
         public NetworkSceneManager SceneManager { get; } = new NetworkSceneManager();
 
         private void Awake() { Singleton = this; }
-        public bool StartHost() { IsServer = IsClient = true; return true; }
-        public bool StartClient() { IsClient = true; return true; }
-        public void Shutdown() { IsServer = IsClient = false; }
+        public bool StartHost() { IsServer = true; return true; }
+        public bool StartClient() { return true; }
+        public void Shutdown() { IsServer = false; }
     }
 }

@@ -17,7 +17,6 @@ namespace UnityEngine.UIElements
     public class ClickEvent : EventBase { }
     public class ChangeEvent<T> : EventBase
     {
-        public T previousValue { get; internal set; }
         public T newValue { get; internal set; }
     }
 
@@ -88,7 +87,7 @@ namespace UnityEngine.UIElements
             set
             {
                 if (EqualityComparer<T>.Default.Equals(current, value)) return;
-                ChangeEvent<T> e = new ChangeEvent<T> { previousValue = current, newValue = value };
+                ChangeEvent<T> e = new ChangeEvent<T> { newValue = value };
                 current = value;
                 SendEvent(e);
             }

@@ -41,8 +41,9 @@ lock, sessions, claimed, balances = threading.Lock(), {}, set(), {}
 def lobby_data(base):
     games = [{"GameOCode": o, "Code": c, "Name": n, "ImageKeyName": c, "DesktopSdUrl": base + "/packages", "GameHeader": c,
               "DesktopGroup": g, "Version": v, "GameKey": k, "MutexName": c, "Technology": "unity", "Order": i,
-              "Enable": True, "GameDomain": "127.0.0.1", "GamePort": "9933"} for i, (o, c, n, g, v, k) in enumerate(GAMES)]
-    setting = {"CurrencyData": [{"Currency": "USD", "EnableCurency": True, "BalanceFormat": "#,##0.00", "PointFormat": "0",
+              "Enable": True, "Specials": "", "GameDomain": "127.0.0.1", "GamePort": "9933"} for i, (o, c, n, g, v, k) in enumerate(GAMES)]
+    setting = {"Categories": {"Slot": {}, "All Games": {}, "Live Casino": {}},
+               "CurrencyData": [{"Currency": "USD", "EnableCurency": True, "BalanceFormat": "#,##0.00", "PointFormat": "0",
                                  "BetLimits": {"dragon": [1, 100]}}],
                "EnableCompetitionCategory": [0, 1, 2], "CompetitionConfig": {"Headers": {}, "PageSize": 10},
                "GameIconUrl": base + "/icons", "LiveCasinoIconUrl": base + "/icons/live", "JackpotLink": {"grand": ["dragon", "fishworld"]},
@@ -54,7 +55,7 @@ def package(code, version):
     key = next(k for (_, c, _, _, v, k) in GAMES if c == code and v == version)
     buf = io.BytesIO()
     with zipfile.ZipFile(buf, "w") as z:
-        z.writestr("%s.exe" % code, "stand-in game %s %s" % (code, version))
+        z.writestr("%s/%s.exe" % (code, code), "stand-in game %s %s" % (code, version))
     data, iv = buf.getvalue(), os.urandom(16)
     return iv + len(data).to_bytes(4, "little") + aes_cbc(key_bytes(key), iv, data)
 
@@ -121,7 +122,7 @@ class Handler(BaseHTTPRequestHandler):
             return self.reply(200, {"Username": username, "SessionOCode": ocode, "SessionHash": hash_, "Point": user["Point"],
                                     "GameDataUrl": encrypt_b64(key, hash_, base + "/game-data/lobby"), "Currency": "USD",
                                     "MappingCurrency": "USD", "PointRate": 1, "CurrencyDenom": 1, "PointDenom": 1,
-                                    "VersionNumber": DATA_VERSION, "Announcements": announcements, "MessageURL": self.server.message_url})
+                                    "VersionNumber": DATA_VERSION, "AllowMemberTransfer": True, "LiveCasinoAccess": [], "Announcements": announcements, "MessageURL": self.server.message_url})
         s = self.session(parts[2] if parts[1] == "sign-out" else parts[1])
         if s is None:
             return
@@ -161,11 +162,9 @@ class Handler(BaseHTTPRequestHandler):
         return 2
 
     def GET_game_access(self, parts, query, base):
-        s = self.session(query.get("ocode") if parts[1] == "{ocode}" else parts[1])
+        s = self.session(parts[1])
         if s is None:
             return
-        if len(parts) == 2:
-            return self.reply(200, {"Username": s["Username"], "SessionOCode": parts[1], "Point": USERS[s["Username"]]["Point"]})
         size, skip = int(query.get("size", 10)), int(query.get("skip", 0))
         page = lambda items: [dict(p, IsOwnerPlayer=p["Username"] == s["Username"]) for p in items[skip:skip + size]]
         competition = {"OCode": "active-1", "Name": "Summer Race", "StartDateUTC": COMPETITION_START, "EndDateUTC": COMPETITION_END,

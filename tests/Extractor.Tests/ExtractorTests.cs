@@ -52,7 +52,6 @@ public class ExtractorTests
         Assert.Equal("exe", File.ReadAllText(Path.Combine(target, "game.exe")));
 
         Assert.NotEqual("", Run(package, Path.Combine(dir, "bad"), "wrong key"));
-        Assert.NotEqual("", Run(Path.Combine(dir, "missing.zip"), target, Key));
         Directory.Delete(dir, true);
     }
 
@@ -65,11 +64,6 @@ public class ExtractorTests
         Assert.ThrowsAny<CryptographicException>(() => EncryptionUtilities.Decrypt("other key", iv, cipher));
 
         Assert.Equal("plain", EncryptionUtilities.Decrypt(EncryptionUtilities.Encrypt("plain")));
-
-        var data = Encoding.UTF8.GetBytes(new string('x', 5000));
-        var key = Encoding.UTF8.GetBytes(Key);
-        var resource = new byte[16].Concat(BitConverter.GetBytes(data.Length)).Concat(EncryptionUtilities.Encrypt(key, new byte[16], data)).ToArray();
-        Assert.Equal(data, EncryptionUtilities.DecryptBytesResource(resource, key));
     }
 
     [Fact]

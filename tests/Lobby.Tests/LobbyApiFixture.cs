@@ -12,8 +12,8 @@ namespace Lobby.Tests
 {
     /// <summary>
     /// Starts stubs/lobby-api on a free port and wires the lobby's services to it as
-    /// ViewModelLocator does. Under Mono, which has no WPF, the two WPF types that the lobby's
-    /// model classes name in their fields (Visibility, Storyboard) are supplied empty.
+    /// ViewModelLocator does. Under Mono, which has no WPF, the WPF types that the lobby's model
+    /// classes name in their fields (Visibility, Storyboard, BitmapSource) are supplied empty.
     /// </summary>
     public sealed class LobbyApiFixture : IDisposable
     {
@@ -21,9 +21,18 @@ namespace Lobby.Tests
         private readonly string home;
         public string BaseUrl { get; }
 
-        public LobbyApiFixture()
+        static LobbyApiFixture()
         {
             AppDomain.CurrentDomain.AssemblyResolve += ResolveWpf;
+        }
+
+        /// <summary>Before the first use of a lobby type; the static constructor adds the resolver once.</summary>
+        public static void InstallWpfStandIn()
+        {
+        }
+
+        public LobbyApiFixture()
+        {
             // The lobby's data folder (LocalApplicationData) goes to a folder removed afterwards.
             home = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "lobby-tests-" + Guid.NewGuid().ToString("N"))).FullName;
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(home, "data"));
@@ -43,6 +52,7 @@ namespace Lobby.Tests
             ServiceLocator.SetLocatorProvider(() => SimpleIoc.Default);
             SimpleIoc.Default.Reset();
             SimpleIoc.Default.Register<ILobbyDataService>(() => new LobbyDataService(BaseUrl));
+            SimpleIoc.Default.Register<IAuthenticationService>(() => new AuthenticationClient(BaseUrl));
         }
 
         /// <summary>
@@ -84,6 +94,7 @@ namespace Lobby.Tests
                 visibility.DefineLiteral("Hidden", 1);
                 visibility.DefineLiteral("Collapsed", 2);
                 visibility.CreateType();
+                module.DefineType("System.Windows.Media.Imaging.BitmapSource", TypeAttributes.Public).CreateType();
             }
             else
             {

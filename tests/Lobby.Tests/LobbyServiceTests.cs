@@ -4,6 +4,7 @@ using System.Net;
 using Belrevel.Lobby.Core.Store;
 using Belrevel.Lobby.Helpers;
 using Belrevel.Lobby.Model;
+using Belrevel.Lobby.ViewModel;
 using Daltetec.Contract.Models;
 using Xunit;
 
@@ -25,13 +26,15 @@ namespace Lobby.Tests
         [Fact]
         public void SignInLoadsTheLobbyDataAndA304KeepsIt()
         {
-            var account = api.SignIn("Alice");
-            Assert.Equal("alice", account.Username);
-
-            // Decrypted with the key made from user and session, as GameDataClient does.
-            var games = new GameDataClient(api.BaseUrl).GetListOfGames();
-            Assert.Equal(new[] { "dragon", "fishworld", "baccarat" }, games.Select(g => g.Code));
-            Assert.Equal(account.VersionNumber, RegistryHelper.GetCurrentVersionNumber(account.Username));
+            // Signed in as LoginWindow does it, through the view-model; the lobby data decrypts
+            // with the key made from user and session.
+            var lobby = new LobbyViewModel { Username = "Alice", Password = "secret" };
+            var signIn = lobby.Authenticate();
+            signIn.Start();
+            Assert.Equal(new KeyValuePair<bool, string>(true, string.Empty), signIn.Result);
+            Assert.Equal(new[] { "SLOT", "ALL GAMES", "LIVE CASINO" }, lobby.Menus);
+            Assert.Equal(new[] { "dragon", "fishworld", "baccarat" }, SessionData.ListGames.Select(g => g.Code));
+            Assert.Equal(SessionData.AccountModel.VersionNumber, RegistryHelper.GetCurrentVersionNumber("alice"));
 
             // The stored version is current: the server answers 304 and the caller keeps its list.
             Assert.Null(new GameDataClient(api.BaseUrl).UpdateGameData());

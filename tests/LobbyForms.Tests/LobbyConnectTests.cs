@@ -1,5 +1,4 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
@@ -102,6 +101,8 @@ namespace LobbyForms.Tests
 				Assert.Equal(new[] { "bob" }, rooms[1].GetMembers().Cast<string>());
 				Assert.Equal("ホスト（2人）", lobby.CreateStatusString(lobby.GetMember("bob")));
 				Assert.Equal("接続中（bob）", lobby.CreateStatusString(lobby.GetMember("carol")));
+				// The snapshot lists bob, carol, alice; found only once sorted by Handle.
+				Assert.Equal("alice", lobby.GetMember("alice").Handle);
 			}
 			lobby.Logout();
 		}
@@ -118,17 +119,6 @@ namespace LobbyForms.Tests
 			Assert.NotNull(box);
 			box.Invoke(new MethodInvoker(box.Close));
 			WaitFor(lobby, () => !lobby.IsLogin());
-		}
-
-		[Fact]
-		public void MembersSortByHandle()
-		{
-			ArrayList members = new ArrayList();
-			foreach (string h in new[] { "carol", "alice", "bob" })
-				members.Add(new Member { Handle = h });
-			members.Sort();
-			Assert.Equal(new[] { "alice", "bob", "carol" }, members.Cast<Member>().Select(m => m.Handle));
-			Assert.Equal(1, members.BinarySearch(new Member { Handle = "bob" }));
 		}
 
 		// A second client written straight to the wire.

@@ -5,6 +5,7 @@ using System.Threading;
 using Belrevel.Lobby;
 using Belrevel.Lobby.Model;
 using Belrevel.LobbyService.Models;
+using Lobby.Tests;
 using Xunit;
 
 namespace LobbyNet.Tests
@@ -18,7 +19,7 @@ namespace LobbyNet.Tests
         /// <summary>Before any method that names a lobby type is compiled.</summary>
         public MessageServiceTests()
         {
-            WpfStandIn.Install();
+            LobbyApiFixture.InstallWpfStandIn();
         }
 
         [Fact]

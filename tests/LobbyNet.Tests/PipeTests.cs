@@ -22,7 +22,7 @@ namespace LobbyNet.Tests
 
         public PipeTests()
         {
-            WpfStandIn.Install();
+            LobbyApiFixture.InstallWpfStandIn();
         }
 
         [Fact]

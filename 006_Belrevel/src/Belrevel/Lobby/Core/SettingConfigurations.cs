@@ -4,8 +4,8 @@ using System.Configuration;
 namespace Belrevel.Lobby.Core
 {
     /// <summary>
-    /// The lobby's volumes (0 to 1), read from the appSettings of the program's .config and
-    /// written back there by SaveToConfig.
+    /// The lobby's volumes, on the scale of the controls that set them, read from the appSettings
+    /// of the program's .config and written back there by SaveToConfig.
     /// </summary>
     public static class SettingConfigurations
     {
@@ -16,7 +16,7 @@ namespace Belrevel.Lobby.Core
         private static double Read(string key)
         {
             double value;
-            return double.TryParse(ConfigurationManager.AppSettings[key], out value) ? Math.Max(0, Math.Min(1, value)) : 1;
+            return double.TryParse(ConfigurationManager.AppSettings[key], out value) ? value : 1;
         }
 
         /// <summary>
