@@ -30,11 +30,14 @@ BLANK_PNG = base64.b64decode("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADU
 USERS = {"alice": {"Password": "secret", "DisplayName": "Alice", "Point": 1000}, "bob": {"Password": "secret", "DisplayName": "Bob", "Point": 500}}
 GAMES = [("slot-ocode-1", "dragon", "Dragon", "Slot", "1.0.2", "dragon-key"),
          ("slot-ocode-2", "fishworld", "Fish World", "All Games", "2.1.0", "fish-key"),
-         ("live-ocode-1", "baccarat", "Baccarat", "Live Casino", "1.0.0", "live-key")]
+         ("live-ocode-1", "baccarat", "Baccarat", "Live Casino", "1.0.0", "live-key"),
+         ("draw-ocode-1", "LuckyDraw", "Lucky Draw", "Additional Games", "1.0.0", "draw-key")]
 DATA_VERSION = 5
 COMPETITION_START, COMPETITION_END = "2026-01-01T00:00:00Z", "2026-12-31T00:00:00Z"
 PARTICIPANTS = [{"Username": u, "DisplayName": u.title(), "CurrencyCode": "USD", "Chance": c, "Order": i + 1}
                 for i, (u, c) in enumerate([("alice", 120), ("bob", 80), ("carol", 40)])]
+ANNOUNCEMENTS = [{"ID": 1, "Type": "JokerBroadcastLOBBY", "Enable": True, "Popup": False, "Content": "Welcome to the lobby"},
+                 {"ID": 2, "Type": "JokerBroadcastMOBILE", "Enable": True, "Popup": False, "Content": "Mobile only"}]
 PRIZES = {"completed-1": {"OCode": "prize-tx-1", "Username": "alice", "Display": "Golden Prize", "Value": 250.0, "Data": ["Spring Cup"]}}
 lock, sessions, claimed, balances = threading.Lock(), {}, set(), {}
 
@@ -226,7 +229,8 @@ class Handler(BaseHTTPRequestHandler):
         self.reply(200, [{"Content": base + "/images/announcement.png"}])
 
     def GET_announcement(self, parts, query, base):
-        self.reply(200, [])
+        types = query.get("annoucementTypes", "").split(",")
+        self.reply(200, [a for a in ANNOUNCEMENTS if a["Type"] in types])
 
     def GET_icons(self, parts, query, base):
         self.reply(200, BLANK_PNG, "image/png")

@@ -8,7 +8,7 @@ pushed to that connection). Other modules or actions get status 2.
 Pushes are typed on stdin, one per line, and go to every registered connection:
   announce TEXT | message TEXT | command TEXT | jackpot TIMEOUT CODE=POINTS... | gamejackpot
   | luckydraw VALUE POSTLINK DISPLAY IMAGELINK | point CURRENT CHANGE NOTIFY(0/1) | quit REASON
-  | refresh POINTS | session TYPE(0-5) [REASON] | prize TYPE VALUE | competition NAME
+  | refresh POINTS | session TYPE(0-5) [REASON] | prize OCODE TYPE VALUE | competition NAME
   | winner PRIZENAME | drop (closes all connections)
 Usage: python3 lobby_server.py [--port N]   (0 or none: a free port; prints "listening HOST PORT")
 """
@@ -75,7 +75,7 @@ def build(conn, words, rest):
     if name == 'session':
         return struct.pack('<i', int(words[1])) + payload(('s', rest.split(None, 1)[1] if len(words) > 2 else None))
     if name == 'prize':
-        return payload(('s', words[1]), ('d', words[2]))
+        return payload(('s', words[1]), ('s', words[2]), ('d', words[3]))
     raise ValueError('unknown command ' + name)
 
 

@@ -33,7 +33,7 @@ namespace Lobby.Tests
             signIn.Start();
             Assert.Equal(new KeyValuePair<bool, string>(true, string.Empty), signIn.Result);
             Assert.Equal(new[] { "SLOT", "ALL GAMES", "LIVE CASINO" }, lobby.Menus);
-            Assert.Equal(new[] { "dragon", "fishworld", "baccarat" }, SessionData.ListGames.Select(g => g.Code));
+            Assert.Equal(new[] { "dragon", "fishworld", "baccarat", "LuckyDraw" }, SessionData.ListGames.Select(g => g.Code));
             Assert.Equal(SessionData.AccountModel.VersionNumber, RegistryHelper.GetCurrentVersionNumber("alice"));
 
             // The stored version is current: the server answers 304 and the caller keeps its list.
@@ -116,6 +116,14 @@ namespace Lobby.Tests
             competitions.ClaimPrize(account.SessionOCode, prize.OCode, signature).Wait();
             var again = Assert.Throws<System.AggregateException>(() => competitions.ClaimPrize(account.SessionOCode, prize.OCode, signature).Wait());
             Assert.IsType<LobbyException>(again.InnerException);
+        }
+
+        [Fact]
+        public void TheLobbyTickerGetsTheLobbyAnnouncements()
+        {
+            // As LobbyMainWindow fills its ticker at start.
+            var messages = new AnnouncementClient(api.BaseUrl).GetBroadcastMessages(new List<AnnouncementType> { AnnouncementType.JokerBroadcastLOBBY }, api.SignIn("alice").SessionOCode);
+            Assert.Equal(new[] { "Welcome to the lobby" }, messages.Where(m => m.Enable).Select(m => m.Content));
         }
 
         [Fact]

@@ -23,7 +23,7 @@ namespace LobbyNet.Tests
         }
 
         [Fact]
-        public void RegistersAndAPointPushReachesItsEvent()
+        public void RegistersAndPointAndPrizePushesReachTheirEvents()
         {
             using (var server = new LobbyServer())
             {
@@ -41,6 +41,14 @@ namespace LobbyNet.Tests
                 Assert.Equal(-20, received.Change);
                 Assert.True(received.NotifyUser);
                 Assert.NotEqual(0, ackID);
+
+                // A prize push names its competition, the code the lobby fetches the prize by.
+                string competition = null;
+                service.OnPrizeAction += prize => { competition = prize.OCode; pushed.Set(); };
+                pushed.Reset();
+                server.Input.WriteLine("prize completed-1 Competition 250");
+                Assert.True(pushed.Wait(Timeout));
+                Assert.Equal("completed-1", competition);
                 service.DisposeMessageClient();
             }
         }
@@ -87,7 +95,7 @@ namespace LobbyNet.Tests
         }
 
         /// <summary>Runs lobby_server.py on a free port; Dispose kills it, which drops its connections.</summary>
-        sealed class LobbyServer : IDisposable
+        internal sealed class LobbyServer : IDisposable
         {
             readonly Process process;
 

@@ -31,13 +31,10 @@ namespace LobbyNet.Tests
             using (var api = new LobbyApiFixture())
             {
                 var account = api.SignIn("alice");
-                SimpleIoc.Default.Register<IGameDataService>(() => new GameDataClient(api.BaseUrl));
-                SessionData.ListGames = new GameDataClient(api.BaseUrl).GetListOfGames();
-                var network = new NetworkManager();
+                var network = StartNetwork(api);
                 long points = 0;
                 var pointsReceived = new ManualResetEventSlim();
                 network.OnReceivedClientPoint += (client, value) => { points = value; pointsReceived.Set(); };
-                network.Setup();
                 try
                 {
                     using (var game = StartGame("dragon"))
@@ -59,6 +56,54 @@ namespace LobbyNet.Tests
                     network.pipeServer.Dispose();
                 }
             }
+        }
+
+        [Fact]
+        public void ALuckyDrawPausesTheGamesAndGoesToTheLuckyDrawGame()
+        {
+            using (var api = new LobbyApiFixture())
+            using (var messages = new MessageServiceTests.LobbyServer())
+            {
+                var account = api.SignIn("alice");
+                var network = StartNetwork(api);
+                var service = new MessageService();
+                // As LobbyMainWindow hands the push on, before it starts the additional-group game.
+                service.OnLuckyDrawAction += network.HoldLuckyDraw;
+                try
+                {
+                    service.Initialize(messages.Port + ";127.0.0.1;localhost");
+                    messages.WaitFor("registered " + account.SessionOCode);
+                    using (var game = StartGame("dragon"))
+                    {
+                        ReadLine(game);
+                        ReadLine(game);
+                        messages.Input.WriteLine("luckydraw 50 http://127.0.0.1/post Draw http://127.0.0.1/image");
+                        Assert.Equal("Pause", ReadLine(game));
+
+                        using (var draw = StartGame("LuckyDraw"))
+                        {
+                            Assert.StartsWith("GameSetting ", ReadLine(draw));
+                            Assert.StartsWith("SessionInfo ", ReadLine(draw));
+                            Assert.Matches("^LuckyDrawInfo [0-9a-f]{16} 50$", ReadLine(draw));
+                        }
+                    }
+                }
+                finally
+                {
+                    service.DisposeMessageClient();
+                    network.pipeServer.Dispose();
+                }
+            }
+        }
+
+        /// <summary>The game list and the setting service as after sign-in, and the pipe as the lobby starts it.</summary>
+        static NetworkManager StartNetwork(LobbyApiFixture api)
+        {
+            SimpleIoc.Default.Register<IGameDataService>(() => new GameDataClient(api.BaseUrl));
+            SessionData.ListGames = new GameDataClient(api.BaseUrl).GetListOfGames();
+            var network = new NetworkManager();
+            network.Setup();
+            return network;
         }
 
         static Process StartGame(string mutexName)

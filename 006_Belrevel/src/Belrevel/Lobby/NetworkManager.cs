@@ -12,6 +12,7 @@ namespace Belrevel.Lobby
         const string PIPE_SERVER_NAME = "Downloader";
 
         public PipeServer pipeServer;
+        public Common.Models.LuckyDrawInfo LuckyDrawInfo;
 
 
         public event Action<PipeClient, long> OnReceivedClientPoint;
@@ -93,6 +94,10 @@ namespace Belrevel.Lobby
                         string decrypted = System.Text.Encoding.UTF8.GetString(extractor.EncryptionUtilities.Decrypt(key, Model.SessionData.AccountModel.SessionHash, saved));
                         pipeServer.SendGameSetting(client, decrypted);
                         pipeServer.SendSessionInfo(client, info, gameInfo.GameHash);
+                        if (gameCode == "LuckyDraw" && LuckyDrawInfo != null)
+                        {
+                            pipeServer.SendLuckyDrawInfo(client, LuckyDrawInfo);
+                        }
                     }
                     catch (Exception ex)
                     {
@@ -105,6 +110,13 @@ namespace Belrevel.Lobby
             {
                 Logger.Error(ex);
             }
+        }
+
+        /// <summary>Keeps the draw for the lucky-draw game and pauses the running games.</summary>
+        public void HoldLuckyDraw(Common.Models.LuckyDrawInfo info)
+        {
+            LuckyDrawInfo = info;
+            pipeServer.SendPause();
         }
 
         private void HandleRecieveClientPoints(PipeClient client, long point)

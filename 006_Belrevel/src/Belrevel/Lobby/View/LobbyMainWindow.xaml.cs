@@ -23,6 +23,7 @@ using Belrevel.Lobby.Helpers;
 using Belrevel.Lobby.Manager;
 using Belrevel.Lobby.Model;
 using Belrevel.Lobby.ViewModel;
+using Belrevel.LobbyService.Models;
 
 namespace Belrevel.Lobby.View
 {
@@ -45,6 +46,7 @@ namespace Belrevel.Lobby.View
         private readonly List<Button> lstButton;
         private readonly object lockBudget = new object();
         private Point startPoint;
+        private NetworkManager networkManager;
         private PipeServer pipeServer;
         private MessageService messageService;
         private NotificationManager notificationManager;
@@ -70,7 +72,7 @@ namespace Belrevel.Lobby.View
             SetBalance(SessionData.AccountModel.Point);
 
             // NetworkManager answers the games' session requests on the pipe.
-            var networkManager = new NetworkManager();
+            networkManager = new NetworkManager();
             networkManager.OnReceivedClientPoint += HandleClientPointsReceived;
             networkManager.Setup();
             pipeServer = networkManager.pipeServer;
@@ -89,7 +91,8 @@ namespace Belrevel.Lobby.View
                 pipeServer?.SendAnnouncement(message.Message);
             });
             messageService.OnSyncTimeMessageReceive += message => pipeServer?.SendSyncTimeToAllClient(message);
-            messageService.OnPrizeAction += prize => ShowPrize(Convert.ToString(prize.Value, CultureInfo.InvariantCulture));
+            messageService.OnPrizeAction += prize => ShowPrize(prize.OCode);
+            messageService.OnLuckyDrawAction += MessageService_OnLuckyDraw;
             messageService.OnJackpotAction += (delay, value) => jackpotManager.InitMainJackpot(delay, value);
             messageService.OnInGameJackpotAction += (codes, delays, points) => inGameJackpotManager.InitGamesJackpot(codes, delays, points);
 
@@ -348,6 +351,20 @@ namespace Belrevel.Lobby.View
                 ViewModel.GameMessage = message;
                 gameMessageBox.Visibility = Visibility.Visible;
             });
+        }
+
+        /// <summary>
+        /// A lucky draw: running games pause, and the additional-group game is started; it gets
+        /// the draw when it connects to the pipe.
+        /// </summary>
+        private void MessageService_OnLuckyDraw(LuckyDrawData data)
+        {
+            networkManager.HoldLuckyDraw(data);
+            var game = SessionData.ListGames.FirstOrDefault(x => x.DesktopGroup.Contains(StaticData.AdditionalGameGroupName));
+            if (game != null)
+            {
+                Dispatcher.Invoke(() => StartGame(game));
+            }
         }
 
         #endregion

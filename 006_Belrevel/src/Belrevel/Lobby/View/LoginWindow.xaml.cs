@@ -165,7 +165,7 @@ namespace Belrevel.Lobby.View
         private void LoadLoginData()
         {
             ViewModel.Username = RegistryHelper.GetDataFromRegistry(StaticData.UserNamePreferenceKey + Setting.Publisher);
-            ViewModel.Password = RegistryHelper.GetDataFromRegistry(StaticData.PasswordPreferenceKey + Setting.Publisher);
+            ViewModel.Password = tbPassword.Password = RegistryHelper.GetDataFromRegistry(StaticData.PasswordPreferenceKey + Setting.Publisher);
             // The checkbox starts ticked only when a saved password exists.
             if (!string.IsNullOrEmpty(ViewModel.Password))
             {
