@@ -117,4 +117,47 @@ public class LobbyServerTests : IDisposable
 		Assert.Null(ann.Lobby.GetRoom("Secret"));
 		Assert.Null(ann.Lobby.GetMember("Bob"));
 	}
+
+	[Fact]
+	public void ARenameIsSeenUnderTheNewName()
+	{
+		var dave = Client.Join("Dave", null);
+		dave.Next("connected");
+		var carol = Client.Join("Carol", null, "change");
+		carol.Next("connected");
+
+		// As ChangeUser sends it: the new name in place of the old one too.
+		dave.Lobby.Change("1", "Dave2", "Dave2", "pw", new Color(1, 2, 3), "ready", "lv", "");
+		Assert.Equal("Dave", carol.Next("change").Args[0]);
+		Assert.Equal("ready", carol.Lobby.GetMember("Dave2").Status);
+		Assert.Null(carol.Lobby.GetMember("Dave"));
+
+		// Another member's name stays refused.
+		dave.Lobby.Change("1", "Carol", "Carol", "pw", new Color(1, 2, 3), "ready", "lv", "");
+		Assert.Equal("Lobby_SameName", ((LobbyCommandError)dave.Next("error")).Message);
+	}
+
+	[Fact]
+	public void AfterAWrongRoomPasswordTheMemberChatsInTheDefaultRoom()
+	{
+		var carol = Client.Join("Carol", null, "joinroom", "send");
+		carol.Next("connected");
+		carol.Lobby.CreateRoom("Secret", "key", "hi");
+		carol.Lobby.JoinRoom("Secret", "key");
+		carol.Next("joinroom");
+		var dave = Client.Join("Dave", "Game", "joinroom", "send");
+		dave.Next("connected");
+
+		// As SetRoom joins: the current room is quit first, then the join is refused.
+		dave.Lobby.QuitRoom("Game");
+		dave.Lobby.JoinRoom("Secret", "nope");
+		Assert.Equal("Lobby_RoomPassword", ((LobbyCommandError)dave.Next("error")).Message);
+		Assert.Equal(LobbyServer.DefaultRoom, dave.Lobby.LocalMember.Room);
+		Assert.True(dave.Lobby.GetRoom(LobbyServer.DefaultRoom).IsCurrent);
+
+		dave.Lobby.SendMessage("after");
+		Assert.Equal("after", ((LobbyCommandSend)dave.Next("send")).Message);
+		carol.Lobby.SendMessage("inside");
+		Assert.Equal("inside", ((LobbyCommandSend)carol.Next("send")).Message);
+	}
 }

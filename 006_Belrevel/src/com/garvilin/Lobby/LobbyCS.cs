@@ -353,6 +353,17 @@ namespace com.garvilin.Lobby
                 return true;
             });
 
+            // On the Lobby page (NoConnect) the room is the one the user is in, where Connect
+            // looks for the host.
+            ClientInstance.AddCallback("joinroom", (command) =>
+            {
+                if (Connection == ConnectionType.NoConnect && command.Args[1].Equals(PlayerName, StringComparison.OrdinalIgnoreCase))
+                {
+                    RoomName = command.Args[0];
+                }
+                return true;
+            });
+
             ClientInstance.AddCallback("connect", (command) =>
             {
                 var cmd = (command as LobbyCommandConnect);

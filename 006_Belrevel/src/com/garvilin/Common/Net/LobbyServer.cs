@@ -14,7 +14,8 @@ namespace com.garvilin.Common.Net
 	/// The lobby this program hosts itself, on LobbyPort of every local address. It keeps the
 	/// members and rooms and relays chat, hosting and connecting between its clients (the
 	/// commands are in LobbyBase and LobbyClient). A member that joins without a room goes to
-	/// DefaultRoom, which is never removed; any other room goes when its last member leaves.
+	/// DefaultRoom, which is never removed, and so does one who quits another room; any other
+	/// room goes when its last member leaves.
 	/// Errors are answered with "error" and a Lobby_* id; a refused join also hangs up.
 	/// </summary>
 	public class LobbyServer : LobbyBase
@@ -143,10 +144,9 @@ namespace com.garvilin.Common.Net
 					return true;
 				}
 				case "change": {
-					if (!string.Equals(a[1], m.Name, StringComparison.OrdinalIgnoreCase)) {
-						return Error(s, "Lobby_MemberNotFound");
-					}
-					if (!string.Equals(a[1], a[2], StringComparison.OrdinalIgnoreCase) && Find(a[2]) != null) {
+					// The session's member is renamed; the old name it sends is not relied on.
+					var oldName = m.Name;
+					if (!string.Equals(oldName, a[2], StringComparison.OrdinalIgnoreCase) && Find(a[2]) != null) {
 						return Error(s, "Lobby_SameName");
 					}
 					_passwords.Remove(m.Name);
@@ -157,7 +157,7 @@ namespace com.garvilin.Common.Net
 					m.Status = a[5];
 					m.Info = a[6];
 					m.Link = a[7];
-					Broadcast(null, "change", new string[] { a[1] }.Concat(MemberRecord(m)).ToArray());
+					Broadcast(null, "change", new string[] { oldName }.Concat(MemberRecord(m)).ToArray());
 					return true;
 				}
 				case "send":
@@ -183,8 +183,10 @@ namespace com.garvilin.Common.Net
 					return true;
 				}
 				case "quitroom":
-					if (m.Room != null && string.Equals(m.Room, a[0], StringComparison.OrdinalIgnoreCase)) {
-						QuitRoom(m);
+					// A member who quits a room goes back to the default room, as at login.
+					if (m.Room != null && string.Equals(m.Room, a[0], StringComparison.OrdinalIgnoreCase)
+						&& !string.Equals(m.Room, DefaultRoom, StringComparison.OrdinalIgnoreCase)) {
+						JoinRoom(m, DefaultRoom);
 					}
 					return true;
 				case "host":

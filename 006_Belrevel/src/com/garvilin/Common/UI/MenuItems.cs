@@ -76,6 +76,8 @@ namespace com.garvilin.Common.UI
 			combo.SetBinding(Selector.SelectedItemProperty, new Binding("Selected") { Mode = BindingMode.TwoWay });
 			Children.Add(caption);
 			Children.Add(combo);
+			// The combo's selection stops at this row, so the list the row is in never takes it for its own.
+			AddHandler(Selector.SelectionChangedEvent, new SelectionChangedEventHandler((s, e) => e.Handled = true));
 			Loaded += (s, e) => {
 				combo.SelectionChanged -= OnChanged;
 				combo.SelectionChanged += OnChanged;
