@@ -162,8 +162,8 @@ class LobbyHandler(socketserver.StreamRequestHandler):
             elif c.room != a[1]:
                 enter_room(state, c, a[1])
         elif name == "quitroom":
-            if c.room == a[0]:
-                leave_room(state, c)
+            if c.room == a[0] and a[0] != LOBBY:
+                enter_room(state, c, LOBBY)  # back to the lobby room, as at login
         elif name == "host":
             c.host = True
             broadcast(state, "host", c.handle)

@@ -108,6 +108,28 @@ namespace LobbyForms.Tests
 		}
 
 		[Fact]
+		public void ANewRoomIsListedAtOnceAndQuittingReturnsToTheLobbyRoom()
+		{
+			Raw bob = new Raw(port, "bob");
+			LobbyConnect lobby = Login("alice");
+			WaitFor(lobby, () => lobby.IsLogin() && lobby.CurrentRoom != null);
+			// FormLobby refills its lists on updateMember.
+			List<string> listed = new List<string>();
+			lobby.updateMember = () => { listed = lobby.GetRooms().Cast<Room>().Select(r => r.Name).ToList(); };
+
+			bob.Send("createroom", "A1", "pw", "");
+			WaitFor(lobby, () => listed.Contains("A1"));
+
+			Assert.True(lobby.JoinRoom("A1", "pw"));
+			WaitFor(lobby, () => lobby.CurrentRoom.Name == "A1");
+			lobby.QuitRoom("A1");
+			WaitFor(lobby, () => lobby.CurrentRoom.Name == "" && !listed.Contains("A1"));
+			lobby.SendMessage("after quit");
+			bob.Expect("send", "2", "alice", "after quit");
+			lobby.Logout();
+		}
+
+		[Fact]
 		public void ServerErrorLogsOut()
 		{
 			new Raw(port, "bob");

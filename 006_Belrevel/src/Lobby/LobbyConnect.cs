@@ -995,6 +995,8 @@ namespace Lobby
 			rooms.Add(r);
 			rooms.Sort();
 
+			updateMember();
+
 			return true;
 		}
 		
@@ -1007,6 +1009,8 @@ namespace Lobby
 			{
 				rooms.Remove(r);
 			}
+
+			updateMember();
 
 			return true;
 		}
