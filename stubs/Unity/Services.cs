@@ -1,4 +1,4 @@
-// Plain stand-in for Unity Gaming Services Relay and Authentication, and for Unity Netcode: in memory, no network.
+// Plain stand-in for Unity Gaming Services Relay and Authentication, and for Unity Netcode and its transport: in memory, no network.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -56,6 +56,31 @@ namespace Unity.Services.Relay
             if (joinCode == null || !joinCodes.TryGetValue(joinCode, out Guid id)) throw new RelayServiceException("Join code not found");
             return Task.FromResult(new JoinAllocation { AllocationId = id });
         }
+    }
+}
+
+namespace Unity.Networking.Transport.Relay
+{
+    using Unity.Services.Relay.Models;
+
+    // What a transport needs to reach the relay: here the allocation's id, whatever the connection type.
+    public struct RelayServerData
+    {
+        public RelayServerData(Allocation allocation, string connectionType) { AllocationId = allocation.AllocationId; }
+        public RelayServerData(JoinAllocation allocation, string connectionType) { AllocationId = allocation.AllocationId; }
+        public Guid AllocationId { get; }
+    }
+}
+
+namespace Unity.Netcode.Transports.UTP
+{
+    using Unity.Networking.Transport.Relay;
+
+    // Keeps the relay it was given; the stand-in lets it be read back.
+    public class UnityTransport : MonoBehaviour
+    {
+        public RelayServerData RelayServerData { get; private set; }
+        public void SetRelayServerData(RelayServerData serverData) { RelayServerData = serverData; }
     }
 }
 

@@ -6,8 +6,12 @@ using System.Threading.Tasks;
 using GamePrefs;
 using UnityEngine.SceneManagement;
 using UnityEngine.UIElements;
+using Unity.Netcode;
+using Unity.Netcode.Transports.UTP;
 using Unity.Services.Lobbies;
 using Unity.Services.Lobbies.Models;
+using Unity.Services.Relay;
+using Unity.Services.Relay.Models;
 using Xunit;
 
 // The lobby scene as LobbyHost (the example's engine part) builds it, driven through its clicks and the lobby service.
@@ -48,6 +52,26 @@ public class LobbyTests : IDisposable
         Lobby after = await LobbyService.Instance.GetLobbyAsync(lobby.Id);
         Assert.True(after.IsLocked);
         Assert.Equal(after.Data["RelayCode"].Value, codeSeenAtLock);
+        // The host's transport holds the allocation that the lobby's code joins.
+        Guid allocation = (await RelayService.Instance.JoinAllocationAsync(codeSeenAtLock)).AllocationId;
+        Assert.Equal(allocation, NetworkManager.Singleton.GetComponent<UnityTransport>().RelayServerData.AllocationId);
+    }
+
+    [Fact]
+    public async Task AClientJoinsTheRelayByTheLobbysCodeWhenTheHostLocks()
+    {
+        Lobby lobby = LobbyHost.CreateLobby("Ann", GameMode.PvE);
+        Allocation host = await RelayService.Instance.CreateAllocationAsync(3);
+        string code = await RelayService.Instance.GetJoinCodeAsync(host.AllocationId);
+        await Join(lobby, "Bob");
+        NetworkingControl.LobbyInstance.currentLobby = await LobbyService.Instance.GetLobbyAsync(lobby.Id);
+        NetworkingControl.LobbyInstance.playerType = GameType.Client;
+        LobbyHost.OpenLobbyScene();
+
+        // As the host's start does: the code goes into the lobby, then the lobby is locked.
+        var data = new Dictionary<string, DataObject> { { "RelayCode", new DataObject(DataObject.VisibilityOptions.Member, code) } };
+        await LobbyService.Instance.UpdateLobbyAsync(lobby.Id, new UpdateLobbyOptions { Data = data, IsLocked = true });
+        Assert.Equal(host.AllocationId, NetworkManager.Singleton.GetComponent<UnityTransport>().RelayServerData.AllocationId);
     }
 
     [Theory]

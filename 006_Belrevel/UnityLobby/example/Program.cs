@@ -7,6 +7,7 @@ using Generics;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UIElements;
+using Unity.Netcode.Transports.UTP;
 using Unity.Services.Authentication;
 using Unity.Services.Lobbies;
 using Unity.Services.Lobbies.Models;
@@ -39,7 +40,9 @@ public static class LobbyHost
     public static LobbyUI OpenLobbyScene()
     {
         SceneManager.LoadScene("Lobby");
-        Add("NetworkManager").AddComponent<PersistentInfo>();
+        GameObject network = Add("NetworkManager");
+        network.AddComponent<PersistentInfo>();
+        network.AddComponent<UnityTransport>();
         Add("SceneHandler").AddComponent<SceneHandler>();
         Add("Lobby_DisconnectionOverlay", "MenuPopUp").AddComponent<MenuPopUp>();
         StartPopUpUI startPopUp = Add("StartPopup", "StartPopup").AddComponent<StartPopUpUI>();

@@ -2,6 +2,8 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using UnityEngine.Events;
 using Unity.Netcode;
+using Unity.Netcode.Transports.UTP;
+using Unity.Networking.Transport.Relay;
 using Unity.Services.Authentication;
 using Unity.Services.Lobbies;
 using Unity.Services.Lobbies.Models;
@@ -90,13 +92,15 @@ public class NetworkingControl
         {
             Allocation allocation = await RelayService.Instance.CreateAllocationAsync(maxPlayers - 1);
             relayJoinCode = await RelayService.Instance.GetJoinCodeAsync(allocation.AllocationId);
+            NetworkManager.Singleton.GetComponent<UnityTransport>().SetRelayServerData(new RelayServerData(allocation, "dtls"));
             NetworkManager.Singleton.StartHost();
             OnRelayDetailsSet.Invoke();
         }
 
         public async void SetRelayClientData(string joinCode)
         {
-            await RelayService.Instance.JoinAllocationAsync(joinCode);
+            JoinAllocation allocation = await RelayService.Instance.JoinAllocationAsync(joinCode);
+            NetworkManager.Singleton.GetComponent<UnityTransport>().SetRelayServerData(new RelayServerData(allocation, "dtls"));
             relayJoinCode = joinCode;
             NetworkManager.Singleton.StartClient();
             OnRelayDetailsSet.Invoke();
