@@ -183,7 +183,7 @@ namespace com.garvilin.Common.Net
 					return true;
 				}
 				case "quitroom":
-					// A member who quits a room goes back to the default room, as at login.
+					// A member who quits a room goes back to the default room, as at login; the default room itself is kept.
 					if (m.Room != null && string.Equals(m.Room, a[0], StringComparison.OrdinalIgnoreCase)
 						&& !string.Equals(m.Room, DefaultRoom, StringComparison.OrdinalIgnoreCase)) {
 						JoinRoom(m, DefaultRoom);
