@@ -12,7 +12,7 @@ namespace Belrevel.Lobby
         const string PIPE_SERVER_NAME = "Downloader";
 
         public PipeServer pipeServer;
-        public Common.Models.LuckyDrawInfo LuckyDrawInfo;
+        Common.Models.LuckyDrawInfo luckyDrawInfo;
 
 
         public event Action<PipeClient, long> OnReceivedClientPoint;
@@ -94,9 +94,9 @@ namespace Belrevel.Lobby
                         string decrypted = System.Text.Encoding.UTF8.GetString(extractor.EncryptionUtilities.Decrypt(key, Model.SessionData.AccountModel.SessionHash, saved));
                         pipeServer.SendGameSetting(client, decrypted);
                         pipeServer.SendSessionInfo(client, info, gameInfo.GameHash);
-                        if (gameCode == "LuckyDraw" && LuckyDrawInfo != null)
+                        if (gameCode == "LuckyDraw" && luckyDrawInfo != null)
                         {
-                            pipeServer.SendLuckyDrawInfo(client, LuckyDrawInfo);
+                            pipeServer.SendLuckyDrawInfo(client, luckyDrawInfo);
                         }
                     }
                     catch (Exception ex)
@@ -115,7 +115,7 @@ namespace Belrevel.Lobby
         /// <summary>Keeps the draw for the lucky-draw game and pauses the running games.</summary>
         public void HoldLuckyDraw(Common.Models.LuckyDrawInfo info)
         {
-            LuckyDrawInfo = info;
+            luckyDrawInfo = info;
             pipeServer.SendPause();
         }
 
