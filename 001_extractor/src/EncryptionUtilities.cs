@@ -114,6 +114,8 @@ namespace extractor
             int len = BitConverter.ToInt32(lenBytes, 0);
 
             var dest = new ChunkedStream();
+            try
+            {
             dest.SetLength(len);
             using (var rijndael = new RijndaelManaged())
             {
@@ -134,6 +136,12 @@ namespace extractor
                         }
                     }
                 }
+            }
+            }
+            catch
+            {
+                dest.Dispose();
+                throw;
             }
 
             return dest;

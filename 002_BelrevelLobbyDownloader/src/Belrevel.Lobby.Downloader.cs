@@ -124,9 +124,9 @@ namespace Belrevel.Lobby.Downloader
             }
             catch (Exception ex)
             {
+                IsBusy = false;
                 throw ex;
             }
-            // Skipped when an exception escapes, so IsBusy stays true after a failure.
             IsBusy = false;
         }
 

@@ -80,7 +80,7 @@ namespace launcher_without_kiosk
                     myProcessProcess.Start();
                     myProcessProcess.WaitForExit();
 
-                    if(myProcessProcess.ExitCode >= 0)
+                    if(myProcessProcess.ExitCode == 0)
                     {
                         File.Delete(UpdaterPath);
                         Application.Restart();
@@ -252,7 +252,10 @@ namespace launcher_without_kiosk
                 }
             }
 
-            Process.Start(LobbyApplication);
+            if (result)
+            {
+                Process.Start(LobbyApplication);
+            }
 
             return result;
         }

@@ -250,6 +250,7 @@ public partial class LobbyControl : MonoBehaviour
         await NetworkingControl.LobbyInstance.ChangeLobbySize(newLobbySize);
         Lobby currentLobby = NetworkingControl.LobbyInstance.currentLobby;
         this.lobbyUI.UpdateConnectedPlayerCount(currentLobby.Players.Count, currentLobby.MaxPlayers);
+        this.lobbyUI.EnableButtons();
         return "";
     }
     private string ValidateLobbyCountInfo(int newLobbySize)
@@ -365,7 +366,7 @@ public partial class LobbyControl : MonoBehaviour
                 {
                     if (i == num)
                     {
-                        await NetworkingControl.LobbyInstance.UpdatePlayerData("Attacker", "True");
+                        await NetworkingControl.LobbyInstance.UpdatePlayerData("Attacker", "True", players[i].Id);
                         break;
                     }
                 }

@@ -84,4 +84,13 @@ public class DownloaderTests : IDisposable
 
         Assert.False(File.Exists(Path.Combine(dir, "game.zip")));
     }
+
+    [Fact]
+    public void FailedDownloadIsNoLongerBusy()
+    {
+        var downloader = new Downloader();
+        listener.Close();
+        Assert.ThrowsAny<WebException>(() => downloader.DownloadFileFromUrl(url + "game.zip", dir, "game.zip"));
+        Assert.False(downloader.IsBusy);
+    }
 }

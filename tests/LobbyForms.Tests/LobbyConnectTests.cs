@@ -143,6 +143,22 @@ namespace LobbyForms.Tests
 			WaitFor(lobby, () => !lobby.IsLogin());
 		}
 
+		[Fact]
+		public void ConfigKeepsThePasswordButNotAsPlainText()
+		{
+			LobbyConnect lobby = new LobbyConnect();
+			lobby.Config.Handle = "alice";
+			lobby.Config.UsePassword = true;
+			lobby.Config.Password = "secret-word";
+			lobby.SaveConfig();
+			Assert.DoesNotContain("secret-word", File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "lobby.xml")));
+
+			LobbyConnect next = new LobbyConnect();
+			next.LoadConfig();
+			Assert.Equal("alice", next.Config.Handle);
+			Assert.Equal("secret-word", next.Config.Password);
+		}
+
 		// A second client written straight to the wire.
 		private class Raw
 		{

@@ -50,6 +50,11 @@ namespace LobbyNet.Tests
                         Assert.Equal("Quit", ReadLine(game));
                         Assert.True(game.WaitForExit(Timeout));
                     }
+                    // A game that is not in the session's list is told to quit.
+                    using (var unknown = StartGame("nosuchgame"))
+                    {
+                        Assert.Equal("Quit", ReadLine(unknown));
+                    }
                 }
                 finally
                 {

@@ -45,7 +45,8 @@ public class LobbyTests : IDisposable
 
         LobbyHost.Click(LobbyHost.Root(ui).Q("StartReady_Btn", null));
         Assert.True(SceneManager.GetSceneByName("StartPopup").isLoaded);
-        Assert.True(Entries(ui)[0].Q<Toggle>("IsCat_Tgl", null).value);
+        // The attacker is drawn at random among the players.
+        Assert.Single(Entries(ui), e => e.Q<Toggle>("IsCat_Tgl", null).value);
         LobbyHost.Click(LobbyHost.Root(UnityEngine.Object.FindFirstObjectByType<StartPopUpUI>()).Q("Start_Btn", null));
 
         Assert.Equal("Intermission", SceneManager.GetActiveScene().name);

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Text;
 using System.Reflection;
+using System.Security.Cryptography;
 using System.Xml;
 using System.Windows.Forms;
 using System.Net.Sockets;
@@ -9,7 +10,8 @@ using System.Net.Sockets;
 namespace Lobby
 {
 	/// <summary>
-	/// Handle, password and its flag, kept in lobby.xml beside the assembly.
+	/// Handle, password and its flag, kept in lobby.xml beside the assembly. The password is
+	/// stored protected for the current Windows user.
 	/// </summary>
 	public class LobbyConfig
 	{
@@ -73,6 +75,8 @@ namespace Lobby
 			try
 			{
 				XmlTextReader xr = new XmlTextReader(GetFileName());
+				try
+				{
 				// With no resolver, external DTDs and entities are not fetched.
 				xr.XmlResolver = null;
 
@@ -89,7 +93,15 @@ namespace Lobby
 						}
 						else if (xr.LocalName.Equals("Password"))
 						{
-							password = xr.ReadString();
+							string stored = xr.ReadString();
+							try
+							{
+								password = Encoding.UTF8.GetString(ProtectedData.Unprotect(Convert.FromBase64String(stored), null, DataProtectionScope.CurrentUser));
+							}
+							catch (Exception)
+							{
+								// A password that another user protected, or a plain one, is not kept.
+							}
 						}
 						else if (xr.LocalName.Equals("UsePassword"))
 						{
@@ -97,7 +109,11 @@ namespace Lobby
 						}
 					}
 				}
-				xr.Close();
+				}
+				finally
+				{
+					xr.Close();
+				}
 			}
 			catch (FileNotFoundException)
 			{
@@ -119,7 +135,7 @@ namespace Lobby
 				xw.WriteStartElement("LobbyConfig");
 				xw.WriteElementString("Handle", handle);
 				xw.WriteElementString("UsePassword", usePassword.ToString());
-				xw.WriteElementString("Password", password);
+				xw.WriteElementString("Password", Convert.ToBase64String(ProtectedData.Protect(Encoding.UTF8.GetBytes(password ?? ""), null, DataProtectionScope.CurrentUser)));
 
 				xw.WriteEndElement();
 

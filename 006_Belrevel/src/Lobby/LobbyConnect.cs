@@ -307,21 +307,21 @@ namespace Lobby
 		{
 			string statusString = "";
 
-			// Start is tested first, so a host in a match shows as playing. A started non-host
-			// needs ConnectTo set. A host with 2 connected members shows "ホスト（3人）", counting
-			// itself.
+			// Start is tested first, so a host in a match shows as playing. A member snapshot marks
+			// Connect before the connect command names its host, so ConnectTo may still be null.
+			// A host with 2 connected members shows "ホスト（3人）", counting itself.
 			if (member.Start)
 			{
 				statusString = "対戦中";
 				if (member.Host)
 					statusString += "（ホスト）";
 				else
-					statusString += "（" + member.ConnectTo.Handle + "）";
+					statusString += "（" + member.ConnectTo?.Handle + "）";
 			}
 			else if (member.Host)
 				statusString = "ホスト（" + (CountJoinMembers(member)+1) + "人）";
 			else if (member.Connect)
-				statusString = "接続中（" + member.ConnectTo.Handle + "）";
+				statusString = "接続中（" + member.ConnectTo?.Handle + "）";
 			else
 				statusString = member.Status;
 
@@ -728,7 +728,10 @@ namespace Lobby
 			// currentRoom is set only after the server echoes our own joinroom, so it is null
 			// before then.
 			commands.Add(currentRoom.Name);
-			SendCommands(commands);
+			lock (this)
+			{
+				SendCommands(commands);
+			}
 
 			string text = "[" + config.Handle + "] " + message;
 			// Shown locally because OnSend skips lines from our own handle.

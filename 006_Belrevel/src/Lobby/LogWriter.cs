@@ -21,7 +21,7 @@ namespace Lobby
 		/// <param name="message">メッセージ</param>
 		public void Out(string message)
 		{
-			string binPath = Assembly.GetExecutingAssembly().GetName().CodeBase;
+			string binPath = new Uri(Assembly.GetExecutingAssembly().GetName().CodeBase).LocalPath;
 			string dirName = Path.GetDirectoryName(binPath);
 
 			// One file per local day, named yyyyMMdd.log. Each line starts with HH:mm:ss.

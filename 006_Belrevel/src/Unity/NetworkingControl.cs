@@ -58,11 +58,11 @@ public class NetworkingControl
             currentLobby = await LobbyService.Instance.UpdateLobbyAsync(currentLobby.Id, new UpdateLobbyOptions { MaxPlayers = maxPlayers });
         }
 
-        // Updates the data of the local player.
-        public async Task UpdatePlayerData(string key, string value)
+        // Updates the data of the local player, or of the player given.
+        public async Task UpdatePlayerData(string key, string value, string playerId = null)
         {
             UpdatePlayerOptions options = new UpdatePlayerOptions { Data = new Dictionary<string, PlayerDataObject> { { key, new PlayerDataObject(PlayerDataObject.VisibilityOptions.Member, value) } } };
-            currentLobby = await LobbyService.Instance.UpdatePlayerAsync(currentLobby.Id, AuthenticationInstance.playerId, options);
+            currentLobby = await LobbyService.Instance.UpdatePlayerAsync(currentLobby.Id, playerId ?? AuthenticationInstance.playerId, options);
         }
 
         public async Task UpdateLobbyData(string key, string value)

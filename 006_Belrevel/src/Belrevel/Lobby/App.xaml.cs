@@ -237,13 +237,17 @@ namespace Belrevel.Lobby
         {
             SendSignOffStatusToKiosk();
             // Read before full screen is turned off, then closed, which may end the app through
-            // the normal OnExit path and send sign-off a second time.
-            System.Windows.Window mainWindow = Belrevel.Lobby.App.Current.MainWindow;
-            WindowStateManager.DisableFullScreenMode();
-            if (mainWindow != null)
+            // the normal OnExit path and send sign-off a second time. The window is touched on
+            // its own thread, as the handler may run on another.
+            Belrevel.Lobby.App.Current.Dispatcher.Invoke(() =>
             {
-                mainWindow.Close();
-            }
+                System.Windows.Window mainWindow = Belrevel.Lobby.App.Current.MainWindow;
+                WindowStateManager.DisableFullScreenMode();
+                if (mainWindow != null)
+                {
+                    mainWindow.Close();
+                }
+            });
         }
     }
 }

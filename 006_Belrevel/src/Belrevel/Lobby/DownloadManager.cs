@@ -34,6 +34,7 @@ namespace Belrevel.Lobby
             if (downloader != null)
                 downloader.Dispose();
 
+            lock (processes)
             foreach (var p in processes)
             {
                 try
@@ -161,10 +162,9 @@ namespace Belrevel.Lobby
         /// <summary>
         /// Runs the external extractor and feeds it three lines on standard input, in this order:
         /// source path, target path, key. A key given as an argument overrides the game's own key.
-        /// Failures are logged and never rethrown, so callers cannot tell whether extraction
-        /// succeeded.
+        /// Failures are logged and never rethrown; the result tells whether extraction succeeded.
         /// </summary>
-        public void ExtractGame(Model.GameInfo gameInfo, string zipFilePath, string extractTargetPath, string key = null)
+        public bool ExtractGame(Model.GameInfo gameInfo, string zipFilePath, string extractTargetPath, string key = null)
         {
             if (!cancelTokenSource.IsCancellationRequested)
             {
@@ -186,7 +186,10 @@ namespace Belrevel.Lobby
 
                     var ExtractProc = Process.Start(extPSI);
                     // Tracked so that CancelDownLoad can kill extractors that are still running.
-                    processes.Add(ExtractProc);
+                    lock (processes)
+                        processes.Add(ExtractProc);
+                    // Standard output is drained so that the extractor never blocks on a full pipe.
+                    ExtractProc.BeginOutputReadLine();
                     ExtractProc.StandardInput.WriteLine(zipFilePath);
                     ExtractProc.StandardInput.WriteLine(extractTargetPath);
                     if (string.IsNullOrEmpty(key))
@@ -205,12 +208,14 @@ namespace Belrevel.Lobby
                         ExtractProc.Kill();
                         throw new Exception("Error extracting...");
                     }
+                    return true;
                 }
                 catch (Exception ex)
                 {
                     Logger.Error(ex);
                 }
             }
+            return false;
         }
 
         public void DeleteFolder(string folder)
@@ -388,19 +393,28 @@ namespace Belrevel.Lobby
                             if (!gi.GameHeader.Contains(Setting.LiveGameGroup))
                             {
                                 // Extracts into a sibling "_temp" folder and moves it into place
-                                // only when not cancelled. A partial extraction therefore never
-                                // leaves a folder that line 396 would take as installed.
+                                // only when it succeeded and was not cancelled. A partial extraction
+                                // therefore never leaves a folder that the check above would take as
+                                // installed. An older version retried above may be unpacked already,
+                                // and its folder is used as it is.
                                 string tempTargetPath = $@"{si.sZipTarget}_temp";
 
-                                ExtractGame(gi, si.sZipPath, tempTargetPath);
+                                if (!Directory.Exists(si.sZipTarget))
+                                {
+                                    if (!ExtractGame(gi, si.sZipPath, tempTargetPath))
+                                    {
+                                        DeleteFolder(tempTargetPath);
+                                        throw new Exception($"Extracting {si.sZipPath} failed");
+                                    }
 
-                                if (!cancelTokenSource.IsCancellationRequested)
-                                {
-                                    Directory.Move(tempTargetPath, si.sZipTarget);
-                                }
-                                else
-                                {
-                                    Directory.Delete(tempTargetPath, true);
+                                    if (!cancelTokenSource.IsCancellationRequested)
+                                    {
+                                        Directory.Move(tempTargetPath, si.sZipTarget);
+                                    }
+                                    else
+                                    {
+                                        Directory.Delete(tempTargetPath, true);
+                                    }
                                 }
 
                             }

@@ -33,7 +33,7 @@ namespace Belrevel.Lobby
 {
     public partial class JJ88MainWindow : Window
     {
-        private bool isRememberPwd = true;
+        private bool isRememberPwd = false;
         List<Button> lstButton;
         private Point startPoint;
         private readonly string DefaultGameImage = @"/Lobby;component/Content/Resource/Background/2_set_12.png";
@@ -101,10 +101,12 @@ namespace Belrevel.Lobby
         /// </summary>
         protected override void OnClosed(EventArgs e)
         {
+            Microsoft.Win32.SystemEvents.UserPreferenceChanged -= SystemEvents_UserPreferenceChanged;
             if (messageBox != null && messageBox.IsVisible)
             {
                 messageBox.Close();
             }
+            base.OnClosed(e);
         }
         /// <summary>
         /// Resolves the view model lazily on first access and keeps it as the DataContext.
@@ -777,7 +779,15 @@ namespace Belrevel.Lobby
                              using (WebClient client = new WebClient())
                              {
                                  string destFile = Path.Combine(Setting.ImageCacheFolder, HttpUtility.UrlEncode(kv.Value.ImageUrl).Replace("%", "_"));
-                                 client.DownloadFileAsync(new Uri(kv.Value.ImageUrl), destFile);
+                                 try
+                                 {
+                                     client.DownloadFile(new Uri(kv.Value.ImageUrl), destFile);
+                                 }
+                                 catch (Exception ex)
+                                 {
+                                     // A missing image keeps its default; the others still load.
+                                     Logger.Error(ex);
+                                 }
                              }
                          }
                      }
@@ -985,9 +995,12 @@ namespace Belrevel.Lobby
                                     using (WebClient client = new WebClient())
                                     {
                                         string destFile = Path.Combine(Setting.ImageCacheFolder, HttpUtility.UrlEncode(announcement.Content).Replace("%", "_"));
-                                        client.DownloadFileAsync(new Uri(announcement.Content), destFile);
                                         client.DownloadFileCompleted += (object o, System.ComponentModel.AsyncCompletedEventArgs arg) =>
                                         {
+                                            if (arg.Error != null)
+                                            {
+                                                return;
+                                            }
                                             Dispatcher.Invoke(new Action(() =>
                                             {
                                                 ViewModel.ImageAnnouncementPath = filePath;
@@ -995,6 +1008,7 @@ namespace Belrevel.Lobby
                                                 grdLogin.Visibility = Visibility.Collapsed;
                                             }));
                                         };
+                                        client.DownloadFileAsync(new Uri(announcement.Content), destFile);
                                     }
                                 }
                                 else

@@ -266,9 +266,9 @@ namespace Belrevel.Lobby
         {
             Console.WriteLine(value);
             LSService.RequestSubscriptionMessage response;
-            // Replies come either as JSON or as "status==code==data" text. The text form needs at
-            // least three parts after empty parts are removed, or the indexing below throws. The
-            // data part is kept as parsed JSON if it parses, otherwise as the raw string.
+            // Replies come either as JSON or as "status==code==data" text. A missing code is 0 and
+            // missing data null. The data part is kept as parsed JSON if it parses, otherwise as
+            // the raw string.
             if (!StringHelper.TryPaseJson<RequestSubscriptionMessage>(value, out response))
             {
                 //Request does not return MessageData Structure
@@ -278,8 +278,8 @@ namespace Belrevel.Lobby
                 response = new RequestSubscriptionMessage()
                 {
                     ResponseStatus = message[0],
-                    RequestCode = int.TryParse(message[1], out code) ? code : 0,
-                    Data = StringHelper.TryPaseJson<object>(message[2], out data) ? data : message[2]
+                    RequestCode = message.Length > 1 && int.TryParse(message[1], out code) ? code : 0,
+                    Data = message.Length < 3 ? null : StringHelper.TryPaseJson<object>(message[2], out data) ? data : message[2]
                 };
             }
 
@@ -329,16 +329,16 @@ namespace Belrevel.Lobby
         }
 
         /// <summary>
-        /// isLSConnected changes only for streaming CONNECTED states and for "DISCONNECTED". All
-        /// other status strings leave the previous value in place.
+        /// isLSConnected changes only for streaming and polling CONNECTED states and for the
+        /// DISCONNECTED states. All other status strings leave the previous value in place.
         /// </summary>
         private void ClientListener_OnServerStatusChange(string status)
         {
-            if (status == "CONNECTED:HTTP-STREAMING" || status == "CONNECTED:WS-STREAMING")
+            if (status == "CONNECTED:HTTP-STREAMING" || status == "CONNECTED:WS-STREAMING" || status == "CONNECTED:HTTP-POLLING" || status == "CONNECTED:WS-POLLING")
             {
                 isLSConnected = true;
             }
-            else if (status == "DISCONNECTED")
+            else if (status.StartsWith("DISCONNECTED"))
             {
                 isLSConnected = false;
             }

@@ -1,4 +1,5 @@
 using System;
+using System.Runtime.InteropServices;
 using System.Windows;
 using System.Windows.Interop;
 using System.Windows.Media.Imaging;
@@ -10,6 +11,9 @@ namespace Belrevel.Lobby
 {
    public static class LobbyQRCodeGenerator
    {
+        [DllImport("gdi32.dll")]
+        private static extern bool DeleteObject(IntPtr hObject);
+
         /// <summary>
         /// Returns null when the text cannot be encoded or conversion fails, since every exception
         /// is swallowed; callers must check for null.
@@ -37,8 +41,16 @@ namespace Belrevel.Lobby
                 using (var qrCodeBmp = barcodeWriter.Write(qrCodeString))
                 {
                     // The HBITMAP from GetHbitmap is a separate GDI object not released by
-                    // disposing the bitmap.
-                    returnValue = Imaging.CreateBitmapSourceFromHBitmap(qrCodeBmp.GetHbitmap(), IntPtr.Zero, Int32Rect.Empty, System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
+                    // disposing the bitmap, so it is deleted once copied.
+                    IntPtr hBitmap = qrCodeBmp.GetHbitmap();
+                    try
+                    {
+                        returnValue = Imaging.CreateBitmapSourceFromHBitmap(hBitmap, IntPtr.Zero, Int32Rect.Empty, System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
+                    }
+                    finally
+                    {
+                        DeleteObject(hBitmap);
+                    }
                 }
 
             }

@@ -327,7 +327,8 @@ namespace Belrevel.Lobby
             StopSeverPing();
             StopRetryconnection();
             IsLogIn = false;
-            if (!IsConnected)
+            // A client that is still retrying is disposed as well.
+            if (!IsConnected && client == null)
             {
                 return;
             }

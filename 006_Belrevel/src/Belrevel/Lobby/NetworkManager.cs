@@ -66,6 +66,11 @@ namespace Belrevel.Lobby
 
 
             Model.GameInfo gameInfo = Model.SessionData.ListOfGames.Game.FirstOrDefault(x => x.Code.Equals(gameCode));
+            if (gameInfo == null)
+            {
+                client.SendQuit();
+                return;
+            }
 
             Common.Models.SessionInfo info = new Common.Models.SessionInfo
             {
@@ -89,10 +94,18 @@ namespace Belrevel.Lobby
                 {
                     try
                     {
-                        string saved = gameDataService.GetGameSetting(Model.SessionData.AccountModel.SessionOCode, gameInfo.Code.ToLower());
-                        string key = $"{Model.SessionData.AccountModel.Username.ToLower()}:{Model.SessionData.AccountModel.SessionOCode}";
-                        string decrypted = System.Text.Encoding.UTF8.GetString(extractor.EncryptionUtilities.Decrypt(key, Model.SessionData.AccountModel.SessionHash, saved));
-                        pipeServer.SendGameSetting(client, decrypted);
+                        try
+                        {
+                            string saved = gameDataService.GetGameSetting(Model.SessionData.AccountModel.SessionOCode, gameInfo.Code.ToLower());
+                            string key = $"{Model.SessionData.AccountModel.Username.ToLower()}:{Model.SessionData.AccountModel.SessionOCode}";
+                            string decrypted = System.Text.Encoding.UTF8.GetString(extractor.EncryptionUtilities.Decrypt(key, Model.SessionData.AccountModel.SessionHash, saved));
+                            pipeServer.SendGameSetting(client, decrypted);
+                        }
+                        catch (Exception ex)
+                        {
+                            // Without a saved setting the game still gets its session.
+                            Logger.Error(ex);
+                        }
                         pipeServer.SendSessionInfo(client, info, gameInfo.GameHash);
                         if (gameCode == "LuckyDraw" && luckyDrawInfo != null)
                         {

@@ -256,19 +256,23 @@ namespace Belrevel.Lobby
             {
                 return activeWindow;
             }
-            for (int i = 0; i < gameProcesses.Count; i++)
+            // The timer removes exited games under the same lock.
+            lock (objLock)
             {
-                // Refresh is needed because Process caches MainWindowHandle after the first read.
-                gameProcesses[i].Process.Refresh();
-                if (activeWindow == gameProcesses[i].Process.MainWindowHandle)
+                for (int i = 0; i < gameProcesses.Count; i++)
                 {
-                    Logger.Debug($"Active window {activeWindow} -- Name {gameProcesses[i].Process.MainWindowTitle}");
-                    return activeWindow;
+                    // Refresh is needed because Process caches MainWindowHandle after the first read.
+                    gameProcesses[i].Process.Refresh();
+                    if (activeWindow == gameProcesses[i].Process.MainWindowHandle)
+                    {
+                        Logger.Debug($"Active window {activeWindow} -- Name {gameProcesses[i].Process.MainWindowTitle}");
+                        return activeWindow;
+                    }
                 }
-            }
-            if (gameProcesses.Count > 0)
-            {
-                return gameProcesses.Last().Process.MainWindowHandle;
+                if (gameProcesses.Count > 0)
+                {
+                    return gameProcesses.Last().Process.MainWindowHandle;
+                }
             }
             return launcherWindow;
         }
@@ -279,10 +283,14 @@ namespace Belrevel.Lobby
         /// </summary>
         private static IntPtr GetGameMainWindowHandler(string gameCode)
         {
-            GameProcess gameProcess = gameProcesses.Select((GameProcess x) => x)
-                                                    .Where((GameProcess x) => x.GameCode
-                                                    .Equals(gameCode, StringComparison.InvariantCultureIgnoreCase))
-                                                    .FirstOrDefault();
+            GameProcess gameProcess;
+            lock (objLock)
+            {
+                gameProcess = gameProcesses.Select((GameProcess x) => x)
+                                           .Where((GameProcess x) => x.GameCode
+                                           .Equals(gameCode, StringComparison.InvariantCultureIgnoreCase))
+                                           .FirstOrDefault();
+            }
             if (gameProcess != null)
             {
                 gameProcess.Process.Refresh();
@@ -344,7 +352,10 @@ namespace Belrevel.Lobby
                 }
                 catch (Exception ex)
                 {
-                    RetryDeleteFolder.Add(p);
+                    lock (RetryDeleteFolder)
+                    {
+                        RetryDeleteFolder.Add(p);
+                    }
                     Logger.Debug($"DeleteGameData failed {g.GameCode}--{p}");
                     Logger.Error(ex);
                 }

@@ -151,14 +151,13 @@ namespace Belrevel.Lobby
         {
             get
             {
-                // Gives "<AppDataPath>\logo\main\joker.png". Because the getter calls
-                // Directory.CreateDirectory on this path, it is created as a directory named
-                // joker.png, not a file.
+                // Gives "<AppDataPath>\logo\main\joker.png"; the getter creates the folder that holds
+                // the file.
                 string path = string.Format("{0}\\{1}\\{2}\\{3}.png", AppDataPath, LogoPath, MainLogo, Publisher.ToLower());
 
-                if (!Directory.Exists(path))
+                if (!Directory.Exists(Path.GetDirectoryName(path)))
                 {
-                    Directory.CreateDirectory(path);
+                    Directory.CreateDirectory(Path.GetDirectoryName(path));
                 }
                 return path;
             }
@@ -170,9 +169,9 @@ namespace Belrevel.Lobby
             {
                 string path = string.Format("{0}\\{1}\\{2}\\{3}.png", AppDataPath, LogoPath, SubLogo, Publisher.ToLower());
 
-                if (!Directory.Exists(path))
+                if (!Directory.Exists(Path.GetDirectoryName(path)))
                 {
-                    Directory.CreateDirectory(path);
+                    Directory.CreateDirectory(Path.GetDirectoryName(path));
                 }
                 return path;
             }

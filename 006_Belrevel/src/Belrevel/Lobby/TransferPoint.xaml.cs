@@ -239,8 +239,8 @@ namespace Belrevel.Lobby
             {
                 decimal amount;
                 // If parsing fails, amount is left at 0, so text such as "." gives an Amount of 0
-                // rather than an error.
-                Decimal.TryParse(tbAmount.Text, out amount);
+                // rather than an error. The input filter allows a dot only, whatever the culture.
+                Decimal.TryParse(tbAmount.Text, NumberStyles.Number, CultureInfo.InvariantCulture, out amount);
                 // The amount is rounded to two places with midpoint away from zero, so 1.005
                 // becomes 1.01, matching the two-decimal value that gets signed.
                 return decimal.Round(amount, 2, MidpointRounding.AwayFromZero);

@@ -234,7 +234,7 @@ namespace Belrevel.Lobby
         /// <summary>
         /// The page talks back to the host only through console text, so these exact strings are
         /// the protocol. "false" ends the pause and immediately opens any mini-game that was
-        /// waiting.
+        /// waiting, unless a mini-game overlay is still open.
         /// </summary>
         private void OnConsoleMessage(object sender, ConsoleMessageEventArgs e)
         {
@@ -245,7 +245,7 @@ namespace Belrevel.Lobby
                 Console.WriteLine($"PauseMiniGame: {_pauseMiniGame}");
             }
 
-            if (e.Message == "IsPlayingSpecialFeature:false")
+            if (e.Message == "IsPlayingSpecialFeature:false" && _miniGameBrowser == null)
             {
                 _pauseMiniGame = false;
                 ProcessMiniGame();
@@ -695,10 +695,16 @@ namespace Belrevel.Lobby
                             _prizeBrowser = null;
 
                             // The window closes only when the prize was the last page left
-                            // showing.
+                            // showing. A game left alone is shown and resumed again.
                             if (_gameBrowser == null && _miniGameBrowser == null)
                             {
                                 ForceClose();
+                            }
+                            else if (_miniGameBrowser == null)
+                            {
+                                _isProcessingPrize = false;
+                                pnResize.Visibility = Visibility.Visible;
+                                ExcuteScript(GetResumeGameScript());
                             }
                         }
                     }
@@ -715,14 +721,21 @@ namespace Belrevel.Lobby
                     }
                     else
                     {
-                        // Any other redirect closes whichever overlay navigated to it. The window
-                        // closes when no game browser is left.
+                        // Any other redirect closes whichever overlay navigated to it. A mini-game
+                        // closed so is reported unclaimed. The window closes when no game browser
+                        // is left; otherwise a game left alone is shown and resumed again.
                         if (browser.Name == BrowserName.MiniGame)
                         {
                             gameGrid.Children.Remove(_miniGameBrowser);
                             _miniGameBrowser.Dispose();
                             _miniGameBrowser = null;
 
+                            if (_latestProcessData != null)
+                            {
+                                OnClosedMiniGame?.Invoke(_latestProcessData, false);
+                            }
+                            _latestProcessData = null;
+                            _pauseMiniGame = false;
                         }
                         else if (browser.Name == BrowserName.Prize)
                         {
@@ -734,7 +747,13 @@ namespace Belrevel.Lobby
                         if (_gameBrowser == null)
                         {
                             ForceClose();
-                        }                        
+                        }
+                        else if (_miniGameBrowser == null && _prizeBrowser == null)
+                        {
+                            _isProcessingPrize = false;
+                            pnResize.Visibility = Visibility.Visible;
+                            ExcuteScript(GetResumeGameScript());
+                        }
                     }                    
                 }
             });

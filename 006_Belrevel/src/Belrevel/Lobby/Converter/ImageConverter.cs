@@ -18,14 +18,13 @@ namespace Belrevel.Lobby.Converter
             string address = (string)value;
             string imageName = (string)parameter;
 
-            Uri url = new Uri(address + imageName);
-
             NullImageConverter nc = new NullImageConverter();
 
             BitmapImage imgSrc = new BitmapImage();
             // Only errors raised up to EndInit fall back to the placeholder.
             try
             {
+                Uri url = new Uri(address + imageName);
                 imgSrc.BeginInit();
                 // The two strings are joined with nothing between, so the address must end with a
                 // separator.

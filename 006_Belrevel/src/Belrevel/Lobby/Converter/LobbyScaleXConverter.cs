@@ -27,8 +27,8 @@ namespace Belrevel.Lobby.Converter
             }
             var widthGap = Math.Abs(1 - (SessionData.LobbyWindowSize.Width / oldWidth));
             var heightGap = Math.Abs(1 - (SessionData.LobbyWindowSize.Height / oldHeight));
-            // Equal gaps mean no scaling at all.
-            if (widthGap == heightGap) { return 1; }
+            // Equal gaps mean a uniform scale, which the width ratio gives.
+            if (widthGap == heightGap) { return SessionData.LobbyWindowSize.Width / oldWidth; }
             return widthGap < heightGap ? SessionData.LobbyWindowSize.Width / oldWidth : SessionData.LobbyWindowSize.Height / oldHeight;
         }
 
@@ -55,7 +55,7 @@ namespace Belrevel.Lobby.Converter
             }
             var widthGap = Math.Abs(1 - (SessionData.LobbyWindowSize.Width / oldWidth));
             var heightGap = Math.Abs(1 - (SessionData.LobbyWindowSize.Height / oldHeight));
-            if(widthGap == heightGap) { return 1; }
+            if(widthGap == heightGap) { return SessionData.LobbyWindowSize.Height / oldHeight; }
             return widthGap < heightGap ? SessionData.LobbyWindowSize.Width / oldWidth : SessionData.LobbyWindowSize.Height / oldHeight;
         }
 

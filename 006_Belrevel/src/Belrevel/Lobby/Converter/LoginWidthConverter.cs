@@ -29,8 +29,8 @@ namespace Belrevel.Lobby.Converter
             var widthGap = Math.Abs(1 - (width / 1920));
             var heightGap = Math.Abs(1 - (height / 1080));
 
-            // Equal gaps give 1 even when the screen is not 1920×1080.
-            if (widthGap == heightGap) { return 1; }
+            // Equal gaps mean a uniform scale, which the width ratio gives.
+            if (widthGap == heightGap) { return width / 1920; }
             return widthGap < heightGap ? width / 1920 : height / 1080;
         }
 
@@ -56,7 +56,7 @@ namespace Belrevel.Lobby.Converter
             }
             var widthGap = Math.Abs(1 - (width / 1920));
             var heightGap = Math.Abs(1 - (height / 1080));
-            if (widthGap == heightGap) { return 1; }
+            if (widthGap == heightGap) { return height / 1080; }
             return widthGap < heightGap ? width / 1920 : height / 1080;
         }
 

@@ -35,16 +35,15 @@ namespace Belrevel.Lobby.Converter
                 var remainCalc = Math.Abs(1 - screenWidth / 1920);
                 var remainHeightCalc = Math.Abs(1 - screenHeight / 1080);
 
-                // Exact double equality. Any tiny difference between the deviations falls through
-                // to the ratio comparison.
+                // Exact double equality, for a uniform scale, which the width ratio gives. Any tiny
+                // difference between the deviations falls through to the ratio comparison.
                 if (remainCalc == remainHeightCalc)
                 {
-                    return 1;
+                    return screenWidth / 1920;
                 }
                 else
                 {
-                    // For a given size of 2560×1440, the deviations are both 0.333, so it returns
-                    // 1. For 2560×1600, it returns 1.333 from the width.
+                    // For 2560×1600, it returns 1.333 from the width.
                     return remainCalc < remainHeightCalc ? screenWidth / 1920 : screenHeight / 1080;
                 }
             }

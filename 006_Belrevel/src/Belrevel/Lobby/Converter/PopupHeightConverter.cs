@@ -36,7 +36,7 @@ namespace Belrevel.Lobby.Converter
 
                 if (remainCalc == remainHeightCalc)
                 {
-                    return 1;
+                    return screenHeight / 1080;
                 }
                 else
                 {

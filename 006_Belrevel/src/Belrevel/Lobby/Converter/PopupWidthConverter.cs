@@ -33,15 +33,15 @@ namespace Belrevel.Lobby.Converter
                 var remainCalc = Math.Abs(1 - screenWidth / 1920);
                 var remainHeightCalc = Math.Abs(1 - screenHeight / 1080);
 
-                // Equal deviations from the reference return 1 rather than either ratio.
+                // Equal deviations from the reference mean a uniform scale, which the width ratio
+                // gives.
                 if (remainCalc == remainHeightCalc)
                 {
-                    return 1;
+                    return screenWidth / 1920;
                 }
                 else
                 {
-                    // 1600×900 gives equal deviations of 0.167 and returns 1. 1366×1080 gives
-                    // 0.289 and 0, so it returns 1.0.
+                    // 1366×1080 gives deviations of 0.289 and 0, so it returns 1.0.
                     return remainCalc < remainHeightCalc ? screenWidth / 1920 : screenHeight / 1080;
                 }
             }

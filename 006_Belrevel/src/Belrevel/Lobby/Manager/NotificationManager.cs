@@ -87,7 +87,9 @@ namespace Belrevel.Lobby.Manager
             var count = runningNotfication.Count;
             for(var i = 0; i < count; i++)
             {
-                runningNotfication.Dequeue().Reset();
+                var running = runningNotfication.Dequeue();
+                running.Reset();
+                textPool.Enqueue(running);
             }
             var length = runningNotfication.Count;
             for (var i = 0; i < length; i++)
@@ -96,6 +98,8 @@ namespace Belrevel.Lobby.Manager
             }
             notifications.Clear();
             waitingtime = 0;
+            // No storyboard is left to complete, so the next AddNotification starts the display.
+            isInitialized = false;
         }
 
         /// <summary>

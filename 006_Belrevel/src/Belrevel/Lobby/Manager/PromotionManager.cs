@@ -77,7 +77,8 @@ namespace Belrevel.Lobby.Manager
                 Logger.Debug("No promotion found");
                 return;
             }
-            imagesOrder.Clear();
+            // A new list, as the previous one may be the caller's order list.
+            imagesOrder = new List<int>();
             List<string> promotionImages = new List<string>();
             foreach (var key in images)                 //game mutex name
             {
@@ -103,6 +104,11 @@ namespace Belrevel.Lobby.Manager
             }
             this.promotionImages = promotionImages;
             this.interval = interval;
+            // A shorter list than before starts again from its first image.
+            if (currentIndex >= imagesOrder.Count)
+            {
+                currentIndex = 0;
+            }
 
             // Both image layers get the first image only once, so later calls keep the current
             // image on screen.

@@ -243,10 +243,12 @@ namespace Belrevel.Lobby.View
         /// </summary>
         protected override void OnClosed(EventArgs e)
         {
+            SystemEvents.UserPreferenceChanged -= SystemEvents_UserPreferenceChanged;
             if (messageBox != null && messageBox.IsVisible)
             {
                 messageBox.Close();
             }
+            base.OnClosed(e);
          }
     
         /// <summary>
@@ -273,7 +275,7 @@ namespace Belrevel.Lobby.View
         private void LoadLoginData()
         {
             this.ViewModel.Username = RegistryHelper.GetDataFromRegistry(StaticData.UserNamePreferenceKey + Setting.Publisher);
-            this.ViewModel.Password = RegistryHelper.GetDataFromRegistry(StaticData.PasswordPreferenceKey + Setting.Publisher);
+            this.ViewModel.Password = tbPassword.Password = RegistryHelper.GetDataFromRegistry(StaticData.PasswordPreferenceKey + Setting.Publisher);
             if (!string.IsNullOrEmpty(this.ViewModel.Password))
             {
                 chkRememberTick.Visibility = Visibility.Visible;
@@ -618,6 +620,8 @@ namespace Belrevel.Lobby.View
                     break;
             }
 
+            // The size set above reaches ActualWidth and ActualHeight only after a layout pass.
+            UpdateLayout();
             this.ViewModel.WindowSize = new Size(this.ActualWidth, this.ActualHeight);
         }
 

@@ -232,6 +232,7 @@ namespace Belrevel.Lobby.View
                 }
             });
 
+            SystemEvents.UserPreferenceChanged -= SystemEvents_UserPreferenceChanged;
             base.OnClosed(e);
         }
 
@@ -363,8 +364,12 @@ namespace Belrevel.Lobby.View
                         // reset paging index
                         tbPagingIndex.Text = (pageIndex + 1).ToString();
                     });
-                }).ContinueWith(t =>
+                }).Unwrap().ContinueWith(t =>
                 {
+                    if (t.IsFaulted)
+                    {
+                        Logger.Error(t.Exception);
+                    }
                     EnabledLoading = false;
                 });
             }

@@ -24,6 +24,7 @@ namespace Belrevel.Lobby.View
 
         private string gameName;
         private Timer countdownTimer;
+        private bool isClosed;
         private string message = "{0} has finished downloading.\n Game will run in {1} second(s).";
 
         [DllImport("user32.dll")]
@@ -40,8 +41,8 @@ namespace Belrevel.Lobby.View
             SetUpScreen();
             this.ShowInTaskbar = false;
 
-            // Static events hold this window alive until unsubscribed; OnClosed never removes
-            // these handlers, so they keep firing after close.
+            // Static events hold this window alive until unsubscribed; OnClosed removes these
+            // handlers.
             App.OnActive += App_OnActive;
             App.OnDeActive += App_OnDeActive;
             Microsoft.Win32.SystemEvents.UserPreferenceChanged += SystemEvents_UserPreferenceChanged;
@@ -150,10 +151,14 @@ namespace Belrevel.Lobby.View
         protected override void OnClosed(EventArgs e)
         {
             base.OnClosed(e);
+            isClosed = true;
             if(countdownTimer!=null)
             {
                 countdownTimer.Dispose();
             }
+            App.OnActive -= App_OnActive;
+            App.OnDeActive -= App_OnDeActive;
+            Microsoft.Win32.SystemEvents.UserPreferenceChanged -= SystemEvents_UserPreferenceChanged;
         }
 
         private void chkRemember_MouseDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
@@ -219,7 +224,12 @@ namespace Belrevel.Lobby.View
                 {
                     Dispatcher.Invoke(() =>
                     {
-
+                        // A tick already queued when OK or the close image closed the popup does
+                        // nothing, so Completed is raised once.
+                        if (isClosed)
+                        {
+                            return;
+                        }
                         if (Completed != null)
                         {
                             Completed.Invoke(this, new RoutedEventArgs());

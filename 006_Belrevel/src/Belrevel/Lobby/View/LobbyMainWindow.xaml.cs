@@ -627,6 +627,7 @@ namespace Belrevel.Lobby.View
                 });
                 p.StandardInput.WriteLine(SessionData.AccountModel.SessionOCode);
                 p.StandardInput.WriteLine(string.Empty);
+                p.Dispose();
             }
             catch (Exception ex)
             {

@@ -45,8 +45,8 @@ namespace Belrevel.Lobby.View
         public LobbyMessageBox()
         {
             InitializeComponent();
-            // Static events hold this window alive until unsubscribed; OnClosed does not remove
-            // these handlers.
+            // Static events hold this window alive until unsubscribed; OnClosed removes these
+            // handlers.
             SystemEvents.UserPreferenceChanged += SystemEvents_UserPreferenceChanged;
 
             App.OnActive += App_OnActive;
@@ -376,6 +376,9 @@ namespace Belrevel.Lobby.View
             IsClosed = true;
             if (countdownTimer != null)
                 countdownTimer.Dispose();
+            SystemEvents.UserPreferenceChanged -= SystemEvents_UserPreferenceChanged;
+            App.OnActive -= App_OnActive;
+            App.OnDeActive -= App_OnDeActive;
             if (base.Owner != null)
             {
                 try

@@ -54,6 +54,7 @@ namespace Belrevel.Lobby.View
             // service locator.
             LoadLoginData();
             Focus();
+            SetupNetworkUpdater();
             OverrideDynamicResource();
             // The resize bar and grdExit both sit in the top-right corner, so only one of them is
             // shown.
@@ -143,6 +144,7 @@ namespace Belrevel.Lobby.View
             {
                 messageBox.Close();
             }
+            base.OnClosed(e);
             GC.Collect();
         }
 
@@ -504,6 +506,8 @@ namespace Belrevel.Lobby.View
             }
             // ActualWidth and ActualHeight reflect the last layout pass. Right after a resize,
             // they can still hold the previous size.
+            // The size set above reaches ActualWidth and ActualHeight only after a layout pass.
+            UpdateLayout();
             this.ViewModel.WindowSize = new Size(this.ActualWidth, this.ActualHeight);
 
         }

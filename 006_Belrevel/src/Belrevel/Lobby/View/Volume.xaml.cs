@@ -47,7 +47,7 @@ namespace Belrevel.Lobby.View
         }
         
         /// <summary>
-        /// Toggles each click player independently, so they stay in step only while all three start
+        /// Toggles each click player independently, so they stay in step only while all four start
         /// with the same mute state; the mute icon follows the section-click player.
         /// </summary>
         private void btnSoundVolumeMute_Click(object sender, RoutedEventArgs e)
@@ -55,6 +55,7 @@ namespace Belrevel.Lobby.View
             meSelectSectionClick.IsMuted = !meSelectSectionClick.IsMuted;
             meLoginClick.IsMuted = !meLoginClick.IsMuted;
             meDefaultButtonClick.IsMuted = !meDefaultButtonClick.IsMuted;
+            meSelectGameClick.IsMuted = !meSelectGameClick.IsMuted;
             if (meSelectSectionClick.IsMuted) {
                 imgSoundMute.Visibility = Visibility.Visible;
             }

@@ -164,9 +164,8 @@ namespace Belrevel.Lobby.ViewModel
 
 
         /// <summary>
-        /// Raises WindowHeight, not SelectedGroup, so bindings on SelectedGroup itself are not
-        /// notified. Image sizes are not recomputed until WindowHeight or WindowWidth is set again,
-        /// so set the group before the window size.
+        /// Image sizes are not recomputed until WindowHeight or WindowWidth is set again, so set
+        /// the group before the window size.
         /// </summary>
         public string SelectedGroup
         {
@@ -174,7 +173,7 @@ namespace Belrevel.Lobby.ViewModel
             set
             {
                 selectedGroup = value;
-                RaisePropertyChanged(() => WindowHeight);
+                RaisePropertyChanged(() => SelectedGroup);
             }
         }
 

@@ -617,7 +617,7 @@ namespace Belrevel.Lobby.ViewModel
         {
             await Task.Run(() =>
             {
-                Parallel.ForEach(SessionData.ListGames, async game =>
+                Parallel.ForEach(SessionData.ListGames, game =>
                 {
                     if (!string.IsNullOrEmpty(game.GameIconInfo.ImageUrl))
                     {
@@ -629,7 +629,7 @@ namespace Belrevel.Lobby.ViewModel
                             {
                                 using (var client = new WebClient())
                                 {
-                                    await client.DownloadFileTaskAsync(game.GameIconInfo.ImageUrl, gameIconFile.FullName);
+                                    client.DownloadFile(game.GameIconInfo.ImageUrl, gameIconFile.FullName);
                                 }
                             }
                             catch
@@ -724,7 +724,6 @@ namespace Belrevel.Lobby.ViewModel
                                 using (var wc = new WebClient())
                                 {
                                     var imageName = Path.Combine(Setting.ImageCacheFolder, HttpUtility.UrlEncode(announcement.Content).Replace("%", "_"));
-                                    wc.DownloadFileAsync(new Uri(announcement.Content), imageName);
                                     wc.DownloadFileCompleted += (o, arg) =>
                                     {
                                         if (callBack != null)
@@ -732,6 +731,7 @@ namespace Belrevel.Lobby.ViewModel
                                             callBack(filePath);
                                         }
                                     };
+                                    wc.DownloadFileAsync(new Uri(announcement.Content), imageName);
                                 }
                             }
                             else

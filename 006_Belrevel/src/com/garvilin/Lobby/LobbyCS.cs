@@ -257,7 +257,8 @@ namespace com.garvilin.Lobby
                 {
                     if ( _canceled )
                     {
-                        EndLobby();
+                        // EndLobby already ran before the connection, so the connection is ended here.
+                        ClientInstance.Bye();
                         return true;
                     }
                     IsConnectLobby = true;
@@ -276,7 +277,8 @@ namespace com.garvilin.Lobby
                 {
                     if ( _canceled )
                     {
-                        EndLobby();
+                        // EndLobby already ran before the connection, so the connection is ended here.
+                        ClientInstance.Bye();
                         return true;
                     }
                     IsConnectLobby = true;
@@ -328,7 +330,8 @@ namespace com.garvilin.Lobby
                 {
                     if (_canceled)
                     {
-                        EndLobby();
+                        // EndLobby already ran before the connection, so the connection is ended here.
+                        ClientInstance.Bye();
                         return true;
                     }
                     IsConnectLobby = true;
@@ -562,6 +565,7 @@ namespace com.garvilin.Lobby
                     // This blocks the calling thread until the elevated process exits, so the
                     // mappings below are only attempted after the firewall step.
                     p.WaitForExit();
+                    p.Dispose();
                 }
                 catch (Exception e)
                 {
@@ -657,6 +661,7 @@ namespace com.garvilin.Lobby
                         ErrorDialogParentHandle = Process.GetCurrentProcess().MainWindowHandle
                     });
                     p.WaitForExit();
+                    p.Dispose();
                 }
                 catch (Exception e)
                 {

@@ -122,6 +122,7 @@ namespace com.garvilin.Lobby {
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("IsCancelEnabled"));
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("IsVisibleMode"));
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("IsVisibleError"));
+            page.PropertyChanged -= OnChildChanged;
             page.PropertyChanged += OnChildChanged;
             page.Init();
         }

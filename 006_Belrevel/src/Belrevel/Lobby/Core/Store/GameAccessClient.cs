@@ -12,14 +12,13 @@ namespace Belrevel.Lobby.Core.Store
         }
 
         /// <summary>
-        /// The ocode is sent as a parameter and fills no path token; validateKey is only sent when
-        /// it is not empty.
+        /// The ocode fills the path token; validateKey is only sent when it is not empty.
         /// </summary>
         public GameAccess GetGameAccess(string ocode, bool desktop = false, bool lobby = false, string validateKey = null)
         {
             var restRequest = new RestRequest("game-access/{ocode}", Method.GET);
             restRequest.RegisterHeader();
-            restRequest.AddParameter(nameof(ocode), ocode);
+            restRequest.AddUrlSegment(nameof(ocode), ocode);
             restRequest.AddParameter(nameof(desktop), desktop);
             restRequest.AddParameter(nameof(lobby), lobby);
             if (!string.IsNullOrEmpty(validateKey))

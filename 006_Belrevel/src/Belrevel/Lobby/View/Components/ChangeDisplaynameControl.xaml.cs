@@ -2,6 +2,7 @@ using CommonServiceLocator;
 using Belrevel.Lobby.Model;
 using Belrevel.Lobby.ViewModel;
 using System;
+using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -63,8 +64,10 @@ namespace Belrevel.Lobby.View.Components
                         Logger.Debug($"Change display name {displayName} for user {user} failed.");
                         Logger.Error(t.Exception);
                     }
-                    // Key is the success flag; on failure Value holds the message shown inline.
-                    if (t.Result.Key)
+                    // Key is the success flag; on failure Value holds the message shown inline, and a
+                    // faulted task shows its error there too.
+                    var result = t.IsFaulted ? new KeyValuePair<bool, string>(false, t.Exception.GetBaseException().Message) : t.Result;
+                    if (result.Key)
                     {
                         // Invoke is synchronous, so this continuation waits until the dialog below
                         // is closed.
@@ -100,7 +103,7 @@ namespace Belrevel.Lobby.View.Components
                         {
 
                             this.tbChangeDisplayNameError.Visibility = System.Windows.Visibility.Visible;
-                            this.tbChangeDisplayNameError.Text = t.Result.Value;
+                            this.tbChangeDisplayNameError.Text = result.Value;
                         });
                     }
                 });

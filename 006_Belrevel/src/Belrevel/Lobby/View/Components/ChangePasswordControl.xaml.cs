@@ -2,6 +2,7 @@ using CommonServiceLocator;
 using Belrevel.Lobby.Model;
 using Belrevel.Lobby.ViewModel;
 using System;
+using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -76,8 +77,10 @@ namespace Belrevel.Lobby.View.Components
                         Logger.Error(t.Exception);
                     }
 
-                    // Key true means success; otherwise Value is the inline error text.
-                    if (t.Result.Key)
+                    // Key true means success; otherwise Value is the inline error text, which a
+                    // faulted task fills with its error.
+                    var result = t.IsFaulted ? new KeyValuePair<bool, string>(false, t.Exception.GetBaseException().Message) : t.Result;
+                    if (result.Key)
                     {
                         this.Dispatcher.Invoke(() =>
                         {
@@ -114,7 +117,7 @@ namespace Belrevel.Lobby.View.Components
                         {
 
                             this.tbChangePasswordError.Visibility = Visibility.Visible;
-                            this.tbChangePasswordError.Text = t.Result.Value;
+                            this.tbChangePasswordError.Text = result.Value;
                         });
                     }
                 });

@@ -383,13 +383,14 @@ namespace Belrevel.Lobby.View.LANTATRA
                 try
                 {
                     // The ack is forwarded only when a tracked acknowledge box is still open.
-                    // Closing the box here clears the tracker, so a second ack for the same box
-                    // sends nothing. Hit testing is restored in every case, including when this
-                    // path throws.
+                    // The tracker is cleared before the box closes, so neither its close nor a
+                    // second ack for the same box sends anything. Hit testing is restored in every
+                    // case, including when this path throws.
                     if (messageBoxTrack != null)
                     {
-                        messageBoxTrack.Close();
+                        var trackedBox = messageBoxTrack;
                         messageBoxTrack = null;
+                        trackedBox.Close();
                         SendCreditAck(id);
                     }
                 }
@@ -644,18 +645,22 @@ namespace Belrevel.Lobby.View.LANTATRA
                             this.IsHitTestVisible = false;
                         }
                         messageBox.IsKeepShowing = isKeepShowing;
+                        // The tracked box acknowledges once, whether OK, its close or the game's
+                        // ack comes first.
                         messageBox.CloseWindow += (o, arg) =>
                         {
-                            if (OnAcknowledge != null)
+                            if (OnAcknowledge != null && messageBoxTrack == messageBox)
                             {
+                                messageBoxTrack = null;
                                 OnAcknowledge.Invoke(true);
                                 this.IsHitTestVisible = true;
                             }
                         };
                         messageBox.OKClick += (o, arg) =>
                         {
-                            if (OnAcknowledge != null)
+                            if (OnAcknowledge != null && messageBoxTrack == messageBox)
                             {
+                                messageBoxTrack = null;
                                 OnAcknowledge.Invoke(true);
                                 this.IsHitTestVisible = true;
                             }
@@ -1278,6 +1283,7 @@ namespace Belrevel.Lobby.View.LANTATRA
                 var p = Process.Start(psi);
                 p.StandardInput.WriteLine(SessionData.AccountModel.SessionOCode);
                 p.StandardInput.WriteLine(val);
+                p.Dispose();
             }
             catch(Exception ex)
             {

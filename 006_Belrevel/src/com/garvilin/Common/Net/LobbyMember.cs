@@ -187,6 +187,7 @@ namespace com.garvilin.Common.Net
 				_connectTo = value;
 				if (PropertyChanged != null) {
 					PropertyChanged(this, new PropertyChangedEventArgs("ConnectTo"));
+					PropertyChanged(this, new PropertyChangedEventArgs("DisplayInfo"));
 				}
 			}
 		}

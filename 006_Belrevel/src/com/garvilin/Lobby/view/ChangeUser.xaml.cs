@@ -425,7 +425,7 @@ namespace com.garvilin.Lobby.view
             LobbyConfig.Instance.PlayerLink = PlayerLink;
             if (LobbyConfig.Instance.Statuses.Where((x) => x.Label.Equals(PlayerStatus, StringComparison.InvariantCultureIgnoreCase)).Count() == 0)
             {
-                LobbyConfig.Instance.Statuses.Add(new Status() { Label = PlayerStatus, IsDefault = false });
+                StatusItem.Add(new Status() { Label = PlayerStatus, IsDefault = false });
             }
             LobbyConfig.Instance.Statuses.Clear();
             LobbyConfig.Instance.Statuses.AddRange(StatusItem);
@@ -467,7 +467,8 @@ namespace com.garvilin.Lobby.view
             switch (e.Key)
             {
                 case Key.Return:
-                    OnExecute(null, null);
+                    if (IsExecuteEnabled)
+                        OnExecute(null, null);
                     break;
                 case Key.Escape:
                     this.IsOpen = false;
@@ -515,6 +516,7 @@ namespace com.garvilin.Lobby.view
             // Tag holds the Status bound to that row of the item template.
             Button button = sender as Button;
             LobbyConfig.Instance.Statuses.Remove((Status)button.Tag);
+            StatusItem.Remove((Status)button.Tag);
         }
     }
 }

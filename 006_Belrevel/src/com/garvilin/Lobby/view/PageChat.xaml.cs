@@ -296,7 +296,7 @@ namespace com.garvilin.Lobby.view {
                 LobbyCS.Instance.PlayerInfo = GameInfo.Instance.PlayerInfo;
                 LobbyCS.Instance.ClientInstance.Change(((int)LobbyBase.PROPERTY.LOBBY).ToString(), LobbyConfig.Instance.PlayerName, LobbyConfig.Instance.PlayerName, LobbyConfig.Instance.PlayerPassword, LobbyConfig.Instance.PlayerColor, LobbyCS.Instance.ClientInstance.LocalMember.Status, LobbyCS.Instance.PlayerInfo, LobbyConfig.Instance.PlayerLink);
               }
-            },TaskScheduler.FromCurrentSynchronizationContext());
+            },TaskScheduler.Default);
           }
         } 
         return true;
@@ -496,7 +496,7 @@ namespace com.garvilin.Lobby.view {
       this._changeuser.Init();
       this._changeuser.IsOpen = true;
       this._changeuser.SetFocus();
-      this._changeuser.OnComplete += () => {
+      this._changeuser.OnComplete = () => {
         MainWindow.Instance.ResetIdle();
       };
     }
@@ -523,7 +523,7 @@ namespace com.garvilin.Lobby.view {
       this._setroom.RoomPassword = "";
       this._setroom.IsOpen = true;
       this._setroom.SetFocus();
-      this._setroom.OnComplete += () => {
+      this._setroom.OnComplete = () => {
         MainWindow.Instance.ResetIdle();
       };
     }
@@ -553,7 +553,7 @@ namespace com.garvilin.Lobby.view {
       this._setroom.RoomPassword = "";
       this._setroom.IsOpen = true;
       this._setroom.SetFocus();
-      this._setroom.OnComplete += () => {
+      this._setroom.OnComplete = () => {
         MainWindow.Instance.ResetIdle();
       };
     }

@@ -281,6 +281,7 @@ namespace com.garvilin.Lobby.view
                     // Blocks until the helper exits, so the popup reappears only after the
                     // firewall change is done.
                     proc.WaitForExit();
+                    proc.Dispose();
                 }
                 catch (Exception excp)
                 {

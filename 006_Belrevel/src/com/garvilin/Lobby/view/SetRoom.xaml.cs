@@ -223,7 +223,7 @@ namespace com.garvilin.Lobby.view
         {
             switch (e.Key)
             {
-                case Key.Return: OnExecute(null, null);break;
+                case Key.Return: if (IsExecuteEnabled) OnExecute(null, null); break;
                 case Key.Escape: this.IsOpen = false; e.Handled = true; break;
             }
         }
