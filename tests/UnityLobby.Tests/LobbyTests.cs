@@ -95,7 +95,7 @@ public class LobbyTests : IDisposable
     }
 
     [Fact]
-    public async Task HostKicksAPlayer()
+    public async Task HostKicksAPlayerAndResizesTheLobby()
     {
         Lobby lobby = LobbyHost.CreateLobby("Ann", GameMode.PvE);
         LobbyUI ui = LobbyHost.OpenLobbyScene();
@@ -105,6 +105,10 @@ public class LobbyTests : IDisposable
         Assert.Single(Entries(ui));
         Assert.Single((await LobbyService.Instance.GetLobbyAsync(lobby.Id)).Players);
         Assert.Equal("Connected: 1/4", LobbyHost.Root(ui).Q<Label>("PlayerCount_Label", null).text);
+
+        Assert.Equal("", await ui.GetComponent<LobbyControl>().ChangeLobbySize(3));
+        Assert.Equal("Connected: 1/3", LobbyHost.Root(ui).Q<Label>("PlayerCount_Label", null).text);
+        Assert.True(LobbyHost.Root(ui).Q("Return_Btn", null).enabledSelf);
     }
 
     [Fact]
