@@ -647,7 +647,7 @@ namespace Belrevel.Lobby.View.LANTATRA
                         messageBox.IsKeepShowing = isKeepShowing;
                         // The tracked box acknowledges once, whether OK, its close or the game's
                         // ack comes first.
-                        messageBox.CloseWindow += (o, arg) =>
+                        RoutedEventHandler acknowledge = (o, arg) =>
                         {
                             if (OnAcknowledge != null && messageBoxTrack == messageBox)
                             {
@@ -656,15 +656,8 @@ namespace Belrevel.Lobby.View.LANTATRA
                                 this.IsHitTestVisible = true;
                             }
                         };
-                        messageBox.OKClick += (o, arg) =>
-                        {
-                            if (OnAcknowledge != null && messageBoxTrack == messageBox)
-                            {
-                                messageBoxTrack = null;
-                                OnAcknowledge.Invoke(true);
-                                this.IsHitTestVisible = true;
-                            }
-                        };
+                        messageBox.CloseWindow += acknowledge;
+                        messageBox.OKClick += acknowledge;
                         try
                         {
                             // Setting Owner can throw while this window is closing. The box is
