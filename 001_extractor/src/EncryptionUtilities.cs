@@ -116,27 +116,27 @@ namespace extractor
             var dest = new ChunkedStream();
             try
             {
-            dest.SetLength(len);
-            using (var rijndael = new RijndaelManaged())
-            {
-                rijndael.Key = key;
-                rijndael.IV = iv;
-
-                byte[] buffer = new byte[4096];
-
-                using (var cryptoTransform = rijndael.CreateDecryptor())
+                dest.SetLength(len);
+                using (var rijndael = new RijndaelManaged())
                 {
-                    using (var cs = new CryptoStream(input, cryptoTransform, CryptoStreamMode.Read))
+                    rijndael.Key = key;
+                    rijndael.IV = iv;
+
+                    byte[] buffer = new byte[4096];
+
+                    using (var cryptoTransform = rijndael.CreateDecryptor())
                     {
-                        int read = cs.Read(buffer, 0, buffer.Length);
-                        while (read > 0)
+                        using (var cs = new CryptoStream(input, cryptoTransform, CryptoStreamMode.Read))
                         {
-                            dest.Write(buffer, 0, read);
-                            read = cs.Read(buffer, 0, buffer.Length);
+                            int read = cs.Read(buffer, 0, buffer.Length);
+                            while (read > 0)
+                            {
+                                dest.Write(buffer, 0, read);
+                                read = cs.Read(buffer, 0, buffer.Length);
+                            }
                         }
                     }
                 }
-            }
             }
             catch
             {

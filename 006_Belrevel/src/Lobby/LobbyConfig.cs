@@ -74,45 +74,40 @@ namespace Lobby
 		{
 			try
 			{
-				XmlTextReader xr = new XmlTextReader(GetFileName());
-				try
+				using (XmlTextReader xr = new XmlTextReader(GetFileName()))
 				{
-				// With no resolver, external DTDs and entities are not fetched.
-				xr.XmlResolver = null;
+					// With no resolver, external DTDs and entities are not fetched.
+					xr.XmlResolver = null;
 
-				// Elements are matched by local name anywhere in the file, and a later duplicate
-				// wins. A missing or malformed file keeps the current values. A bad UsePassword
-				// value throws FormatException to the caller.
-				while (xr.Read())
-				{
-					if (xr.NodeType == XmlNodeType.Element)
+					// Elements are matched by local name anywhere in the file, and a later duplicate
+					// wins. A missing or malformed file keeps the current values. A bad UsePassword
+					// value throws FormatException to the caller.
+					while (xr.Read())
 					{
-						if (xr.LocalName.Equals("Handle"))
+						if (xr.NodeType == XmlNodeType.Element)
 						{
-							handle = xr.ReadString();
-						}
-						else if (xr.LocalName.Equals("Password"))
-						{
-							string stored = xr.ReadString();
-							try
+							if (xr.LocalName.Equals("Handle"))
 							{
-								password = Encoding.UTF8.GetString(ProtectedData.Unprotect(Convert.FromBase64String(stored), null, DataProtectionScope.CurrentUser));
+								handle = xr.ReadString();
 							}
-							catch (Exception)
+							else if (xr.LocalName.Equals("Password"))
 							{
-								// A password that another user protected, or a plain one, is not kept.
+								string stored = xr.ReadString();
+								try
+								{
+									password = Encoding.UTF8.GetString(ProtectedData.Unprotect(Convert.FromBase64String(stored), null, DataProtectionScope.CurrentUser));
+								}
+								catch (Exception)
+								{
+									// A password that another user protected, or a plain one, is not kept.
+								}
 							}
-						}
-						else if (xr.LocalName.Equals("UsePassword"))
-						{
-							usePassword = Boolean.Parse(xr.ReadString());
+							else if (xr.LocalName.Equals("UsePassword"))
+							{
+								usePassword = Boolean.Parse(xr.ReadString());
+							}
 						}
 					}
-				}
-				}
-				finally
-				{
-					xr.Close();
 				}
 			}
 			catch (FileNotFoundException)
