@@ -305,7 +305,7 @@ namespace extractor
         public ChunkedStream(int chunkSize, int inMemoryCount)
         {
             if (chunkSize < 1) throw new ArgumentOutOfRangeException("chunkSize", "chunkSize cannot be < 1");
-            if (inMemoryCount < 1) throw new ArgumentOutOfRangeException("minMemorySize", "minMemorySize cannot be < 1");
+            if (inMemoryCount < 1) throw new ArgumentOutOfRangeException("inMemoryCount", "inMemoryCount cannot be < 1");
             this.chunkSize = chunkSize;
             this.inMemoryCount = inMemoryCount;
             this.currentStream = new MemoryStream(chunkSize);

@@ -157,7 +157,7 @@ namespace extractor
             int len = BitConverter.ToInt32(lenBytes, 0);
 
             var dest = new byte[len];
-            using (var source = new MemoryStream(input, 20, input.Length - IVLength - 4))
+            using (var source = new MemoryStream(input, IVLength + lenBytes.Length, input.Length - IVLength - lenBytes.Length))
             {
                 using (var rijndael = new RijndaelManaged())
                 {
@@ -224,11 +224,11 @@ namespace extractor
                 offset += keyLength;
                 rijndael.Key = keyBytes;
 
-                var valueLength = bytes[offset++];
-                var value = new byte[valueLength];
-                Array.Copy(bytes, offset, value, 0, valueLength);
-                offset += valueLength;
-                rijndael.IV = value;
+                var ivLength = bytes[offset++];
+                var iv = new byte[ivLength];
+                Array.Copy(bytes, offset, iv, 0, ivLength);
+                offset += ivLength;
+                rijndael.IV = iv;
 
                 using (var cryptoTransform = rijndael.CreateDecryptor())
                 using (var dest = new MemoryStream())
