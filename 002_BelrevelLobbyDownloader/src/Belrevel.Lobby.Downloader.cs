@@ -35,8 +35,7 @@ namespace Belrevel.Lobby.Downloader
                 IsBusy = true;
                 Cancel = false;
                 Pause = false;
-                int bufferSize = 1024;
-                bufferSize *= 4;
+                int bufferSize = 4096;
                 long existLen = 0;
                 long totalByteLength = 0;
 
@@ -91,9 +90,9 @@ namespace Belrevel.Lobby.Downloader
                         int byteSize;
                         byte[] downBuffer = new byte[bufferSize];
 
-                        // Both branches open with FileMode.Create, so an existing partial file is
-                        // truncated and the download always restarts from byte zero.
-                        using (FileStream fs = existLen > 0 ? new FileStream(fullFilePath, FileMode.Create, FileAccess.Write, FileShare.ReadWrite) : new FileStream(fullFilePath, FileMode.Create, FileAccess.Write, FileShare.ReadWrite))
+                        // FileMode.Create truncates an existing partial file, so the download
+                        // always restarts from byte zero.
+                        using (FileStream fs = new FileStream(fullFilePath, FileMode.Create, FileAccess.Write, FileShare.ReadWrite))
                         {
                             while ((byteSize = stream.Read(downBuffer, 0, downBuffer.Length)) > 0)
                             {
@@ -132,10 +131,7 @@ namespace Belrevel.Lobby.Downloader
 
         public void Dispose()
         {
-            if (ReportDownloadProgress != null)
-            {
-                ReportDownloadProgress = null;
-            }
+            ReportDownloadProgress = null;
             // Setting Cancel here stops a running loop at its next block.
             Cancel = true;
         }
