@@ -20,7 +20,7 @@ namespace launcher_without_kiosk
     {
         #region Constants
         private static object lockSync = new object();
-        private static readonly string logDirectiory = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "launcher.log");
+        private static readonly string logFilePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "launcher.log");
         private static readonly string SettingFilePath = "settings.dll";
         private static readonly string MutexName = @"Global\syrilix:app:Downloader";
         private static readonly string SubKeyName = @"SoftWare\Syrilix-Launcher";
@@ -73,14 +73,14 @@ namespace launcher_without_kiosk
             {
                 if (MessageBox.Show("Install new update for best experience.\r\nDo you want to update now?", string.Empty, MessageBoxButtons.YesNo, MessageBoxIcon.Asterisk) == DialogResult.Yes)
                 {
-                    var myProcess = new ProcessStartInfo(UpdaterPath);
-                    Process myProcessProcess = new Process();
-                    myProcessProcess.EnableRaisingEvents = true;
-                    myProcessProcess.StartInfo = myProcess;
-                    myProcessProcess.Start();
-                    myProcessProcess.WaitForExit();
+                    var startInfo = new ProcessStartInfo(UpdaterPath);
+                    Process updaterProcess = new Process();
+                    updaterProcess.EnableRaisingEvents = true;
+                    updaterProcess.StartInfo = startInfo;
+                    updaterProcess.Start();
+                    updaterProcess.WaitForExit();
 
-                    if(myProcessProcess.ExitCode == 0)
+                    if(updaterProcess.ExitCode == 0)
                     {
                         File.Delete(UpdaterPath);
                         Application.Restart();
@@ -292,7 +292,7 @@ namespace launcher_without_kiosk
             }
             else
             {
-                var startInfo = new ProcessStartInfo(CurrentDirectory + "\\" + "extractor.exe");
+                var startInfo = new ProcessStartInfo(CurrentDirectory + "\\extractor.exe");
 
                 if (delay)
                 {
@@ -408,9 +408,7 @@ namespace launcher_without_kiosk
 
         private string GetAppVersionString(string[] urls, string appKey)
         {
-            string json = this.DownloadAppVersionString(urls, appKey);
-            
-            return json;
+            return this.DownloadAppVersionString(urls, appKey);
         }
 
         private string DownloadAppVersionString(string[] urls, string appKey)
@@ -434,7 +432,7 @@ namespace launcher_without_kiosk
 
                         stringResult = client.DownloadString(url);
 
-                        SavUrlIndexRegistry(UrlAppVersionDownloadKey, urlIndex);
+                        SaveUrlIndexToRegistry(UrlAppVersionDownloadKey, urlIndex);
 
                         break;
                     }
@@ -475,7 +473,7 @@ namespace launcher_without_kiosk
 
                         await client.DownloadFileTaskAsync(url, fileName);
 
-                        SavUrlIndexRegistry(key, urlIndex);
+                        SaveUrlIndexToRegistry(key, urlIndex);
 
                         return true;
                     }
@@ -508,7 +506,7 @@ namespace launcher_without_kiosk
             {
                 lock (lockSync)
                 {
-                    using (TextWriter logger = new StreamWriter(logDirectiory, true))
+                    using (TextWriter logger = new StreamWriter(logFilePath, true))
                     {
                         logger.WriteLine(message);
                         logger.Close();
@@ -558,7 +556,7 @@ namespace launcher_without_kiosk
             }
         }
 
-        private void SavUrlIndexRegistry(string key, int index)
+        private void SaveUrlIndexToRegistry(string key, int index)
         {
             try
             {
