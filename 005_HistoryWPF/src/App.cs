@@ -35,13 +35,13 @@ namespace HistoryWPF
             
             // Trim removes surrounding whitespace or a trailing newline that would make the Base64
             // text invalid.
-            var encConnection = System.IO.File.ReadAllText(AppSettingPath).Trim();
-            var connection = DecyptConnectionString(encConnection);
+            var encConnection = File.ReadAllText(AppSettingPath).Trim();
+            var connection = DecryptConnectionString(encConnection);
             var window = new HistoryWindow(connection, sessionOCode, gameCode);
             window.Show();
         }
 
-        private static string DecyptConnectionString(string encConnection)
+        private static string DecryptConnectionString(string encConnection)
         {
             byte[] cipherBytes = Convert.FromBase64String(encConnection);
             int bytesConsumed = 0;
