@@ -43,7 +43,7 @@ namespace HistoryTORDETIX
                 // The "_" value from TickCount changes on each open so the browser does not reuse
                 // a cached page. If the formatted text is not an absolute URI, the Uri constructor
                 // throws and the window closes.
-                var url = new Uri(string.Format("{0}/external/history?desktop=true&sessionOCode={1}&code={2}&theme={3}&_={4}", BaseUrl, SessionOCode, GameCode, ThemeName, System.Environment.TickCount));
+                var url = new Uri(string.Format("{0}/external/history?desktop=true&sessionOCode={1}&code={2}&theme={3}&_={4}", BaseUrl, SessionOCode, GameCode, ThemeName, Environment.TickCount));
                 webBrowser.Url = url;
             }
             catch (Exception)

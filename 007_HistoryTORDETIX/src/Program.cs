@@ -9,8 +9,8 @@ namespace HistoryTORDETIX
     internal static class Program
     {
         public static readonly string AppName   = "2667AAED-366A-4CBF-AB44-5BD825A03901";
-        public static readonly string AppPath   = System.Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData) + @"\" + AppName;
-        public static readonly string AppSettingPath = AppPath + @"\" + "settings.dll";
+        public static readonly string AppPath   = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + @"\" + AppName;
+        public static readonly string AppSettingPath = AppPath + @"\settings.dll";
         private static readonly string ThemeDefault = "tordetix";        
 
         [STAThread]
@@ -26,7 +26,7 @@ namespace HistoryTORDETIX
             var themeName    = string.Empty;
             if (args.Length > 0)
             {
-                themeName = args[0].ToString();
+                themeName = args[0];
             }
             // A missing or empty first argument falls back to the default theme.
             if (string.IsNullOrEmpty(themeName))
@@ -45,7 +45,7 @@ namespace HistoryTORDETIX
             Application.SetCompatibleTextRenderingDefault(false);
             Application.Run(new HistoryForm
             {
-                BaseUrl     = DecyptConnectionString(settings),
+                BaseUrl     = DecryptConnectionString(settings),
                 SessionOCode = sessionOCode,
                 GameCode    = gameCode,
                 ThemeName   = themeName,
@@ -57,7 +57,7 @@ namespace HistoryTORDETIX
         /// byte. With a 32-byte key and a 16-byte IV, the ciphertext starts at index 1+32+1+16 =
         /// 50. AES key and IV sizes are enforced by the setters, which throw on other lengths.
         /// </summary>
-        private static string DecyptConnectionString(string encConnection)
+        private static string DecryptConnectionString(string encConnection)
         {
             // String to byte array
             byte[] src = Convert.FromBase64String(encConnection);
