@@ -1,5 +1,4 @@
 namespace Belrevel.Messaging.Models {
-	using Belrevel.Common.IO;
 	using Belrevel.Common.Networks;
 	using Belrevel.Common.Networks.Serializers;
 

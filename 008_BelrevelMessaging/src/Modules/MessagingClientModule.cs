@@ -2,6 +2,7 @@ namespace Belrevel.Messaging.Modules {
 	using Belrevel.Common;
 	using Belrevel.Common.Modules;
 	using Belrevel.Common.Networks;
+	using Belrevel.Messaging.Controllers;
 	using Belrevel.Messaging.Models;
 
 	public class MessagingClientModule : NetworkModule {
@@ -16,10 +17,10 @@ namespace Belrevel.Messaging.Modules {
 		public event System.Action<LuckyDrawData> LuckyDraw;
 
 		/// <summary>
-		/// Must match MessagingClientController.MessagingModule so pushes and requests use the same
-		/// module number.
+		/// MessagingClientController.MessagingModule, so pushes and requests use the same module
+		/// number.
 		/// </summary>
-		public static readonly byte MessagesModule = NetworkUtils.Module(4);
+		public static readonly byte MessagesModule = MessagingClientController.MessagingModule;
 
 		/// <summary>
 		/// Action numbers here are server-to-client pushes and share values with the controller's
