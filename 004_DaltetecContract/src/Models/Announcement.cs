@@ -8,10 +8,10 @@ namespace Daltetec.Contract.Models
     /// </summary>
     public class PersonAnnouncement
     {
-        [JsonProperty(NullValueHandling = Newtonsoft.Json.NullValueHandling.Ignore)]
+        [JsonProperty(NullValueHandling = NullValueHandling.Ignore)]
         public string PersonOCode { get; set; }
 
-        [JsonProperty(NullValueHandling = Newtonsoft.Json.NullValueHandling.Ignore)]
+        [JsonProperty(NullValueHandling = NullValueHandling.Ignore)]
         public string Username { get; set; }
 
         public int ID { get; set; }
