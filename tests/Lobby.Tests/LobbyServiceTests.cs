@@ -98,7 +98,7 @@ namespace Lobby.Tests
 
             // Signed as TransferPoint signs it.
             var signature = SignatureHelper.Sign(new Dictionary<string, string> { { "Username", "bob" }, { "Password", "secret" }, { "Value", 10m.ToString("0.00", System.Globalization.CultureInfo.InvariantCulture) } }, account.SessionHash);
-            var after = gameAccess.TranferCredit(account.SessionOCode, new MemberTransferRequest { Username = "bob", Password = "secret", Value = 10m }, signature);
+            var after = gameAccess.TransferCredit(account.SessionOCode, new MemberTransferRequest { Username = "bob", Password = "secret", Value = 10m }, signature);
             Assert.Equal(before - 10, after);
             Assert.Equal(after, gameAccess.GetCurrentBalance(account.SessionOCode));
         }

@@ -82,7 +82,7 @@ namespace Lobby
 		public AddMessage addMessage;
 		public UpdateMember updateMember;
 
-		private Thread receriveThread;
+		private Thread receiveThread;
 		private Thread pingThread;
 		private ManualResetEvent receiveEndEvent;
 		private ManualResetEvent pingEndEvent;
@@ -449,7 +449,7 @@ namespace Lobby
 			{
 				// EndConnect waits on this event before it returns.
 				receiveEndEvent.Set();
-				receriveThread = null;
+				receiveThread = null;
 			}
 		}
 
@@ -567,8 +567,8 @@ namespace Lobby
 			pingEndEvent = new ManualResetEvent(false);
 
 			// スレッドスタート
-			receriveThread = new Thread(new ThreadStart(receive));
-			receriveThread.Start();
+			receiveThread = new Thread(new ThreadStart(receive));
+			receiveThread.Start();
 
 			pingThread = new Thread(new ThreadStart(ping));
 			pingThread.Start();
@@ -698,7 +698,7 @@ namespace Lobby
 			}
 
 			// スレッド終了待ち
-			if (receriveThread != null)
+			if (receiveThread != null)
 			{
 				// Reset leaves the events ready for the next wait.
 				receiveEndEvent.WaitOne();

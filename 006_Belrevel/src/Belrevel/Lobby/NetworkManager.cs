@@ -25,7 +25,7 @@ namespace Belrevel.Lobby
             pipeServer.OnConnected += HandleClientConnect;
             pipeServer.OnClientStopped += HandleOnClientFailure;
 
-            pipeServer.OnClientPointsReceived += HandleRecieveClientPoints;
+            pipeServer.OnClientPointsReceived += HandleReceiveClientPoints;
             pipeServer.OnClientRequestSessionInfoReceived += HandleClientRequestSessionInfoReceived;
             pipeServer.OnCreditAckReceive += HandleOnCreditAckReceive;
             pipeServer.OnSpecialEventMessageReceived += HandleSpecialEventMessageReceived;
@@ -132,7 +132,7 @@ namespace Belrevel.Lobby
             pipeServer.SendPause();
         }
 
-        private void HandleRecieveClientPoints(PipeClient client, long point)
+        private void HandleReceiveClientPoints(PipeClient client, long point)
         {
 
             OnReceivedClientPoint?.Invoke(client, point);

@@ -257,7 +257,7 @@ namespace Belrevel.Lobby
                     // "<AppDataPath>\settings.dll".
                     var configPath = AppDataPath + StaticData.AccountSettingFile;
                     var url = File.ReadAllText(configPath).Trim();
-                    settingUrl = DecyptConnectionString(url);
+                    settingUrl = DecryptConnectionString(url);
                 }
                 return settingUrl;
             }
@@ -293,7 +293,7 @@ namespace Belrevel.Lobby
         /// is a single byte. For example, a 32-byte key and 16-byte IV put the ciphertext at offset
         /// 1+32+1+16 = 50.
         /// </summary>
-        private static string DecyptConnectionString(String encConnection)
+        private static string DecryptConnectionString(String encConnection)
         {
             Byte[] b = System.Convert.FromBase64String(encConnection);
             int offset = 0;

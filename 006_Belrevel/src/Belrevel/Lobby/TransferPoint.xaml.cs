@@ -174,7 +174,7 @@ namespace Belrevel.Lobby
 
                             // This runs on a worker thread, so the new balance is assigned off the
                             // UI thread.
-                            SessionData.Balance = gameAccessService.TranferCredit(SessionData.AccountModel.SessionOCode, new MemberTransferRequest()
+                            SessionData.Balance = gameAccessService.TransferCredit(SessionData.AccountModel.SessionOCode, new MemberTransferRequest()
                             {
                                 Username = username,
                                 Password = password,

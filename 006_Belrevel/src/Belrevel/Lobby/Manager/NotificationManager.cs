@@ -26,7 +26,7 @@ namespace Belrevel.Lobby.Manager
         private int waitingtime = 0;
         private Queue<string> notifications = new Queue<string>();
         private Queue<Notification> textPool = new Queue<Notification>();
-        private Queue<Notification> runningNotfication = new Queue<Notification>();
+        private Queue<Notification> runningNotification = new Queue<Notification>();
         private Queue<TextBlock> textBlock = new Queue<TextBlock>();
 
         private System.Windows.Controls.Grid grdAnnouncement;
@@ -70,7 +70,7 @@ namespace Belrevel.Lobby.Manager
         /// </summary>
         public void Recalculate()
         {
-            foreach(var running in runningNotfication)
+            foreach(var running in runningNotification)
             {
                 running.SBFly.Stop();
                 notifications.Enqueue(running.TextBlock.Text);
@@ -78,20 +78,20 @@ namespace Belrevel.Lobby.Manager
                 textPool.Enqueue(running);
             }
 
-            runningNotfication.Clear();
+            runningNotification.Clear();
             waitingtime = 0;
             ShowAnnouncement();
         }
         public void ResetNotification()
         {
-            var count = runningNotfication.Count;
+            var count = runningNotification.Count;
             for(var i = 0; i < count; i++)
             {
-                var running = runningNotfication.Dequeue();
+                var running = runningNotification.Dequeue();
                 running.Reset();
                 textPool.Enqueue(running);
             }
-            var length = runningNotfication.Count;
+            var length = runningNotification.Count;
             for (var i = 0; i < length; i++)
             {
                 textPool.Dequeue().Reset();
@@ -107,9 +107,9 @@ namespace Belrevel.Lobby.Manager
         /// </summary>
         private void SbFly_Completed(object sender, EventArgs e)
         {
-            if (runningNotfication.Count > 0)
+            if (runningNotification.Count > 0)
             {
-                Notification notification = runningNotfication.Dequeue();
+                Notification notification = runningNotification.Dequeue();
                 notification.TextBlock.Text = "";
                 textPool.Enqueue(notification);
             }
@@ -150,7 +150,7 @@ namespace Belrevel.Lobby.Manager
                         // (1600+400)/40 = 50 seconds.
                         notification.Anim.Duration = new System.Windows.Duration(TimeSpan.FromSeconds(((grdAnnouncement.ActualWidth * 2) + width) / VELOCITY));
 
-                        runningNotfication.Enqueue(notification);
+                        runningNotification.Enqueue(notification);
                         notification.SBFly.Begin();
                         // The cast truncates before scaling by 1000, so e.g. 400/40+0.2 = 10.2
                         // gives 10000 ms.

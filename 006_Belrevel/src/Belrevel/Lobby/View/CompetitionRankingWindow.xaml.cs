@@ -774,7 +774,7 @@ namespace Belrevel.Lobby.View
 
             btnPagingNext.Visibility = Visibility.Hidden;
             btnPagingPrev.Visibility = Visibility.Hidden;
-            gridNextCompeleted.Visibility = Visibility.Collapsed;
+            gridNextCompleted.Visibility = Visibility.Collapsed;
             gridPrevCompleted.Visibility = Visibility.Collapsed;
 
             grid_OwnerComplete_Top.Visibility = Visibility.Hidden;
@@ -792,7 +792,7 @@ namespace Belrevel.Lobby.View
 
             if (competitionSelectedIndex < completedCompetitions.Count - 1)
             {
-                gridNextCompeleted.Visibility = Visibility.Visible;
+                gridNextCompleted.Visibility = Visibility.Visible;
             }
             if (competitionSelectedIndex > 0)
             {

@@ -937,7 +937,7 @@ namespace Belrevel.Lobby.ViewModel
                         case SavePasswordStatus.Success:
                             break;
                         case SavePasswordStatus.Failed:
-                            message = ErrorHasOccured;
+                            message = ErrorHasOccurred;
                             break;
                         case SavePasswordStatus.WrongOldPassword:
                             message = $"Old password is incorrect";
@@ -1017,7 +1017,7 @@ namespace Belrevel.Lobby.ViewModel
                     Logger.Debug($"Change display name failed. User: {SessionData.AccountModel.Username}");
                     Logger.Debug(exc);
 
-                    return new KeyValuePair<bool, string>(false, ErrorHasOccured);
+                    return new KeyValuePair<bool, string>(false, ErrorHasOccurred);
                 }
 
                 return new KeyValuePair<bool, string>(true, string.Empty);
@@ -1412,7 +1412,7 @@ namespace Belrevel.Lobby.ViewModel
 
         #region Private Instance
 
-        private readonly string ErrorHasOccured = "An error has occured. Please try again";
+        private readonly string ErrorHasOccurred = "An error has occured. Please try again";
 
         private IAuthenticationService authenticationService
         {

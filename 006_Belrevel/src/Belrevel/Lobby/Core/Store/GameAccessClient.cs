@@ -66,7 +66,7 @@ namespace Belrevel.Lobby.Core.Store
             return JsonConvert.DeserializeObject<long>(response.Content);
         }
 
-        public decimal TranferCredit(string sessionOCode, MemberTransferRequest transferRequest, string signature)
+        public decimal TransferCredit(string sessionOCode, MemberTransferRequest transferRequest, string signature)
         {
             var restRequest = new RestRequest($"game-access/{sessionOCode}/transfer", Method.POST);
             restRequest.RegisterHeader();

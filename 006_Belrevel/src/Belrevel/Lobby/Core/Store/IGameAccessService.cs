@@ -15,6 +15,6 @@ namespace Belrevel.Lobby.Core.Store
         void ChangeDisplayName(string ocode, DisplayNameRequest displayNameRequest, string signature);
         SavePasswordStatus SavePassword(string ocode, SavePasswordRequest passwordRequest, string signature);
         long GetCurrentBalance(string sessionOCode);
-        decimal TranferCredit(string sessionOCode, MemberTransferRequest transferRequest, string signature);
+        decimal TransferCredit(string sessionOCode, MemberTransferRequest transferRequest, string signature);
     }
 }

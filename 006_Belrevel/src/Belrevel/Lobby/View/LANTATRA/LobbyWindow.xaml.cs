@@ -96,7 +96,7 @@ namespace Belrevel.Lobby.View.LANTATRA
             pipeServer.OnStarted += HandlePipeServerStarted;
             pipeServer.OnConnected += HandleClientConnect;
             pipeServer.OnClientStopped += HandleOnClientFailure;
-            pipeServer.OnClientPointsReceived += HandleRecieveClientPoints;
+            pipeServer.OnClientPointsReceived += HandleReceiveClientPoints;
             pipeServer.OnClientRequestSessionInfoReceived += HandleClientRequestSessionInfoReceived;
             pipeServer.OnCreditAckReceive += HandleOnCreditAckReceive;
             pipeServer.OnSpecialEventMessageReceived += HandleSpecialEventMessageReceived;
@@ -116,9 +116,9 @@ namespace Belrevel.Lobby.View.LANTATRA
                 domain = SessionData.AccountModel.MessageURL;
             }
             messageService.Initialize(domain);
-            messageService.OnPointAction += MessageService_OnMessageService_PointUpdated;
+            messageService.OnPointAction += MessageService_OnPointUpdated;
             messageService.OnSignOff += MessageService_OnSignOff;
-            messageService.OnAnnouncementAction += MessageService_OnAnnoucementUpdated;
+            messageService.OnAnnouncementAction += MessageService_OnAnnouncementUpdated;
             messageService.OnSyncTimeMessageReceive += MessageService_OnSyncTimeMessageReceive; 
             messageService.OnLuckyDrawAction += MessageService_OnLuckyDraw;
             messageService.OnJackpotAction += MessageService_OnJackpotAction;
@@ -192,7 +192,7 @@ namespace Belrevel.Lobby.View.LANTATRA
                 pipeServer.OnStarted -= HandlePipeServerStarted;
                 pipeServer.OnConnected -= HandleClientConnect;
                 pipeServer.OnClientStopped -= HandleOnClientFailure;
-                pipeServer.OnClientPointsReceived -= HandleRecieveClientPoints;
+                pipeServer.OnClientPointsReceived -= HandleReceiveClientPoints;
                 pipeServer.OnClientRequestSessionInfoReceived -= HandleClientRequestSessionInfoReceived;
                 pipeServer.OnCreditAckReceive -= HandleOnCreditAckReceive;
                 pipeServer.OnSpecialEventMessageReceived -= HandleSpecialEventMessageReceived;
@@ -502,7 +502,7 @@ namespace Belrevel.Lobby.View.LANTATRA
             });
         }
 
-        private void HandleRecieveClientPoints(PipeClient client, long point)
+        private void HandleReceiveClientPoints(PipeClient client, long point)
         {
             // Entries are collected first and removed afterwards, because removing from
             // TrackingClient while enumerating it would throw.
@@ -574,7 +574,7 @@ namespace Belrevel.Lobby.View.LANTATRA
         {
         }
 
-        void MessageService_OnMessageService_PointUpdated(PointData data, long id)
+        void MessageService_OnPointUpdated(PointData data, long id)
         {
             try
             {
@@ -617,7 +617,7 @@ namespace Belrevel.Lobby.View.LANTATRA
             }
             catch (Exception ex)
             {
-                Logger.Debug("MessageService_OnMessageService_PointUpdated failed");
+                Logger.Debug("MessageService_OnPointUpdated failed");
                 Logger.Error(ex);
             }
         }
@@ -773,7 +773,7 @@ namespace Belrevel.Lobby.View.LANTATRA
             }
         }
 
-        private void MessageService_OnAnnoucementUpdated(MessageData obj)
+        private void MessageService_OnAnnouncementUpdated(MessageData obj)
         {
             this.Dispatcher.Invoke(new Action(() =>
             {
@@ -809,13 +809,13 @@ namespace Belrevel.Lobby.View.LANTATRA
 
         private void UnhookMessageService()
         {
-            messageService.OnPointAction -= MessageService_OnMessageService_PointUpdated;
+            messageService.OnPointAction -= MessageService_OnPointUpdated;
             messageService.OnSyncTimeMessageReceive -= MessageService_OnSyncTimeMessageReceive;
             messageService.OnSignOff -= MessageService_OnSignOff;
-            messageService.OnAnnouncementAction -= new Action<MessageData>(MessageService_OnAnnoucementUpdated);
-            messageService.OnLuckyDrawAction -= new Action<LuckyDrawData>(MessageService_OnLuckyDraw);
-            messageService.OnJackpotAction -= new Action<float, long>(MessageService_OnJackpotAction);
-            messageService.OnInGameJackpotAction -= new Action<string[], int[], long[]>(MessageService_OnInGameJackpotAction);
+            messageService.OnAnnouncementAction -= MessageService_OnAnnouncementUpdated;
+            messageService.OnLuckyDrawAction -= MessageService_OnLuckyDraw;
+            messageService.OnJackpotAction -= MessageService_OnJackpotAction;
+            messageService.OnInGameJackpotAction -= MessageService_OnInGameJackpotAction;
         }
         const int WM_COMMAND = 0x111; const int MIN_ALL = 419; const int MIN_ALL_UNDO = 416;
         long mainJackpot;
