@@ -4,7 +4,7 @@ public partial class LobbyControl
 {
     private void ChangeIncludeCPUs(bool includeCPUs)
     {
-        var persistantData = (object)NetworkManager.Singleton as PersistentInfo;
-        persistantData.includeCPUs.Value = includeCPUs;
+        var persistentData = NetworkManager.Singleton as PersistentInfo;
+        persistentData.includeCPUs.Value = includeCPUs;
     }
 }

@@ -16,41 +16,41 @@ public partial class LobbyControl : MonoBehaviour
     [SerializeField]
     private StartPopUpUI startPopUpUI;
     private SceneHandler sceneHandler;
-    private LobbyControl.AttackerAssignType attackerAssignType;
+    private AttackerAssignType attackerAssignType;
     private GameMode assignedGameMode;
     [SerializeField]
-    private LobbyControl.LobbyGameData[] lobbyGameData;
+    private LobbyGameData[] lobbyGameData;
     private bool overwriteIsReady;
     private bool overwriteIsAttacker;
     private void OnModeChange(GameMode toAssignGameMode)
     {
 
-        if (this.attackerAssignType == LobbyControl.AttackerAssignType.None)
+        if (this.attackerAssignType == AttackerAssignType.None)
         {
-            this.attackerAssignType = LobbyControl.AttackerAssignType.Rand;
+            this.attackerAssignType = AttackerAssignType.Rand;
         }
         switch (toAssignGameMode)
         {
             case GameMode.PvE:
-                this.ChangeAttackerAssignType(LobbyControl.AttackerAssignType.Rand, false);
+                this.ChangeAttackerAssignType(AttackerAssignType.Rand, false);
                 break;
 
             case GameMode.PvP:
-                this.ChangeAttackerAssignType(LobbyControl.AttackerAssignType.Claim, false);
+                this.ChangeAttackerAssignType(AttackerAssignType.Claim, false);
                 break;
 
             case GameMode.Team:
-                this.ChangeAttackerAssignType(LobbyControl.AttackerAssignType.Claim, true);
+                this.ChangeAttackerAssignType(AttackerAssignType.Claim, true);
                 break;
 
             case GameMode.Mission:
                 this.EnableMissionSelect();
-                this.ChangeAttackerAssignType(LobbyControl.AttackerAssignType.None, true);
+                this.ChangeAttackerAssignType(AttackerAssignType.None, true);
                 break;
 
             case GameMode.Raid:
                 this.EnableRaidSelect();
-                this.ChangeAttackerAssignType(LobbyControl.AttackerAssignType.None, true);
+                this.ChangeAttackerAssignType(AttackerAssignType.None, true);
                 break;
         }
         this.assignedGameMode = toAssignGameMode;
@@ -58,36 +58,36 @@ public partial class LobbyControl : MonoBehaviour
     private void EnableRaidSelect()
     {
         ChangeMissionRaidId(0);
-        this.lobbyUI.RaidVisable(true);
+        this.lobbyUI.RaidVisible(true);
     }
     private void EnableMissionSelect()
     {
         ChangeMissionRaidId(0);
-        this.lobbyUI.MissionVisable(true);
+        this.lobbyUI.MissionVisible(true);
     }
     private void ChangeMissionRaidId(int missionRaidId)
     {
-        var persistantData = (object)NetworkManager.Singleton as PersistentInfo;
-        persistantData.levelID.Value = missionRaidId;
+        var persistentData = NetworkManager.Singleton as PersistentInfo;
+        persistentData.levelID.Value = missionRaidId;
     }
-    private void ChangeAttackerAssignType(LobbyControl.AttackerAssignType attackerAssignType, bool limited)
+    private void ChangeAttackerAssignType(AttackerAssignType attackerAssignType, bool limited)
     {
         switch (attackerAssignType)
         {
-            case LobbyControl.AttackerAssignType.Rand:
+            case AttackerAssignType.Rand:
                 break;
 
-            case LobbyControl.AttackerAssignType.Claim:
+            case AttackerAssignType.Claim:
                 break;
 
-            case LobbyControl.AttackerAssignType.None:
+            case AttackerAssignType.None:
                 break;
         }
         this.attackerAssignType = attackerAssignType;
     }
     private string GetGameSceneName(GameMode mode)
     {
-        return this.lobbyGameData.FirstOrDefault<LobbyControl.LobbyGameData>((LobbyControl.LobbyGameData data) => data.gameMode == mode).gameScene;
+        return this.lobbyGameData.FirstOrDefault(data => data.gameMode == mode).gameScene;
     }
     private void OnEnable()
     {
@@ -98,8 +98,8 @@ public partial class LobbyControl : MonoBehaviour
     private void Start()
     {
         LobbyService.Instance.ReconnectToLobbyAsync(NetworkingControl.LobbyInstance.currentLobby.Id);
-        string text = NetworkingControl.LobbyInstance.playerType.Equals(GameType.Host) ? "All Ready" : "Ready";
-        this.lobbyUI.SetStartButtonText(text);
+        string startButtonText = NetworkingControl.LobbyInstance.playerType.Equals(GameType.Host) ? "All Ready" : "Ready";
+        this.lobbyUI.SetStartButtonText(startButtonText);
         ResetPlayerStatus();
         RegisterEvents();
         SubscribeToLobbyEvents();
@@ -108,48 +108,48 @@ public partial class LobbyControl : MonoBehaviour
     }
     private void RegisterEvents()
     {
-        lobbyUI.ReturnToMainMenu.AddListener(new UnityAction(this.ReturnToMainMenu));
-        lobbyUI.GameReady.AddListener(new UnityAction(this.GameReady));
-        lobbyUI.KickPlayer.AddListener(new UnityAction<string>(this.KickPlayer));
-        lobbyUI.AssignAttacker.AddListener(new UnityAction(this.AssignAttacker));
-        lobbyUI.ChangeMissionRaidId.AddListener(new UnityAction<int>(this.ChangeMissionRaidId));
-        lobbyUI.ChangeIncludeCPU.AddListener(new UnityAction<bool>(this.ChangeIncludeCPUs));
+        lobbyUI.ReturnToMainMenu.AddListener(this.ReturnToMainMenu);
+        lobbyUI.GameReady.AddListener(this.GameReady);
+        lobbyUI.KickPlayer.AddListener(this.KickPlayer);
+        lobbyUI.AssignAttacker.AddListener(this.AssignAttacker);
+        lobbyUI.ChangeMissionRaidId.AddListener(this.ChangeMissionRaidId);
+        lobbyUI.ChangeIncludeCPU.AddListener(this.ChangeIncludeCPUs);
 
-        startPopUpUI.ReturnToLobby.AddListener(new UnityAction(this.ReturnToLobby));
-        startPopUpUI.StartGame.AddListener(new UnityAction(this.BeginGame));
+        startPopUpUI.ReturnToLobby.AddListener(this.ReturnToLobby);
+        startPopUpUI.StartGame.AddListener(this.BeginGame);
 
-        NetworkingControl.RelayInstance.OnRelayDetailsSet.AddListener(new UnityAction(this.OnRelayReady));
+        NetworkingControl.RelayInstance.OnRelayDetailsSet.AddListener(this.OnRelayReady);
     }
     private void AddInitialPlayers()
     {
         foreach (Unity.Services.Lobbies.Models.Player player in NetworkingControl.LobbyInstance.currentLobby.Players)
         {
-            string text = player.Data["PlayerName"].Value ?? "Player";
+            string playerName = player.Data["PlayerName"].Value ?? "Player";
             if (player.Id.Equals(NetworkingControl.LobbyInstance.currentLobby.HostId))
             {
-                text += " (Host)";
+                playerName += " (Host)";
                 this.OnModeChange((GameMode)int.Parse(player.Data["GameMode"].Value));
             }
             bool showKick = NetworkingControl.LobbyInstance.playerType.Equals(GameType.Host) && !player.Id.Equals(NetworkingControl.AuthenticationInstance.playerId);
-            this.lobbyUI.AddPlayerToList(player.Id, text, 1, showKick);
+            this.lobbyUI.AddPlayerToList(player.Id, playerName, 1, showKick);
         }
     }
     private void SubscribeToLobbyEvents()
     {
         LobbyEventCallbacks lobbyEventCallbacks = new LobbyEventCallbacks();
-        lobbyEventCallbacks.LobbyChanged += new System.Action<ILobbyChanges>(this.OnLobbyChanged);
-        lobbyEventCallbacks.KickedFromLobby += new System.Action(this.OnKickedFromLobby);
-        lobbyEventCallbacks.LobbyDeleted += new System.Action(this.OnLobbyDeleted);
-        lobbyEventCallbacks.LobbyEventConnectionStateChanged += new System.Action<LobbyEventConnectionState>(this.OnLobbyEventConnectionStateChanged);
+        lobbyEventCallbacks.LobbyChanged += this.OnLobbyChanged;
+        lobbyEventCallbacks.KickedFromLobby += this.OnKickedFromLobby;
+        lobbyEventCallbacks.LobbyDeleted += this.OnLobbyDeleted;
+        lobbyEventCallbacks.LobbyEventConnectionStateChanged += this.OnLobbyEventConnectionStateChanged;
         NetworkingControl.LobbyInstance.SubscribeToLobbyEvents(lobbyEventCallbacks);
     }
     private void OnLobbyChanged(ILobbyChanges changes)
     {
         if (changes.PlayerLeft.Changed)
         {
-            foreach (int num in changes.PlayerLeft.Value)
+            foreach (int playerIndex in changes.PlayerLeft.Value)
             {
-                string id = NetworkingControl.LobbyInstance.currentLobby.Players[num].Id;
+                string id = NetworkingControl.LobbyInstance.currentLobby.Players[playerIndex].Id;
                 lobbyUI.RemovePlayerFromList(id);
             }
         }
@@ -160,30 +160,30 @@ public partial class LobbyControl : MonoBehaviour
             foreach (LobbyPlayerJoined lobbyPlayerJoined in changes.PlayerJoined.Value)
             {
                 Unity.Services.Lobbies.Models.Player player = NetworkingControl.LobbyInstance.currentLobby.Players[lobbyPlayerJoined.PlayerIndex];
-                string text = player.Data["PlayerName"].Value ?? "Player";
+                string playerName = player.Data["PlayerName"].Value ?? "Player";
                 bool showKick = NetworkingControl.LobbyInstance.playerType.Equals(GameType.Host) && !player.Id.Equals(NetworkingControl.AuthenticationInstance.playerId);
-                this.lobbyUI.AddPlayerToList(player.Id, text, 1, showKick);
+                this.lobbyUI.AddPlayerToList(player.Id, playerName, 1, showKick);
             }
         }
         if (changes.PlayerData.Changed)
         {
             foreach (KeyValuePair<int, LobbyPlayerChanges> keyValuePair in changes.PlayerData.Value)
             {
-                Unity.Services.Lobbies.Models.Player player2 = NetworkingControl.LobbyInstance.currentLobby.Players[keyValuePair.Key];
-                string value = player2.Data["Ready"].Value;
-                string value2 = player2.Data["Attacker"].Value;
-                if (player2.Id.Equals(NetworkingControl.AuthenticationInstance.playerId))
+                Unity.Services.Lobbies.Models.Player player = NetworkingControl.LobbyInstance.currentLobby.Players[keyValuePair.Key];
+                string isReady = player.Data["Ready"].Value;
+                string isAttacker = player.Data["Attacker"].Value;
+                if (player.Id.Equals(NetworkingControl.AuthenticationInstance.playerId))
                 {
                     if (this.overwriteIsReady)
                     {
-                        value = "True";
+                        isReady = "True";
                     }
                     if (this.overwriteIsAttacker)
                     {
-                        value2 = "True";
+                        isAttacker = "True";
                     }
                 }
-                this.lobbyUI.UpdatePlayerInList(player2.Id, player2.Data["Team"].Value, value, value2);
+                this.lobbyUI.UpdatePlayerInList(player.Id, player.Data["Team"].Value, isReady, isAttacker);
             }
         }
         if (changes.IsLocked.Value && NetworkingControl.LobbyInstance.playerType == GameType.Client)
@@ -195,20 +195,20 @@ public partial class LobbyControl : MonoBehaviour
     {
         foreach (Unity.Services.Lobbies.Models.Player player in NetworkingControl.LobbyInstance.currentLobby.Players)
         {
-            string value = player.Data["Ready"].Value;
-            string value2 = player.Data["Attacker"].Value;
+            string isReady = player.Data["Ready"].Value;
+            string isAttacker = player.Data["Attacker"].Value;
             if (player.Id.Equals(NetworkingControl.AuthenticationInstance.playerId))
             {
                 if (this.overwriteIsReady)
                 {
-                    value = "True";
+                    isReady = "True";
                 }
                 if (this.overwriteIsAttacker)
                 {
-                    value2 = "True";
+                    isAttacker = "True";
                 }
             }
-            this.lobbyUI.UpdatePlayerInList(player.Id, player.Data["Team"].Value, value, value2);
+            this.lobbyUI.UpdatePlayerInList(player.Id, player.Data["Team"].Value, isReady, isAttacker);
         }
     }
     private async void OnKickedFromLobby()
@@ -240,12 +240,12 @@ public partial class LobbyControl : MonoBehaviour
     public async Task<string> ChangeLobbySize(int newLobbySize)
     {
         this.lobbyUI.DisableButtons();
-        string text = this.ValidateLobbyCountInfo(newLobbySize);
-        if (!string.IsNullOrEmpty(text))
+        string validationMessage = this.ValidateLobbyCountInfo(newLobbySize);
+        if (!string.IsNullOrEmpty(validationMessage))
         {
-            this.lobbyUI.SetStatusLabelText(text);
+            this.lobbyUI.SetStatusLabelText(validationMessage);
             this.lobbyUI.EnableButtons();
-            return text;
+            return validationMessage;
         }
         await NetworkingControl.LobbyInstance.ChangeLobbySize(newLobbySize);
         Lobby currentLobby = NetworkingControl.LobbyInstance.currentLobby;
@@ -255,17 +255,17 @@ public partial class LobbyControl : MonoBehaviour
     }
     private string ValidateLobbyCountInfo(int newLobbySize)
     {
-        string text = "";
+        string validationMessage = "";
         Lobby currentLobby = NetworkingControl.LobbyInstance.currentLobby;
         if (newLobbySize < currentLobby.Players.Count)
         {
-            text = text + "Players Count in lobby is greater than new maximum player count- please kick players before changing this. \n";
+            validationMessage = validationMessage + "Players Count in lobby is greater than new maximum player count- please kick players before changing this. \n";
         }
         if (newLobbySize > 8)
         {
-            text += "The currently selected Game Mode does not support this Player Count. \n";
+            validationMessage += "The currently selected Game Mode does not support this Player Count. \n";
         }
-        return text;
+        return validationMessage;
     }
     private void UpdateUI()
     {
@@ -316,16 +316,16 @@ public partial class LobbyControl : MonoBehaviour
     private async void BeginGame()
     {
         List<Unity.Services.Lobbies.Models.Player> players = (await LobbyService.Instance.GetLobbyAsync(NetworkingControl.LobbyInstance.currentLobby.Id)).Players;
-        bool flag = false;
+        bool attackerAssigned = false;
         foreach (Unity.Services.Lobbies.Models.Player player in players)
         {
             if (player.Data["Attacker"].Value.Equals("True"))
             {
-                flag = true;
+                attackerAssigned = true;
                 break;
             }
         }
-        if (!flag)
+        if (!attackerAssigned)
         {
             this.lobbyUI.SetStatusLabelText("The Attacker has not been assigned");
             this.ReturnToLobby();
@@ -339,32 +339,32 @@ public partial class LobbyControl : MonoBehaviour
         if (NetworkingControl.LobbyInstance.playerType.Equals(GameType.Host))
         {
             List<Unity.Services.Lobbies.Models.Player> players = (await LobbyService.Instance.GetLobbyAsync(NetworkingControl.LobbyInstance.currentLobby.Id)).Players;
-            bool flag = true;
-            bool flag2 = false;
+            bool allReady = true;
+            bool attackerAssigned = false;
             foreach (Unity.Services.Lobbies.Models.Player player in players)
             {
                 if (!player.Data["Ready"].Value.Equals("True") && player.Id != NetworkingControl.LobbyInstance.currentLobby.HostId)
                 {
-                    flag = false;
+                    allReady = false;
                     break;
                 }
                 if (player.Data["Attacker"].Value.Equals("True"))
                 {
-                    flag2 = true;
+                    attackerAssigned = true;
                 }
             }
-            if (!flag)
+            if (!allReady)
             {
                 this.lobbyUI.SetStatusLabelText("Not all players are ready");
             }
-            else if (!flag2)
+            else if (!attackerAssigned)
             {
                 this.lobbyUI.StartButtonEnable(false);
                 int count = players.Count;
-                int num = UnityEngine.Random.Range(0, count);
+                int attackerIndex = UnityEngine.Random.Range(0, count);
                 for (int i = 0; i < count; i++)
                 {
-                    if (i == num)
+                    if (i == attackerIndex)
                     {
                         await NetworkingControl.LobbyInstance.UpdatePlayerData("Attacker", "True", players[i].Id);
                         break;

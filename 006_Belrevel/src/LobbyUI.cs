@@ -35,27 +35,27 @@ public class LobbyUI : MonoBehaviour
 
     private void Awake()
     {
-        VisualElement rootVisualElement = base.GetComponent<UIDocument>().rootVisualElement;
-        this.lobbyNameLabel = (rootVisualElement.Q("Name_Label", null) as Label);
-        this.raidField = (rootVisualElement.Q("Raid_Drp", null) as DropdownField);
-        this.missionField = (rootVisualElement.Q("Mission_Drp", null) as DropdownField);
-        this.catAllocationField = (rootVisualElement.Q("CatAllocation_Drp", null) as DropdownField);
-        this.lobbyCodeLabel = (rootVisualElement.Q("Code_Label", null) as Label);
-        this.playerCountLabel = (rootVisualElement.Q("PlayerCount_Label", null) as Label);
-        this.statusLabel = (rootVisualElement.Q("Status_Label", null) as Label);
-        this.playerList = (rootVisualElement.Q("PlayerList_ScrollView", null) as ScrollView);
-        this.startButton = (rootVisualElement.Q("StartReady_Btn", null) as Button);
-        this.returnButton = (rootVisualElement.Q("Return_Btn", null) as Button);
-        this.claimAttackerButton = (rootVisualElement.Q("ClaimAttacker_Btn", null) as Button);
-        this.cpus = (rootVisualElement.Q("CPU_Tgl", null) as Toggle);
-        this.missionField.RegisterValueChangedCallback(new EventCallback<ChangeEvent<string>>(this.ChangeMission));
-        this.raidField.RegisterValueChangedCallback(new EventCallback<ChangeEvent<string>>(this.ChangeRaid));
-        this.cpus.RegisterValueChangedCallback(new EventCallback<ChangeEvent<bool>>(this.ChangeUseCPU));
+        VisualElement rootVisualElement = GetComponent<UIDocument>().rootVisualElement;
+        this.lobbyNameLabel = rootVisualElement.Q("Name_Label", null) as Label;
+        this.raidField = rootVisualElement.Q("Raid_Drp", null) as DropdownField;
+        this.missionField = rootVisualElement.Q("Mission_Drp", null) as DropdownField;
+        this.catAllocationField = rootVisualElement.Q("CatAllocation_Drp", null) as DropdownField;
+        this.lobbyCodeLabel = rootVisualElement.Q("Code_Label", null) as Label;
+        this.playerCountLabel = rootVisualElement.Q("PlayerCount_Label", null) as Label;
+        this.statusLabel = rootVisualElement.Q("Status_Label", null) as Label;
+        this.playerList = rootVisualElement.Q("PlayerList_ScrollView", null) as ScrollView;
+        this.startButton = rootVisualElement.Q("StartReady_Btn", null) as Button;
+        this.returnButton = rootVisualElement.Q("Return_Btn", null) as Button;
+        this.claimAttackerButton = rootVisualElement.Q("ClaimAttacker_Btn", null) as Button;
+        this.cpus = rootVisualElement.Q("CPU_Tgl", null) as Toggle;
+        this.missionField.RegisterValueChangedCallback(this.ChangeMission);
+        this.raidField.RegisterValueChangedCallback(this.ChangeRaid);
+        this.cpus.RegisterValueChangedCallback(this.ChangeUseCPU);
     }
     private void OnEnable()
     {
-        this.startButton.RegisterCallback<ClickEvent>(new EventCallback<ClickEvent>(this.OnStartClicked), TrickleDown.NoTrickleDown);
-        this.returnButton.RegisterCallback<ClickEvent>(new EventCallback<ClickEvent>(this.OnReturnClicked), TrickleDown.NoTrickleDown);
+        this.startButton.RegisterCallback<ClickEvent>(this.OnStartClicked, TrickleDown.NoTrickleDown);
+        this.returnButton.RegisterCallback<ClickEvent>(this.OnReturnClicked, TrickleDown.NoTrickleDown);
         this.claimAttackerButton.RegisterCallback<ClickEvent>(new EventCallback<ClickEvent>(delegate (ClickEvent x)
         {
             this.AssignAttacker.Invoke();
@@ -70,8 +70,8 @@ public class LobbyUI : MonoBehaviour
     }
     private void OnDisable()
     {
-        this.startButton.UnregisterCallback<ClickEvent>(new EventCallback<ClickEvent>(this.OnStartClicked), TrickleDown.NoTrickleDown);
-        this.returnButton.UnregisterCallback<ClickEvent>(new EventCallback<ClickEvent>(this.OnReturnClicked), TrickleDown.NoTrickleDown);
+        this.startButton.UnregisterCallback<ClickEvent>(this.OnStartClicked, TrickleDown.NoTrickleDown);
+        this.returnButton.UnregisterCallback<ClickEvent>(this.OnReturnClicked, TrickleDown.NoTrickleDown);
     }
     private void OnStartClicked(ClickEvent x)
     {
@@ -81,13 +81,13 @@ public class LobbyUI : MonoBehaviour
     {
         this.ReturnToMainMenu.Invoke();
     }
-    public void RaidVisable(bool interactable)
+    public void RaidVisible(bool visible)
     {
-        this.raidField.style.display = (interactable ? DisplayStyle.Flex : DisplayStyle.None);
+        this.raidField.style.display = (visible ? DisplayStyle.Flex : DisplayStyle.None);
     }
-    public void MissionVisable(bool interactable)
+    public void MissionVisible(bool visible)
     {
-        this.missionField.style.display = (interactable ? DisplayStyle.Flex : DisplayStyle.None);
+        this.missionField.style.display = (visible ? DisplayStyle.Flex : DisplayStyle.None);
     }
     private void ChangeUseCPU(ChangeEvent<bool> changeEvent)
     {
@@ -116,7 +116,7 @@ public class LobbyUI : MonoBehaviour
     public void AddPlayerToList(string playerID, string playerName, int teamNumber, bool showKick)
     {
         this.playerList.contentContainer.Add(this.playerLobbyEntryUXML.Instantiate());
-        VisualElement visualElement = this.playerList.Children().Last<VisualElement>();
+        VisualElement visualElement = this.playerList.Children().Last();
         visualElement.Q<Toggle>("Ready_Tgl", null).SetEnabled(false);
         visualElement.Q<Toggle>("IsCat_Tgl", null).SetEnabled(false);
         this.playerEntries.Add(playerID, visualElement);
@@ -124,17 +124,17 @@ public class LobbyUI : MonoBehaviour
         {
             if (showKick)
             {
-                visualElement.Query<Button>(null, null).First<Button>().clickable.clicked += delegate ()
+                visualElement.Query<Button>(null, null).First().clickable.clicked += delegate ()
                 {
                     this.KickPlayer.Invoke(playerID);
                 };
             }
             else
             {
-                visualElement.Query<Button>(null, null).First<Button>().RemoveFromHierarchy();
+                visualElement.Query<Button>(null, null).First().RemoveFromHierarchy();
             }
-            visualElement.Query<Label>(null, null).First<Label>().text = playerName;
-            visualElement.Query<DropdownField>(null, null).First<DropdownField>().value = teamNumber.ToString();
+            visualElement.Query<Label>(null, null).First().text = playerName;
+            visualElement.Query<DropdownField>(null, null).First().value = teamNumber.ToString();
         }
     }
     public void DisableButtons()
@@ -152,9 +152,9 @@ public class LobbyUI : MonoBehaviour
         if (this.playerEntries.ContainsKey(playerID))
         {
             VisualElement visualElement = this.playerEntries[playerID];
-            visualElement.Query<DropdownField>(null, null).First<DropdownField>().value = teamNumber.ToString();
-            visualElement.Query<Toggle>("Ready_Tgl", null).First<Toggle>().value = bool.Parse(isReady);
-            visualElement.Query<Toggle>("IsCat_Tgl", null).First<Toggle>().value = bool.Parse(isCat);
+            visualElement.Query<DropdownField>(null, null).First().value = teamNumber;
+            visualElement.Query<Toggle>("Ready_Tgl", null).First().value = bool.Parse(isReady);
+            visualElement.Query<Toggle>("IsCat_Tgl", null).First().value = bool.Parse(isCat);
             if (bool.Parse(isCat))
             {
                 this.AssignAttackerButtonEnable(false);

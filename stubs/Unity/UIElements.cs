@@ -97,7 +97,7 @@ namespace UnityEngine.UIElements
     public class Toggle : BaseField<bool> { }
     public class DropdownField : BaseField<string> { public List<string> choices = new List<string>(); }
 
-    // Unlike the engine's struct, this query can be enumerated, so LINQ's First<T>() works on it.
+    // Unlike the engine's struct, this query can be enumerated, so LINQ's First() works on it.
     public class UQueryBuilder<T> : IEnumerable<T> where T : VisualElement
     {
         private readonly IEnumerable<T> matches;
