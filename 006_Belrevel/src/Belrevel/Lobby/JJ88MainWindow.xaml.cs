@@ -47,7 +47,7 @@ namespace Belrevel.Lobby
         public JJ88MainWindow()
         {
             InitializeComponent();
-            lstButton = new List<Button>() { btnMaximine, btnFullScreen, btnSmall, btnMedium, btnMaximineRight };
+            lstButton = new List<Button>() { btnMaximize, btnFullScreen, btnSmall, btnMedium, btnMaximizeRight };
             Microsoft.Win32.SystemEvents.UserPreferenceChanged += SystemEvents_UserPreferenceChanged;
             LoadLoginData();
             SetUpScreen();
@@ -283,7 +283,7 @@ namespace Belrevel.Lobby
             SetUpScreen();
         }
 
-        private void btnMaximine_Click(object sender, RoutedEventArgs e)
+        private void btnMaximize_Click(object sender, RoutedEventArgs e)
         {
             SessionData.ScreenMode = ScreenMode.Maximize;
             SetUpScreen();
@@ -301,7 +301,7 @@ namespace Belrevel.Lobby
             SetUpScreen();
         }
 
-        private void btnMinimine_Click(object sender, RoutedEventArgs e)
+        private void btnMinimize_Click(object sender, RoutedEventArgs e)
         {
             WindowState = WindowState.Minimized;
         }
@@ -806,11 +806,11 @@ namespace Belrevel.Lobby
         /// Each additional game runs its own DownloadManager. The continuation logs faults and
         /// cancellations and always disposes the manager, whatever the outcome.
         /// </summary>
-        private void DownloadAdditionalGames(IList<GameInfo> addtionalGames)
+        private void DownloadAdditionalGames(IList<GameInfo> additionalGames)
         {
             Task.Factory.StartNew(() =>
             {
-                Parallel.ForEach(addtionalGames, x =>
+                Parallel.ForEach(additionalGames, x =>
                 {
                     DownloadManager download = new DownloadManager(new CancellationTokenSource());
                     Task<GameProcess> task = download.ProcessGame(x, false);
@@ -919,9 +919,9 @@ namespace Belrevel.Lobby
                 // Maximize fills the work area returned by GetWindowClientArea, but stays in
                 // Normal state and cannot be dragged.
                 case ScreenMode.Maximize:
-                    btnMaximine.Visibility = System.Windows.Visibility.Collapsed;
-                    btnMaximineRight.Visibility = System.Windows.Visibility.Collapsed;
-                    lstButton.Where(d => d != btnMaximine && d != btnMaximineRight).ToList().ForEach(d => d.Visibility = System.Windows.Visibility.Visible);
+                    btnMaximize.Visibility = System.Windows.Visibility.Collapsed;
+                    btnMaximizeRight.Visibility = System.Windows.Visibility.Collapsed;
+                    lstButton.Where(d => d != btnMaximize && d != btnMaximizeRight).ToList().ForEach(d => d.Visibility = System.Windows.Visibility.Visible);
                     btnDragDrop.IsEnabled = false;
                     btnDragDrop.Opacity = 0.3;
                     this.WindowState = WindowState.Normal;
@@ -932,8 +932,8 @@ namespace Belrevel.Lobby
                     break;
                 case ScreenMode.FullScreen:
                     btnFullScreen.Visibility = System.Windows.Visibility.Collapsed;
-                    btnMaximineRight.Visibility = System.Windows.Visibility.Collapsed;
-                    lstButton.Where(d => d != btnFullScreen && d != btnMaximineRight).ToList().ForEach(d => d.Visibility = System.Windows.Visibility.Visible);
+                    btnMaximizeRight.Visibility = System.Windows.Visibility.Collapsed;
+                    lstButton.Where(d => d != btnFullScreen && d != btnMaximizeRight).ToList().ForEach(d => d.Visibility = System.Windows.Visibility.Visible);
                     btnDragDrop.IsEnabled = false;
                     btnDragDrop.Opacity = 0.3;
                     // FullScreen uses the Maximized state, which for this borderless window covers
@@ -944,8 +944,8 @@ namespace Belrevel.Lobby
                     break;
                 case ScreenMode.Medium:
                     btnMedium.Visibility = System.Windows.Visibility.Collapsed;
-                    btnMaximineRight.Visibility = System.Windows.Visibility.Collapsed;
-                    lstButton.Where(d => d != btnMedium && d != btnMaximineRight).ToList().ForEach(d => d.Visibility = System.Windows.Visibility.Visible);
+                    btnMaximizeRight.Visibility = System.Windows.Visibility.Collapsed;
+                    lstButton.Where(d => d != btnMedium && d != btnMaximizeRight).ToList().ForEach(d => d.Visibility = System.Windows.Visibility.Visible);
 
                     int screenHeight = size.Bottom - size.Top;
                     int screenWidth = size.Right - size.Left;
@@ -961,9 +961,9 @@ namespace Belrevel.Lobby
                     }
                     break;
                 case ScreenMode.Small:
-                    btnMaximine.Visibility = System.Windows.Visibility.Collapsed;
+                    btnMaximize.Visibility = System.Windows.Visibility.Collapsed;
                     btnSmall.Visibility = System.Windows.Visibility.Collapsed;
-                    lstButton.Where(d => d != btnSmall && d != btnMaximine).ToList().ForEach(d => d.Visibility = System.Windows.Visibility.Visible);
+                    lstButton.Where(d => d != btnSmall && d != btnMaximize).ToList().ForEach(d => d.Visibility = System.Windows.Visibility.Visible);
                     ChangeSizeWindow(640, 480);
                     break;
             }

@@ -103,7 +103,7 @@ namespace Belrevel.Lobby
         {
             //Direct Subscription
             var directSubscriptionListener = new ItemSubscriptionListener();
-            directSubscriptionListener.OnItemUpdate += DirectSubsriptionListener_OnItemUpdate;
+            directSubscriptionListener.OnItemUpdate += DirectSubscriptionListener_OnItemUpdate;
             Subscription directSubscription = GetAdapterSubscription(token, LSStatic.AdapterDirect, LSStatic.ModeDistinct, snapShot, directSubscriptionListener);
             lsClient.subscribe(directSubscription);
 
@@ -114,10 +114,10 @@ namespace Belrevel.Lobby
             lsClient.subscribe(jackpotSubscription);
 
             //Broadcast Subscription
-            var broadcastSubscription = new ItemSubscriptionListener();
-            broadcastSubscription.OnItemUpdate += BroadcastSubscriptionListener_OnItemUpdate;
-            Subscription broadcaseSubscription = GetAdapterSubscription(token, LSStatic.AdapterBroadcast, LSStatic.ModeMerge, snapShot, broadcastSubscription);
-            lsClient.subscribe(broadcaseSubscription);
+            var broadcastSubscriptionListener = new ItemSubscriptionListener();
+            broadcastSubscriptionListener.OnItemUpdate += BroadcastSubscriptionListener_OnItemUpdate;
+            Subscription broadcastSubscription = GetAdapterSubscription(token, LSStatic.AdapterBroadcast, LSStatic.ModeMerge, snapShot, broadcastSubscriptionListener);
+            lsClient.subscribe(broadcastSubscription);
             //Request Subscription
 
             var requestSubscriptionListener = new ItemSubscriptionListener();
@@ -166,7 +166,7 @@ namespace Belrevel.Lobby
 
                         if (now >= lastActivesessionRun)
                         {
-                            SetLastAtiveSession(token);
+                            SetLastActiveSession(token);
                             lastActivesessionRun = lastActivesessionRun.AddMilliseconds(lsConfig.LSLastActiveSessionInterval);
                         }
                     }
@@ -212,16 +212,16 @@ namespace Belrevel.Lobby
             }
         }
 
-        private void DirectSubsriptionListener_OnItemUpdate(IDictionary<string, string> itemUpdate)
+        private void DirectSubscriptionListener_OnItemUpdate(IDictionary<string, string> itemUpdate)
         {
             foreach (var keyValuePair in itemUpdate)
             {
                 string value = LightstreamerParser.GetInstance().deserializeData(LSStatic.AdapterDirect, keyValuePair.Key, keyValuePair.Value);
-                Logger.Info("DirectSubsriptionListener_OnItemUpdate | " + keyValuePair.Key + " | " + value);
+                Logger.Info("DirectSubscriptionListener_OnItemUpdate | " + keyValuePair.Key + " | " + value);
                 if (!String.IsNullOrWhiteSpace(value))
                 {
                     DirectSubscriptionMessage data = JsonConvert.DeserializeObject<DirectSubscriptionMessage>(value);
-                    DirectSubsriptionListener_OnMessageAction(data);
+                    DirectSubscriptionListener_OnMessageAction(data);
                 }
             }
         }
@@ -269,7 +269,7 @@ namespace Belrevel.Lobby
             // Replies come either as JSON or as "status==code==data" text. A missing code is 0 and
             // missing data null. The data part is kept as parsed JSON if it parses, otherwise as
             // the raw string.
-            if (!StringHelper.TryPaseJson<RequestSubscriptionMessage>(value, out response))
+            if (!StringHelper.TryParseJson<RequestSubscriptionMessage>(value, out response))
             {
                 //Request does not return MessageData Structure
                 var message = value.Split(new[] { "==" }, StringSplitOptions.RemoveEmptyEntries);
@@ -279,7 +279,7 @@ namespace Belrevel.Lobby
                 {
                     ResponseStatus = message[0],
                     RequestCode = message.Length > 1 && int.TryParse(message[1], out code) ? code : 0,
-                    Data = message.Length < 3 ? null : StringHelper.TryPaseJson<object>(message[2], out data) ? data : message[2]
+                    Data = message.Length < 3 ? null : StringHelper.TryParseJson<object>(message[2], out data) ? data : message[2]
                 };
             }
 
@@ -380,7 +380,7 @@ namespace Belrevel.Lobby
             OnSignOffAction?.Invoke(message);
         }
 
-        private void DirectSubsriptionListener_OnMessageAction(DirectSubscriptionMessage data)
+        private void DirectSubscriptionListener_OnMessageAction(DirectSubscriptionMessage data)
         {
             if (data != null)
             {
@@ -483,7 +483,7 @@ namespace Belrevel.Lobby
         private void SendHeartBeat(string token)
         {
             var messageData = string.Format("RQ$${0}$${1}", token, LSStatic.HeartBeatCode);
-            // Heartbeats are sent only while connected. SetLastAtiveSession checks only that the
+            // Heartbeats are sent only while connected. SetLastActiveSession checks only that the
             // client exists.
             if (lsClient != null && isLSConnected)
             {
@@ -492,7 +492,7 @@ namespace Belrevel.Lobby
             }
         }
 
-        private void SetLastAtiveSession(string sessionOCode)
+        private void SetLastActiveSession(string sessionOCode)
         {
             var messageData = string.Format("RQ$${0}$${1}", sessionOCode, LSStatic.LastActiveSessionCode);
             if (lsClient != null)
@@ -531,9 +531,9 @@ namespace Belrevel.Lobby
             subscription.DataAdapter = adapter;
             subscription.RequestedSnapshot = requestSnapshot;
 
-            var adapterSubSriptionListener = new AdapterSubscriptionListener(adapter, mode, requestSnapshot, subscriptionListener, subscription);
-            adapterSubSriptionListener.OnItemUpdate += AdapterSubScriptionListener_OnItemUpdate;
-            subscription.addListener(adapterSubSriptionListener);
+            var adapterSubscriptionListener = new AdapterSubscriptionListener(adapter, mode, requestSnapshot, subscriptionListener, subscription);
+            adapterSubscriptionListener.OnItemUpdate += AdapterSubscriptionListener_OnItemUpdate;
+            subscription.addListener(adapterSubscriptionListener);
 
             return subscription;
         }
@@ -544,13 +544,13 @@ namespace Belrevel.Lobby
         /// GetAdapterSubscription. It subscribes before it unsubscribes the discovery subscription,
         /// so the adapter always has one subscription in place.
         /// </summary>
-        private void AdapterSubScriptionListener_OnItemUpdate(string adapter,
+        private void AdapterSubscriptionListener_OnItemUpdate(string adapter,
                                                               string mode, 
                                                               string requestSnapshot, 
                                                               string[] items, 
                                                               string[] fields, 
                                                               SubscriptionListener subscriptionListener,
-                                                              Subscription adapterSubScription)
+                                                              Subscription adapterSubscription)
         {
             Logger.Info(adapter + ": " + JsonConvert.SerializeObject(fields) + " : " + JsonConvert.SerializeObject(items));
             var subscription = new Subscription(mode, items, fields);
@@ -560,7 +560,7 @@ namespace Belrevel.Lobby
             lsClient.subscribe(subscription);
             // Unsubscribes the discovery subscription after its replacement is registered. Because
             // the replacement uses a new listener object, this handler does not run again for it.
-            lsClient.unsubscribe(adapterSubScription);
+            lsClient.unsubscribe(adapterSubscription);
         }
     }
 }

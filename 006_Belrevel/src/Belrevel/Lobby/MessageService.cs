@@ -68,7 +68,7 @@ namespace Belrevel.Lobby
             }, null, DefaultRetryTime, DefaultRetryTime);
         }
 
-        void StopRetryconnection()
+        void StopRetryConnection()
         {
             if (retryConnection != null)
             {
@@ -157,7 +157,7 @@ namespace Belrevel.Lobby
                     {
                         RetryCounter = 0;
                         StopSeverPing();
-                        StopRetryconnection();
+                        StopRetryConnection();
                         StartServerPing();
                         IsConnected = true;
                     }
@@ -325,7 +325,7 @@ namespace Belrevel.Lobby
         public void DisposeMessageClient()
         {
             StopSeverPing();
-            StopRetryconnection();
+            StopRetryConnection();
             IsLogIn = false;
             // A client that is still retrying is disposed as well.
             if (!IsConnected && client == null)
@@ -353,7 +353,7 @@ namespace Belrevel.Lobby
 
                 StopSeverPing();
 
-                StopRetryconnection();
+                StopRetryConnection();
 
                 bool networkAvailable = false;
                 foreach (NetworkInterface n in NetworkInterface.GetAllNetworkInterfaces())

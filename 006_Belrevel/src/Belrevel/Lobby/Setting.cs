@@ -105,7 +105,7 @@ namespace Belrevel.Lobby
         /// </summary>
         public static readonly string PeperFlash = Path.Combine(AppDataPath, "pepflashplayer.dll");
 
-        public static readonly string PepperFlashVerions = "32.0.0.156";
+        public static readonly string PepperFlashVersions = "32.0.0.156";
 
         public static readonly string NumberFormat = "#,##0"; 
 

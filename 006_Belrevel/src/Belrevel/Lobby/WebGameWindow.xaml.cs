@@ -116,19 +116,19 @@ namespace Belrevel.Lobby
 
         public void OnPointUpdateAction(PointData pointData)
         {
-            ExcuteScript(GetUpdateBalanceScript(pointData));
+            ExecuteScript(GetUpdateBalanceScript(pointData));
         }
 
         public void OnPowerBarProgressAction(PowerBarData powerBarData)
         {
             PowerBarData = powerBarData;
-            ExcuteScript(GetPowerBarProgressScript(powerBarData));
+            ExecuteScript(GetPowerBarProgressScript(powerBarData));
         }
 
         public void OnPowerBarNextStageAction(PowerBarData powerBarData)
         {
             PowerBarData = powerBarData;
-            ExcuteScript(GetNextPowerBarProgressScript(powerBarData));
+            ExecuteScript(GetNextPowerBarProgressScript(powerBarData));
         }
 
         /// <summary>
@@ -293,7 +293,7 @@ namespace Belrevel.Lobby
 
                 if (PowerBarData != null)
                 {
-                    ExcuteScript(GetPowerBarProgressScript(PowerBarData));
+                    ExecuteScript(GetPowerBarProgressScript(PowerBarData));
                 }
             });
         }
@@ -489,7 +489,7 @@ namespace Belrevel.Lobby
         /// Runs the script only on the main game browser, never on the overlays. Any exception from
         /// script execution is discarded, so callers get no failure signal.
         /// </summary>
-        private void ExcuteScript(string script)
+        private void ExecuteScript(string script)
         {
             if (_gameBrowser != null)
             {
@@ -539,7 +539,7 @@ namespace Belrevel.Lobby
                 }                   
             ";
 
-            ExcuteScript(script);
+            ExecuteScript(script);
         }
 
         private string GetUpdateBalanceScript(PointData pointData)
@@ -654,7 +654,7 @@ namespace Belrevel.Lobby
 
                             // The credit is converted to points and truncated by the long cast;
                             // for example, a value of 255 at PointRate 10 gives a change of 25.
-                            ExcuteScript(GetUpdateBalanceScript(new PointData()
+                            ExecuteScript(GetUpdateBalanceScript(new PointData()
                             {
                                 Change = (long)(value / SessionData.AccountModel.PointRate),
                                 FreeChange = 0
@@ -665,7 +665,7 @@ namespace Belrevel.Lobby
                         // game needs before it resets its bar.
                         if (_latestProcessData.Type == StaticData.MiniGameType)
                         {
-                            ExcuteScript(GetPlayPowerbarGameCompletedScript());
+                            ExecuteScript(GetPlayPowerbarGameCompletedScript());
                         }
 
                         OnClosedMiniGame?.Invoke(_latestProcessData, true);
@@ -683,7 +683,7 @@ namespace Belrevel.Lobby
                         }
                         else
                         {
-                            ExcuteScript(GetResumeGameScript());
+                            ExecuteScript(GetResumeGameScript());
                         }
                     }
                     else if (action == RedirectAction.ClosePrize)
@@ -704,7 +704,7 @@ namespace Belrevel.Lobby
                             {
                                 _isProcessingPrize = false;
                                 pnResize.Visibility = Visibility.Visible;
-                                ExcuteScript(GetResumeGameScript());
+                                ExecuteScript(GetResumeGameScript());
                             }
                         }
                     }
@@ -752,7 +752,7 @@ namespace Belrevel.Lobby
                         {
                             _isProcessingPrize = false;
                             pnResize.Visibility = Visibility.Visible;
-                            ExcuteScript(GetResumeGameScript());
+                            ExecuteScript(GetResumeGameScript());
                         }
                     }                    
                 }
@@ -840,7 +840,7 @@ namespace Belrevel.Lobby
             {
                 var miniGameData = processData.Data as MiniGameData;
                 this.PowerBarData = new PowerBarData() { OCode = miniGameData.OCode, Key = miniGameData.Type, Value = 10000L };
-                ExcuteScript(GetPowerBarProgressScript(this.PowerBarData));
+                ExecuteScript(GetPowerBarProgressScript(this.PowerBarData));
             }
             else if (processData.Type != StaticData.MiniGameType)
             {
@@ -861,7 +861,7 @@ namespace Belrevel.Lobby
                 this.Dispatcher.Invoke(() =>
                 {
                     pnResize.Visibility = Visibility.Hidden;
-                    this.ExcuteScript(GetPauseGameScript());
+                    this.ExecuteScript(GetPauseGameScript());
 
                     // The URL template must already contain a query string, because the extra
                     // parameters are appended with & and not ?.
@@ -899,7 +899,7 @@ namespace Belrevel.Lobby
             this.Dispatcher.Invoke(() =>
             {
                 pnResize.Visibility = Visibility.Hidden;
-                this.ExcuteScript(GetPauseGameScript());
+                this.ExecuteScript(GetPauseGameScript());
 
                 var prizeUrl = this.MiniGameUrl.Replace("{SessionOCode}", this.SessionOCode).Replace("{GameCode}", PrizeGameCode).Replace("{RedirectUrl}", this.RedirectUrl).Replace("{Platform}", "Desktop");
                 prizeUrl += $"&language={StaticData.DefaultLanguage}";

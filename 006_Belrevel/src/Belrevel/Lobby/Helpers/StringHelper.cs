@@ -8,7 +8,7 @@ namespace Belrevel.Lobby.Helpers
         /// <summary>
         /// Parses the JSON into T; false, with the default value, when it can't.
         /// </summary>
-        public static bool TryPaseJson<T>(string json, out T value)
+        public static bool TryParseJson<T>(string json, out T value)
         {
             try
             {

@@ -53,7 +53,7 @@ namespace Belrevel.Lobby.View
             Logger.Debug("Init1");
             // The named buttons are only assigned by InitializeComponent, so this list must be
             // built after it. SetUpScreen relies on it.
-            lstButton = new List<Button>() { btnMaximine, btnFullScreen, btnSmall, btnMedium, btnMaximineRight };
+            lstButton = new List<Button>() { btnMaximize, btnFullScreen, btnSmall, btnMedium, btnMaximizeRight };
             // Re-applies the current screen mode when system settings such as the work area
             // change.
             SystemEvents.UserPreferenceChanged += SystemEvents_UserPreferenceChanged;
@@ -343,7 +343,7 @@ namespace Belrevel.Lobby.View
             SetUpScreen();
         }
 
-        private void btnMaximine_Click(object sender, RoutedEventArgs e)
+        private void btnMaximize_Click(object sender, RoutedEventArgs e)
         {
             SessionData.ScreenMode = ScreenMode.Maximize;
             SetUpScreen();
@@ -361,7 +361,7 @@ namespace Belrevel.Lobby.View
             SetUpScreen();
         }
 
-        private void btnMinimine_Click(object sender, RoutedEventArgs e)
+        private void btnMinimize_Click(object sender, RoutedEventArgs e)
         {
             this.WindowState = System.Windows.WindowState.Minimized;
         }
@@ -554,9 +554,9 @@ namespace Belrevel.Lobby.View
                 // Maximize fills the work area while staying in Normal state, which is why
                 // dragging is turned off.
                 case ScreenMode.Maximize:
-                    btnMaximine.Visibility = Visibility.Collapsed;
-                    btnMaximineRight.Visibility = Visibility.Collapsed;
-                    lstButton.Where(d =>d != btnMaximine && d != btnMaximineRight).ToList().ForEach(d =>
+                    btnMaximize.Visibility = Visibility.Collapsed;
+                    btnMaximizeRight.Visibility = Visibility.Collapsed;
+                    lstButton.Where(d =>d != btnMaximize && d != btnMaximizeRight).ToList().ForEach(d =>
                     {
                         d.Visibility = Visibility.Visible;
                     });
@@ -572,8 +572,8 @@ namespace Belrevel.Lobby.View
                     break;
                 case ScreenMode.FullScreen:
                     btnFullScreen.Visibility = Visibility.Collapsed;
-                    btnMaximineRight.Visibility = Visibility.Collapsed;
-                    lstButton.Where(d => d != btnFullScreen && d != btnMaximineRight).ToList().ForEach(d =>
+                    btnMaximizeRight.Visibility = Visibility.Collapsed;
+                    lstButton.Where(d => d != btnFullScreen && d != btnMaximizeRight).ToList().ForEach(d =>
                     {
                         d.Visibility = Visibility.Visible;
                     });
@@ -588,8 +588,8 @@ namespace Belrevel.Lobby.View
                     break;
                 case ScreenMode.Medium:
                     btnMedium.Visibility = Visibility.Collapsed;
-                    btnMaximineRight.Visibility = Visibility.Collapsed;
-                    lstButton.Where(d => d != btnMedium && d != btnMaximineRight).ToList().ForEach(d =>
+                    btnMaximizeRight.Visibility = Visibility.Collapsed;
+                    lstButton.Where(d => d != btnMedium && d != btnMaximizeRight).ToList().ForEach(d =>
                     {
                         d.Visibility = Visibility.Visible;
                     });
@@ -605,10 +605,10 @@ namespace Belrevel.Lobby.View
                     }
                     break;
                 case ScreenMode.Small:
-                    btnMaximine.Visibility = Visibility.Collapsed;
+                    btnMaximize.Visibility = Visibility.Collapsed;
                     btnSmall.Visibility = Visibility.Collapsed;
 
-                    lstButton.Where(d => d != btnSmall && d != btnMaximine).ToList().ForEach(d =>
+                    lstButton.Where(d => d != btnSmall && d != btnMaximize).ToList().ForEach(d =>
                     {
                         d.Visibility = Visibility.Visible;
                     });

@@ -1179,7 +1179,7 @@ namespace Belrevel.Lobby.View
                     Dispatcher.Invoke(() =>
                     {
                         var storyboard = FindResource("sbImageLoading") as Storyboard;
-                        Storyboard.SetTarget(storyboard, ativeLoading);
+                        Storyboard.SetTarget(storyboard, activeLoading);
                         storyboard.Begin();
                         grdLoading.Visibility = Visibility.Visible;
                     });

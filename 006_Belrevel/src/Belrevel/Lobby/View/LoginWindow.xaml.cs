@@ -41,10 +41,10 @@ namespace Belrevel.Lobby.View
             this.lstButton = new List<Button>()
             {
                 btnDragDrop,
-                btnMinimine,
+                btnMinimize,
                 btnSmall,
                 btnMedium,
-                btnMaximine,
+                btnMaximize,
                 btnFullScreen
             };
             // SystemEvents is static and keeps this window reachable. OnClosed unsubscribes to let
@@ -203,7 +203,7 @@ namespace Belrevel.Lobby.View
         }
 
 
-        #region FullScreen,Minimine,Resize,Close
+        #region FullScreen,Minimize,Resize,Close
 
         private void ChangeSizeWindow(double width, double height)
         {
@@ -235,7 +235,7 @@ namespace Belrevel.Lobby.View
             SetUpScreen();
         }
 
-        private void btnMaximine_Click(object sender, RoutedEventArgs e)
+        private void btnMaximize_Click(object sender, RoutedEventArgs e)
         {
             SessionData.ScreenMode = ScreenMode.Maximize;
             SetUpScreen();
@@ -253,7 +253,7 @@ namespace Belrevel.Lobby.View
             SetUpScreen();
         }
 
-        private void btnMinimine_Click(object sender, RoutedEventArgs e)
+        private void btnMinimize_Click(object sender, RoutedEventArgs e)
         {
             this.WindowState = WindowState.Minimized;
         }
@@ -457,12 +457,12 @@ namespace Belrevel.Lobby.View
             switch (SessionData.ScreenMode)
             {
                 case ScreenMode.Maximize:
-                    this.btnMaximine.Visibility = Visibility.Collapsed;
+                    this.btnMaximize.Visibility = Visibility.Collapsed;
                     this.btnDragDrop.Visibility = Visibility.Hidden;
                     // Each mode hides its own button and shows the rest. In Maximize and
                     // FullScreen the drag button also stays disabled and dimmed, since moving is
                     // not allowed there.
-                    this.lstButton.Where(d => d != btnMaximine && d != btnDragDrop).ToList().ForEach(d => d.Visibility = Visibility.Visible);
+                    this.lstButton.Where(d => d != btnMaximize && d != btnDragDrop).ToList().ForEach(d => d.Visibility = Visibility.Visible);
                     this.btnDragDrop.IsEnabled = false;
                     this.btnDragDrop.Opacity = 0.3;
                     this.WindowState = WindowState.Normal;

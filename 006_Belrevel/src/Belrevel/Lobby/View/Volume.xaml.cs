@@ -87,7 +87,7 @@ namespace Belrevel.Lobby.View
             
         }
 
-        private void btnSoundVoumnDescrease_Click(object sender, RoutedEventArgs e)
+        private void btnSoundVolumeDecrease_Click(object sender, RoutedEventArgs e)
         {
             (Application.Current.MainWindow as MainWindow).PlaySound("");
             if (SettingConfigurations.SoundVolume > 0) {
@@ -139,7 +139,7 @@ namespace Belrevel.Lobby.View
             }
 
         }
-        private void btnMusicVolumeDescrease_Click(object sender, RoutedEventArgs e)
+        private void btnMusicVolumeDecrease_Click(object sender, RoutedEventArgs e)
         {
             (Application.Current.MainWindow as MainWindow).PlaySound("");
             if (SettingConfigurations.MusicVolume > 0) {

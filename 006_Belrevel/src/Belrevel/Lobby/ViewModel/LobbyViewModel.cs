@@ -516,12 +516,12 @@ namespace Belrevel.Lobby.ViewModel
 
                     if (game.DesktopGroup.Contains(StaticData.Live))
                     {
-                        var liveCasinoGameAcccess = SessionData.AccountModel.LiveCasinoAccess.FirstOrDefault(y => y.Code.Equals(game.Code, StringComparison.OrdinalIgnoreCase));
+                        var liveCasinoGameAccess = SessionData.AccountModel.LiveCasinoAccess.FirstOrDefault(y => y.Code.Equals(game.Code, StringComparison.OrdinalIgnoreCase));
 
-                        if (liveCasinoGameAcccess != null)
+                        if (liveCasinoGameAccess != null)
                         {
-                            game.Enable = !liveCasinoGameAcccess.Status.Equals("Disabled", StringComparison.OrdinalIgnoreCase);
-                            game.Lock = liveCasinoGameAcccess.Status.Equals("Locked", StringComparison.OrdinalIgnoreCase);
+                            game.Enable = !liveCasinoGameAccess.Status.Equals("Disabled", StringComparison.OrdinalIgnoreCase);
+                            game.Lock = liveCasinoGameAccess.Status.Equals("Locked", StringComparison.OrdinalIgnoreCase);
 
                             if (game.Lock)
                             {
@@ -641,11 +641,11 @@ namespace Belrevel.Lobby.ViewModel
             });
         }
 
-        private void DownloadAdditionalGames(IList<GameInfo> addtionalGames)
+        private void DownloadAdditionalGames(IList<GameInfo> additionalGames)
         {
             Task.Factory.StartNew(() =>
             {
-                Parallel.ForEach(addtionalGames, x =>
+                Parallel.ForEach(additionalGames, x =>
                 {
                     var downloadManager = new DownloadManager(new System.Threading.CancellationTokenSource());
                     var downloadTask = downloadManager.ProcessGame(x, true);

@@ -31,8 +31,8 @@ namespace Belrevel.Lobby.Core.Store
             var lobbyData = lobbyDataService.GetLobbyDataByVersion(RegistryHelper.GetCurrentVersionNumber(SessionData.AccountModel.Username));
             if (lobbyData != null)
             {
-                var passphare = $"{lobbyData.Username.ToLower()}:{lobbyData.SessionOCode.ToLower()}";
-                var json = Encoding.UTF8.GetString(Encryptions.Decrypt(passphare, lobbyData.SessionHash, lobbyData.Data));
+                var passphrase = $"{lobbyData.Username.ToLower()}:{lobbyData.SessionOCode.ToLower()}";
+                var json = Encoding.UTF8.GetString(Encryptions.Decrypt(passphrase, lobbyData.SessionHash, lobbyData.Data));
                 var model = JsonConvert.DeserializeObject<LobbySettingResponse>(json);
                 // Returns null when nothing new came back, which the caller must tell apart from
                 // an empty list.
@@ -48,8 +48,8 @@ namespace Belrevel.Lobby.Core.Store
                 // Uses the cached copy when the versions match, otherwise fetches version 0 from
                 // the server.
                 var lobbyData = lobbyDataService.GetLobbyData();
-                var passphare = $"{lobbyData.Username.ToLower()}:{lobbyData.SessionOCode.ToLower()}";
-                var json = Encoding.UTF8.GetString(Encryptions.Decrypt(passphare, lobbyData.SessionHash, lobbyData.Data));
+                var passphrase = $"{lobbyData.Username.ToLower()}:{lobbyData.SessionOCode.ToLower()}";
+                var json = Encoding.UTF8.GetString(Encryptions.Decrypt(passphrase, lobbyData.SessionHash, lobbyData.Data));
                 var model = JsonConvert.DeserializeObject<LobbySettingResponse>(json);
                 return model.Game;
             }

@@ -82,7 +82,7 @@ namespace Belrevel.Lobby.View.Components
                             // Show messagebox
                             LobbyMessageBox messageBox = new LobbyMessageBox(isConfirm: false, message: "SUCCESSFULLY!");
                             var mainWindow = Window.GetWindow(this) as LobbyMainWindow;
-                            messageBox.OKClick += (msg_o, msg_agrs) =>
+                            messageBox.OKClick += (msg_o, msg_args) =>
                             {
                                 if (mainWindow != null)
                                     mainWindow.isPopupOpen = false;

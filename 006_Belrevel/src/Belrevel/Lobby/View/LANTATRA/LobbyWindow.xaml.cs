@@ -125,7 +125,7 @@ namespace Belrevel.Lobby.View.LANTATRA
             messageService.OnInGameJackpotAction += MessageService_OnInGameJackpotAction;
 
             sbBounce = FindResource("sbBounce") as Storyboard;
-            lstButton = new List<Button> { btnMaximine, btnFullScreen, btnSmall, btnMedium, btnMaximineRight };
+            lstButton = new List<Button> { btnMaximize, btnFullScreen, btnSmall, btnMedium, btnMaximizeRight };
 
             Microsoft.Win32.SystemEvents.UserPreferenceChanged += SystemEvents_UserPreferenceChanged;
 
@@ -473,7 +473,7 @@ namespace Belrevel.Lobby.View.LANTATRA
                             {
                                 var trackClient = new ClientTracking(client, gameInfo);
                                 // On init failure the tracker's token source and its
-                                // TrackingClient entry are both removed, so CancelAllProcesesses
+                                // TrackingClient entry are both removed, so CancelAllProcesses
                                 // no longer reaches it.
                                 trackClient.OnCLientInitFailure += (gi) =>
                                 {
@@ -894,7 +894,7 @@ namespace Belrevel.Lobby.View.LANTATRA
                     SessionData.IsSignOut = true;
                     ProcessManager.StopProcessManagerTimer();
                     ProcessManager.KillAllProcess();
-                    CancelAllProcesesses();
+                    CancelAllProcesses();
                     messageService = null;
                     GC.Collect();
                     // When quit is true the login window is not reopened, and closing this window
@@ -935,7 +935,7 @@ namespace Belrevel.Lobby.View.LANTATRA
             }
         }
 
-        private void CancelAllProcesesses()
+        private void CancelAllProcesses()
         {
             foreach (var cancelTokenSource in cancelTokenSources)
             {
@@ -1114,7 +1114,7 @@ namespace Belrevel.Lobby.View.LANTATRA
             SetUpScreen();
         }
 
-        private void btnMaximine_Click(object sender, RoutedEventArgs e)
+        private void btnMaximize_Click(object sender, RoutedEventArgs e)
         {
             SessionData.ScreenMode = ScreenMode.Maximize;
             SetUpScreen();
@@ -1132,7 +1132,7 @@ namespace Belrevel.Lobby.View.LANTATRA
             SetUpScreen();
         }
 
-        private void btnMinimine_Click(object sender, RoutedEventArgs e)
+        private void btnMinimize_Click(object sender, RoutedEventArgs e)
         {
             this.WindowState = System.Windows.WindowState.Minimized;
         }
@@ -1546,9 +1546,9 @@ namespace Belrevel.Lobby.View.LANTATRA
             switch (SessionData.ScreenMode)
             {
                 case ScreenMode.Maximize:
-                    this.btnMaximine.Visibility = System.Windows.Visibility.Collapsed;
-                    btnMaximineRight.Visibility = System.Windows.Visibility.Collapsed;
-                    lstButton.Where(d => d != btnMaximine && d != btnMaximineRight).ToList().ForEach(d => { d.Visibility = System.Windows.Visibility.Visible; });
+                    this.btnMaximize.Visibility = System.Windows.Visibility.Collapsed;
+                    btnMaximizeRight.Visibility = System.Windows.Visibility.Collapsed;
+                    lstButton.Where(d => d != btnMaximize && d != btnMaximizeRight).ToList().ForEach(d => { d.Visibility = System.Windows.Visibility.Visible; });
                     this.btnDragDrop.IsEnabled = false;
                     this.btnDragDrop.Opacity = 0.3;
                     this.ViewModel.FontSizeLocal = 30;
@@ -1566,8 +1566,8 @@ namespace Belrevel.Lobby.View.LANTATRA
                     break;
                 case ScreenMode.FullScreen:
                     this.btnFullScreen.Visibility = System.Windows.Visibility.Collapsed;
-                    btnMaximineRight.Visibility = System.Windows.Visibility.Collapsed;
-                    lstButton.Where(d => d != btnFullScreen && d != btnMaximineRight).ToList().ForEach(d => { d.Visibility = System.Windows.Visibility.Visible; });
+                    btnMaximizeRight.Visibility = System.Windows.Visibility.Collapsed;
+                    lstButton.Where(d => d != btnFullScreen && d != btnMaximizeRight).ToList().ForEach(d => { d.Visibility = System.Windows.Visibility.Visible; });
                     this.btnDragDrop.IsEnabled = false;
                     this.btnDragDrop.Opacity = 0.3;
 
@@ -1577,8 +1577,8 @@ namespace Belrevel.Lobby.View.LANTATRA
                     break;
                 case ScreenMode.Medium:
                     this.btnMedium.Visibility = System.Windows.Visibility.Collapsed;
-                    btnMaximineRight.Visibility = System.Windows.Visibility.Collapsed;
-                    lstButton.Where(d => d != btnMedium && d != btnMaximineRight).ToList().ForEach(d => { d.Visibility = System.Windows.Visibility.Visible; });
+                    btnMaximizeRight.Visibility = System.Windows.Visibility.Collapsed;
+                    lstButton.Where(d => d != btnMedium && d != btnMaximizeRight).ToList().ForEach(d => { d.Visibility = System.Windows.Visibility.Visible; });
                     var height = rec.Bottom - rec.Top;
                     var width = rec.Right - rec.Left;
                     // Medium is 1024x768 only when the work area is strictly larger than that.
@@ -1593,9 +1593,9 @@ namespace Belrevel.Lobby.View.LANTATRA
                     }
                     break;
                 case ScreenMode.Small:
-                    this.btnMaximine.Visibility = System.Windows.Visibility.Collapsed;
+                    this.btnMaximize.Visibility = System.Windows.Visibility.Collapsed;
                     this.btnSmall.Visibility = System.Windows.Visibility.Collapsed;
-                    lstButton.Where(d => d != btnSmall && d != btnMaximine).ToList().ForEach(d => { d.Visibility = System.Windows.Visibility.Visible; });
+                    lstButton.Where(d => d != btnSmall && d != btnMaximize).ToList().ForEach(d => { d.Visibility = System.Windows.Visibility.Visible; });
                     ChangeSizeWindow(640, 480);
                     break;
                 default:

@@ -322,11 +322,11 @@ namespace com.garvilin.Lobby.view
 			{
                 // Menus are looked up by the IDs set in the constructor. First throws if an ID is
                 // missing.
-                var keywoardMenu = this.PreferenceMenus.Where(x => x.ID == "Keyword").First() as MenuItemMultiEdit;
+                var keywordMenu = this.PreferenceMenus.Where(x => x.ID == "Keyword").First() as MenuItemMultiEdit;
                 LobbyConfig.Instance.Keywords = new List<string>();
                 // The list is replaced, not merged, so entries removed in the editor are dropped.
                 // Every item must be a StringItem for the Cast to succeed.
-                LobbyConfig.Instance.Keywords.AddRange(keywoardMenu.Contents.Cast<StringItem>().Select(keyword => keyword.Content));
+                LobbyConfig.Instance.Keywords.AddRange(keywordMenu.Contents.Cast<StringItem>().Select(keyword => keyword.Content));
 
                 var ignoreMenu = this.PreferenceMenus.Where(x => x.ID == "Ignore").First() as MenuItemMultiEdit;
                 LobbyConfig.Instance.Ignores = new List<string>();
