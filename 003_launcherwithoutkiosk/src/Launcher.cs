@@ -54,7 +54,7 @@ namespace launcher_without_kiosk
         }
         #endregion
 
-        #region Overriden Methods
+        #region Overridden Methods
         protected override void OnShown(EventArgs e)
         {
             base.OnShown(e);
