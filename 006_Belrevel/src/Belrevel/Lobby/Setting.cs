@@ -295,26 +295,26 @@ namespace Belrevel.Lobby
         /// </summary>
         private static string DecryptConnectionString(String encConnection)
         {
-            Byte[] b = System.Convert.FromBase64String(encConnection);
+            Byte[] bytes = System.Convert.FromBase64String(encConnection);
             int offset = 0;
 
             using (AesManaged aes = new AesManaged())
             {
                 //get key
-                Byte aByte = b[offset];
+                Byte length = bytes[offset];
                 offset += 1;
-                Byte[] key = new byte[aByte];
-                System.Array.Copy(b ,offset, key, 0, aByte);
-                offset += aByte;
+                Byte[] key = new byte[length];
+                System.Array.Copy(bytes ,offset, key, 0, length);
+                offset += length;
                 // The key length must be valid for AES (16, 24 or 32 bytes), or the setter throws.
                 aes.Key = key;
 
                 //get IV
-                aByte = b[offset];
+                length = bytes[offset];
                 offset += 1;
-                Byte[] IV = new byte[aByte];
-                System.Array.Copy(b, offset, IV, 0, aByte);
-                offset += aByte;
+                Byte[] IV = new byte[length];
+                System.Array.Copy(bytes, offset, IV, 0, length);
+                offset += length;
                 aes.IV = IV;
 
                 //decrypt
@@ -326,12 +326,10 @@ namespace Belrevel.Lobby
                         // The buffer is therefore read only after this using block ends.
                         using (CryptoStream csDecrypt = new CryptoStream(msDecrypt, decryptor, CryptoStreamMode.Write))
                         {
-                            csDecrypt.Write(b, offset, b.Length - offset);
+                            csDecrypt.Write(bytes, offset, bytes.Length - offset);
                         }
 
-                        string decrypted = Encoding.UTF8.GetString(msDecrypt.ToArray());
-
-                        return decrypted;
+                        return Encoding.UTF8.GetString(msDecrypt.ToArray());
                     }
                 }  
             } 
